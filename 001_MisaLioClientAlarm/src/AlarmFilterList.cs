@@ -1,0 +1,6 @@
+using MisaLio.Common;
+
+namespace MisaLio.Client.Alarm
+{
+    public class AlarmFilterList : SerializableItemList<AlarmFilter> {}
+}

@@ -1,0 +1,15 @@
+using MisaLio.Common.Dto.Alarm;
+
+namespace MisaLio.Common.Dto.Alarm
+{
+    public enum AlarmMuxResponseStatus
+    {
+        Success = 0,
+        NotConfigured,
+        GroupNotFound,
+        ConfigurationFailure,
+        CommunicationFailure,
+        OperationFailure,
+        AccessDenied,
+        LicenseProblem
+    };}

@@ -1,0 +1,34 @@
+namespace MisaLio.Common {
+    /// <summary>
+    /// Status of a data item. This indicates the reliability of the data attached to an item.
+    /// </summary>
+    public enum ItemStatusCode : byte {
+        /// <summary>
+        /// Item shows stale data due to data source or network failure
+        /// </summary>
+        DataSourceError,
+        /// <summary>
+        /// Item contains valid data
+        /// </summary>
+        Good,
+        /// <summary>
+        /// Item contains valid data, but there was an error retrieving it from the underlying
+        /// data source
+        /// </summary>
+        GoodWithError,
+        /// <summary>
+        /// Item was not yet initialized
+        /// </summary>
+        NotInitialized,
+        /// <summary>
+        /// Item suspended. Data is stale due to forced expiration or because the underlying data
+        /// source has been reset.
+        /// </summary>
+        DataSourceReset,
+        /// <summary>
+        /// Item updated with a value that could not be converted to the primary data type.
+        /// The desired value is available via the original update value.
+        /// </summary>
+        TypeMismatch
+    }
+}

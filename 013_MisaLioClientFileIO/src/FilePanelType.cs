@@ -1,0 +1,8 @@
+namespace MisaLio.Client.FileIO
+{
+    public enum FilePanelType
+    {
+        Open = 1,
+        Save = 2
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+
+namespace MisaLio.Common.Dto.History
+{
+    public class AreaDefinitionItem : SerializableItem<AreaDefinitionItem>
+    {
+        public Guid Id;
+        public String Name;
+
+        public DataPointDefinitionItemList DataPoints = new DataPointDefinitionItemList();
+        public AreaDefinitionItemList Areas = new AreaDefinitionItemList();
+
+        public override void Deserialize(BinaryReader r)
+        {
+            Id = new Guid(r.ReadBytes(16));
+            Name = r.ReadString();
+
+            DataPoints.Deserialize(r);
+            Areas.Deserialize(r);
+        }
+
+
+        public override void Serialize(BinaryWriter w)
+        {
+            w.Write(Id.ToByteArray());
+            w.Write(Name);
+
+            DataPoints.Serialize(w);
+            Areas.Serialize(w);
+        }
+    }
+}

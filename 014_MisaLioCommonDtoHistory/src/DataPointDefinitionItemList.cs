@@ -1,0 +1,6 @@
+namespace MisaLio.Common.Dto.History
+{
+    public class DataPointDefinitionItemList : SerializableItemList<DataPointDefinitionItem>
+    {
+    }
+}

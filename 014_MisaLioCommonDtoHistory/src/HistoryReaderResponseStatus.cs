@@ -1,0 +1,18 @@
+namespace MisaLio.Common.Dto.History
+{
+    /// <summary>
+    ///     Represent the various responses that can indicate the results of requesting
+    ///     historical data from a history reader.
+    /// </summary>
+    public enum HistoryReaderResponseStatus
+    {
+        Success = 0,
+        NotConfigured,
+        DataPointNotFound,
+        ConfigurationFailure,
+        CommunicationFailure,
+        OperationFailure,
+        AccessDenied,
+        LicenseProblem
+    }
+}

@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace MisaLio.Common.Dto.LiveData
+{
+    [CollectionDataContract]
+    public class DataSourceDefinitionList : SerializableItemList<DataSourceDefinition>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using MisaLio.Common;
+
+namespace MisaLio.Client.Trend
+{
+    public class ChartConfigurationList : SerializableItemList<ChartConfiguration>
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace MisaLio.Client.Trend
+{
+    public delegate void DataEventHandler(TrendDataEventArgs ea);
+}

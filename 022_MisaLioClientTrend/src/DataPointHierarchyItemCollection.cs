@@ -1,0 +1,8 @@
+using System.Collections.ObjectModel;
+
+namespace MisaLio.Client.Trend
+{
+    public class DataPointHierarchyItemCollection : ObservableCollection<DataPointHierarchyItem>
+    {
+    }
+}

@@ -1,0 +1,5 @@
+internal struct HuffmanCode
+{
+  public int Code;
+  public int BitLength;
+}

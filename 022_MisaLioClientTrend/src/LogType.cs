@@ -1,0 +1,8 @@
+namespace MisaLio.Client.Trend
+{
+    public enum LogType
+    {
+        DoNotLogDuplicates,
+        LogAlways
+    }
+}

@@ -1,0 +1,8 @@
+namespace MisaLio.Client.Trend
+{
+    public enum PenScale : byte
+    {
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,10 @@
+namespace MisaLio.Client.Trend
+{
+    public enum PenStyle : byte
+    {
+        Point,
+        Line,
+        Bar,
+        Hlc
+    }
+}

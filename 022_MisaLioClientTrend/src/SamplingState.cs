@@ -1,0 +1,9 @@
+namespace MisaLio.Client.Trend
+{
+    internal enum SamplingState
+    {
+        Unset,
+        Enabled,
+        Disabled
+    }
+}

@@ -1,0 +1,8 @@
+namespace MisaLio.Client.Trend
+{
+    public enum TrendingDataTarget
+    {
+        Scroller,
+        Chart
+    }
+}

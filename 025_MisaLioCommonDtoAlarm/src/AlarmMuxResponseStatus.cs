@@ -1,0 +1,15 @@
+namespace MisaLio.Common.Dto.Alarm
+{
+    public enum AlarmMuxResponseStatus
+    {
+        Success = 0x00,
+        NotConfigured = 0x01,
+        GroupNotFound = 0x02,
+
+        ConfigurationFailure = 0x03,
+        CommunicationFailure = 0x04,
+        OperationFailure = 0x05,
+        AccessDenied = 0x06,
+        LicenseProblem = 0x07
+    }
+}

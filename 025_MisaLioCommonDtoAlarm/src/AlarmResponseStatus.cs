@@ -1,0 +1,8 @@
+namespace MisaLio.Common.Dto.Alarm
+{
+    public enum AlarmResponseStatus : byte
+    {
+        DataReturned = 0x00,
+        GroupNotFound = 0x01
+    }
+}

@@ -1,0 +1,6 @@
+namespace MisaLio.Common.Dto.Alarm
+{
+    public class AreaDefinitionItemList : SerializableItemList<AreaDefinitionItem>
+    {
+    }
+}

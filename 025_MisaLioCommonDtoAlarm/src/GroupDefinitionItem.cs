@@ -1,0 +1,28 @@
+namespace MisaLio.Common.Dto.Alarm
+{
+    using System;
+    using System.IO;
+
+    public class GroupDefinitionItem : SerializableItem<GroupDefinitionItem>
+    {
+        public Guid GroupId;
+        public string Description;
+
+        public AlarmDefinitionItemList AlarmDefinitions = new AlarmDefinitionItemList();
+
+        public override void Deserialize(BinaryReader r)
+        {
+            GroupId = new Guid(r.ReadBytes(16));
+            Description = r.ReadString();
+            AlarmDefinitions = new AlarmDefinitionItemList();
+            AlarmDefinitions.Deserialize(r);
+        }
+
+        public override void Serialize(BinaryWriter w)
+        {
+            w.Write(GroupId.ToByteArray());
+            w.Write(Description);
+            AlarmDefinitions.Serialize(w);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using MisaLio.Common;
+
+namespace MisaLio.Expression
+{
+	public delegate TypedValue CustomFunctionHandler(TypedValue[] parameters);
+}

@@ -1,0 +1,16 @@
+namespace MisaLio.Expression
+{
+    public enum Functions
+    {
+        Custom, Cos, Sin,
+        Int32Parse, Int32ToString,
+		DoubleParse, DoubleToString,
+        Int32If, DoubleIf,
+        Int32Round, Int32Floor, Int32Ceiling, 
+        ByteParse, SByteParse,
+        Int16Parse, UInt16Parse,
+        UInt32Parse,
+        FloatParse
+    }
+
+}

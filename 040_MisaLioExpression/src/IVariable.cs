@@ -1,0 +1,10 @@
+using MisaLio.Common;
+
+namespace MisaLio.Expression
+{
+    public interface IVariable
+    {
+        string VariableName { get; }
+        TypedValue VariableValue { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace MisaLio.Expression
+{
+    public enum Parenthesis
+    {
+        Open,
+        Close,
+    }
+}

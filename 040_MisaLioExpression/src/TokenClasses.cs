@@ -1,0 +1,15 @@
+namespace MisaLio.Expression
+{
+    public enum TokenClasses
+    {
+        StringConstant,
+        Int32Constant,
+        DoubleConstant,
+        BoolConstant,
+        Variable,
+        Function,
+        Operator,
+        Parenthesis,
+        Comma,
+    }
+}

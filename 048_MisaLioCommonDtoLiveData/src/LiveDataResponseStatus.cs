@@ -1,0 +1,10 @@
+using System.Runtime.Serialization;
+namespace MisaLio.Common.Dto.LiveData
+{
+   [DataContract]
+   public enum  LiveDataResponseStatus : byte
+   {
+      DataReturned = 0,
+      BatchNotPresent = 1,
+   }
+}

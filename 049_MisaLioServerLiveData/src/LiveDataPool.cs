@@ -1,0 +1,11 @@
+using MisaLio.Server.ClientPool;
+
+namespace MisaLio.Server.LiveData
+{
+    class LiveDataPool : ClientPoolBase<ILiveDataServer>
+    {
+        public LiveDataPool()
+        {
+        }
+    }
+}

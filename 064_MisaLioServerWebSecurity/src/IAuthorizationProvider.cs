@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+
+namespace MisaLio.Server.WebSecurity
+{
+    /// <summary>
+    /// System privileges
+    /// </summary>
+    public enum Privilege
+    {
+        LiveDataRead,
+        LiveDataWrite,
+        AlarmRead,
+        AlarmAck,
+        HistoryRead
+    }
+
+    public interface IAuthorizationProvider
+    {
+		void Open(string connectionString, string userName);
+
+        void Close();
+
+        IEnumerable<Guid> GetPrivilegeGuids(string userName, Privilege privilege);
+
+        IEnumerable<string> GetPrivilegeStrings(string userName, Privilege privilege);
+    }
+}

@@ -1,0 +1,17 @@
+using System.Configuration;
+
+namespace MisaLio.Server.WebSecurity
+{
+    public interface IAuthorizationProviderConfigurationSection
+    {
+        string ActiveAuthorizationProvider
+        {
+            get;
+        }
+
+        ConfigurationElementCollection AuthorizationProviders
+        {
+            get;
+        }
+    }
+}

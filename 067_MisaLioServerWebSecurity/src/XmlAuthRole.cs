@@ -1,0 +1,24 @@
+using System;
+using System.Xml.Serialization;
+
+namespace MisaLio.Server.WebSecurity {
+	
+	///<summary>Parameters for the XML format of a role in an XML authorization config</summary>
+	public class XmlAuthRole {
+		[XmlAttributeAttribute("name")]
+		public string Name;
+		[XmlArrayItem(typeof(XmlAuthUserItem),ElementName="user")]
+		[XmlArray(ElementName="users")]
+		public XmlAuthUserItem[] Users;
+		
+		///<summary>Check that this role's members are not bogus.</summary>
+		public void Verify() {
+			if (string.IsNullOrEmpty(Name))
+				throw new ArgumentException("Empty role names not allowed");
+			foreach (XmlAuthUserItem user in this.Users) {
+				if (string.IsNullOrEmpty(user.UserName))
+					throw new ArgumentException("Empty user names not allowed");
+			}
+		}
+	}
+}

@@ -1,0 +1,15 @@
+namespace MisaLio.Common.Dto.History
+{
+    public enum HistoryReaderResponseStatus
+    {
+        Success,
+        NotConfigured,
+        DataPointNotFound,
+        ConfigurationFailure,
+        CommunicationFailure,
+        OperationFailure,
+        AccessDenied,
+        LicenseProblem,
+    } ;
+
+}
