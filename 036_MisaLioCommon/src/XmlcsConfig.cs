@@ -1281,7 +1281,10 @@ namespace MisaLio.Common
 		/// <summary>
 		/// 5: A data type mismatch was detected. The client asked for a type that cannot be converted from the canonicalDataType of the item.
 		/// </summary>
-		TypeMismatch = 5
+		TypeMismatch = 5,
+
+		Warning = GoodWithError,
+		Bad = DataSourceError
 	}
 	/// <summary>
 	/// Typed value conversion mode.

@@ -142,7 +142,7 @@ namespace MisaLio.Expression
             tokenDefinitions.Add(new StringTokenDefinition(@"""(?:(?:[\\]+\"")|[^\""])+"""));
             tokenDefinitions.Add(new DoubleTokenDefinition(@"[0-9]*\.[0-9]+"));
             tokenDefinitions.Add(new Int32TokenDefinition(@"0x[0-9A-Fa-f]+|[0-9]+"));
-            tokenDefinitions.Add(new BoolTokenDefinition(@"False|True"));
+            tokenDefinitions.Add(new BoolTokenDefinition(@"(?:False|True)\b"));
             tokenDefinitions.Add(new BuiltinFunctionTokenDefinition(@"Math.Sin", Functions.Sin, TypeCode.Double, TypeCode.Double));
             tokenDefinitions.Add(new BuiltinFunctionTokenDefinition(@"Math.Cos", Functions.Cos, TypeCode.Double, TypeCode.Double));
             tokenDefinitions.Add(new BuiltinFunctionTokenDefinition(@"Int32.Parse", Functions.Int32FromString, TypeCode.Int32, TypeCode.String));
@@ -169,8 +169,8 @@ namespace MisaLio.Expression
             tokenDefinitions.Add(new VariableTokenDefinition(@"[_A-Za-z]+[\w]*"));
             tokenDefinitions.Add(new BinaryOperatorTokenDefinition(@"\!\=", Operators.NotEqual, Precedences.GreaterLessEqual));
             tokenDefinitions.Add(new UnaryOperatorTokenDefinition(@"\!", Operators.Not, Precedences.LogicalNot));
-            tokenDefinitions.Add(new BinaryOperatorTokenDefinition(@"\&\&", Operators.And, Precedences.DivMul));
-            tokenDefinitions.Add(new BinaryOperatorTokenDefinition(@"\|\|", Operators.Or, Precedences.PlusMinus));
+            tokenDefinitions.Add(new BinaryOperatorTokenDefinition(@"\&\&", Operators.And, Precedences.LogicalAnd));
+            tokenDefinitions.Add(new BinaryOperatorTokenDefinition(@"\|\|", Operators.Or, Precedences.LogicalOr));
             tokenDefinitions.Add(new BinaryOperatorTokenDefinition(@"\>\=", Operators.GreaterEqual, Precedences.GreaterLessEqual));
             tokenDefinitions.Add(new BinaryOperatorTokenDefinition(@"\<\=", Operators.LessEqual, Precedences.GreaterLessEqual));
             tokenDefinitions.Add(new BinaryOperatorTokenDefinition(@"\>", Operators.Greater, Precedences.GreaterLessEqual));
@@ -426,8 +426,9 @@ namespace MisaLio.Expression
                             expression.Substring(curOpToken.Position, curOpToken.Length), curOpToken.ActualParameterTypes[1], curOpToken.ActualParameterTypes[0]),
                             expression, curOpToken.Position, curOpToken.Length);
                 }
-                else if ((storageLhsType != TypeCode.Double && storageLhsType != TypeCode.Int32 && storageLhsType != TypeCode.UInt32)
-                    || (sorageRhsType != TypeCode.Double && sorageRhsType != TypeCode.Int32 && sorageRhsType != TypeCode.UInt32))
+                else if ((storageLhsType != TypeCode.String || sorageRhsType != TypeCode.String)
+                    && ((storageLhsType != TypeCode.Double && storageLhsType != TypeCode.Int32 && storageLhsType != TypeCode.UInt32)
+                    || (sorageRhsType != TypeCode.Double && sorageRhsType != TypeCode.Int32 && sorageRhsType != TypeCode.UInt32)))
                     throw new ExpressionException(string.Format("Invalid boolean operand. Cannot apply operator \"{0}\" to operands of type \"{1}\" and \"{2}\" - both operands must cast to double",
                         expression.Substring(curOpToken.Position, curOpToken.Length), curOpToken.ActualParameterTypes[1], curOpToken.ActualParameterTypes[0]),
                         expression, curOpToken.Position, curOpToken.Length);
@@ -519,6 +520,8 @@ namespace MisaLio.Expression
             TypeCode rhsType = curOpToken.ActualParameterTypes[1];
             TypeCode storageLhsType = TypedValue.GetStorageType(lhsType);
             TypeCode storageRhsType = TypedValue.GetStorageType(rhsType);
+            if ((curOpToken.Definition as OperatorTokenDefinition).Operator == Operators.Plus && storageLhsType == TypeCode.String && storageRhsType == TypeCode.String)
+                return TypeCode.String;
 
             if ((storageLhsType != TypeCode.Int32 && storageLhsType != TypeCode.UInt32 && storageLhsType != TypeCode.Double)
                 || (storageRhsType != TypeCode.Int32 && storageRhsType != TypeCode.UInt32 && storageRhsType != TypeCode.Double))

@@ -10,7 +10,12 @@ namespace MisaLio.Expression
         ByteParse, SByteParse,
         Int16Parse, UInt16Parse,
         UInt32Parse,
-        FloatParse
+        FloatParse,
+        CustomFunction = Custom,
+        Int32FromString = Int32Parse, DoubleFromString = DoubleParse,
+        FloatFromString = FloatParse, SByteFromString = SByteParse,
+        ByteFromString = ByteParse, Int16FromString = Int16Parse,
+        UInt16FromString = UInt16Parse, UInt32FromString = UInt32Parse
     }
 
 }

@@ -10,6 +10,8 @@ namespace MisaLio.Expression
         DivMul,
         PlusMinus,
         GreaterLessEqual,
+        LogicalAnd,
+        LogicalOr,
         ParenthesisPrecedence,
         CommaPrecedense,
         ValuePrecedence

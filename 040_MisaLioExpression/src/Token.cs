@@ -226,7 +226,7 @@ namespace MisaLio.Expression
    //the class repesenting an builltin function token definition 
    public sealed class BuiltinFunctionTokenDefinition : FunctionTokenDefinition
    {
-      public BuiltinFunctionTokenDefinition(String mask, Functions function, TypeCode returnType, TypeCode[] parameterTypes)
+      public BuiltinFunctionTokenDefinition(String mask, Functions function, TypeCode returnType, params TypeCode[] parameterTypes)
          : base(mask, function, returnType, parameterTypes)
       {
       }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
-using MisaLio.Common.Dto.Helpers;
 
 namespace MisaLio.Common.Dto.LiveData
 {

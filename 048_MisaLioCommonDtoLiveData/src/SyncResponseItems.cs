@@ -1,6 +1,5 @@
 using System.IO;
 using System.Runtime.Serialization;
-using MisaLio.Common.Dto.Helpers;
 
 namespace MisaLio.Common.Dto.LiveData
 {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization;
-using MisaLio.Common.Dto.Helpers;
 
 namespace MisaLio.Common.Dto.LiveData
 {

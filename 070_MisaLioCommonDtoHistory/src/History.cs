@@ -14,6 +14,8 @@ namespace MisaLio.Common.Dto.History
     {
         Bad,
         Good,
+        Ok = Good,
+        Fault = Bad,
     }
 
     public enum SamplingRate
@@ -25,6 +27,12 @@ namespace MisaLio.Common.Dto.History
         OneMin = 60,
         TenMin = 600,
         OneHour = 3600,
-        OneDay = 86400
+        OneDay = 86400,
+        Second = OneSec,
+        TenSeconds = TenSec,
+        Minute = OneMin,
+        TenMinutes = TenMin,
+        Hour = OneHour,
+        Day = OneDay
     }
 }
