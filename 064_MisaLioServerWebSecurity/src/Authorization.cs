@@ -18,7 +18,18 @@ namespace MisaLio.Server.WebSecurity
 	{
 		AllRestricted,
 		AllAllowed,
-		SomeAllowed
+		SomeAllowed,
+		NoPrivilege = AllRestricted,
+		Missing = AllRestricted,
+		NotSet = AllRestricted,
+		NotAuthenticated = AllRestricted,
+		AuthorizationStatus_PermissionsError = AllRestricted,
+		AllowedForGivenGroups = SomeAllowed,
+		OK = SomeAllowed,
+		Enabled = SomeAllowed,
+		Authenticated = SomeAllowed,
+		Disabled = AllAllowed,
+		AuthorizationStatus_AllAccess = AllAllowed
 	}
 
 	public class Authorization<T>

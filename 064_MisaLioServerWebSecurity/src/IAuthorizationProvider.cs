@@ -12,7 +12,16 @@ namespace MisaLio.Server.WebSecurity
         LiveDataWrite,
         AlarmRead,
         AlarmAck,
-        HistoryRead
+        HistoryRead,
+        DataRead = LiveDataRead,
+        DataWrite = LiveDataWrite,
+        Read = LiveDataRead,
+        Write = LiveDataWrite,
+        View = AlarmRead,
+        AlarmAcknowledge = AlarmAck,
+        Acknowledge = AlarmAck,
+        HistoricalRead = HistoryRead,
+        PERMISSIONS_HISTORY = HistoryRead
     }
 
     public interface IAuthorizationProvider
