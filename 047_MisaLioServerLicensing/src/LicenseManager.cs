@@ -151,15 +151,15 @@ namespace MisaLio.Server.Licensing
             }
 
 
-            XmlNodeList licenseNodeList = doc.GetElementsByTagName("License");
+            XmlNodeList licenseNodeList = doc.GetElementsByTagName("Signature");
 
             if (licenseNodeList.Count <= 0)
             {
-                throw new System.Security.Cryptography.CryptographicException("Missing License Node");
+                throw new System.Security.Cryptography.CryptographicException("Missing Signature Node");
             }
             else if (licenseNodeList.Count >= 2)
             {
-                throw new System.Security.Cryptography.CryptographicException("Invalid License File: duplicate license nodes found");
+                throw new System.Security.Cryptography.CryptographicException("Invalid License File: duplicate signature nodes found");
             }
 
 
