@@ -144,6 +144,21 @@ namespace MisaLio.Client.Alarm
 		}
 	}
 
+	public class AlarmSummarySuccessfulOperationEventArgs : EventArgs
+	{
+		private string _message;
+
+		public string Message
+		{
+			get { return _message; }
+		}
+
+		public AlarmSummarySuccessfulOperationEventArgs(string message)
+		{
+			_message = message;
+		}
+	}
+
 	public class AlarmSummaryUpdatedEventArgs : EventArgs
 	{
 		private int _totalItems;

@@ -103,5 +103,9 @@ namespace MisaLio.Client.Alarm
 
 	public class AlarmHierarchyItemCollection : ObservableCollection<AlarmHierarchyItem>
 	{
+		/// <summary>
+		/// Key of the collection in SubscriptionPanel's resources.
+		/// </summary>
+		public const string THIS_NAME = "AlarmHierarchyItemCollection";
 	}
 }

@@ -39,7 +39,11 @@ namespace MisaLio.Client.Alarm{
         /// <summary>
         /// Log always (lots of rows in db).
         /// </summary>
-        LogAlways
+        LogAlways,
+        /// <summary>
+        /// An operator's action: logged as DoNotLogDuplicates.
+        /// </summary>
+        OperatorAction = DoNotLogDuplicates
     }
 
     /// <summary> 

@@ -43,6 +43,15 @@ namespace MisaLio.Client.Alarm
 			Stage6 = 6,
 			Stage7 = 7,
 			Stage8 = 8,
+			RequestPriorityLevels = Initial,
+			WaitingForPriorityLevels = Stage1,
+			ApplyPriorityLevels = Stage2,
+			RequestDefinitions = Stage3,
+			WaitingForDefinitions = Stage4,
+			DefinitionsReceived = Stage5,
+			RequestUpdates = Stage6,
+			WaitingForUpdates = Stage7,
+			UpdatesReceived = Stage8,
 		}
 	}
 }

@@ -176,6 +176,7 @@ namespace MisaLio.Client.Alarm
 
 		    string groupDefinitionIdList = ea.AlarmGroupIds.Serialize();
 		    AlarmGroupIds = groupDefinitionIdList;
+		    oldCheckPointBytes = null;
             lock (stateManager)
 		    {
 		        stateManager.CurrentState = AlarmStateHolder.AlarmState.RequestDefinitions;
@@ -1365,26 +1366,12 @@ namespace MisaLio.Client.Alarm
 		public void Stop()
         {
 			//Clean up handlers.
-			client.GetUpdatesCompleted -= AlarmSummary_OnGetUpdatesCompleted;
-			client.GetAlarmDefinitionsCompleted -= AlarmSummary_OnGetAlarmDefinitionsCompleted;
-			client.GetPriorityConfigurationCompleted -= AlarmSummary_OnGetPriorityConfigurationCompleted;
-			client.AckCompleted -= AlarmSummary_OnAckCompleted;
-
-			if (Updated != null)
+			if (client != null)
 			{
-				Updated -= AlarmSummary_OnUpdated;
-			}
-			if (ErrorOccurred != null)
-			{
-				ErrorOccurred -= AlarmSummary_OnErrorOccurred;
-			}
-			if (DataReceived != null)
-			{
-				DataReceived -= AlarmSummary_OnDataReceived;
-			}
-			if (SuccessfullOperation != null)
-			{
-				SuccessfullOperation -= AlarmSummary_OnSuccessfullOperation;
+				client.GetUpdatesCompleted -= AlarmSummary_OnGetUpdatesCompleted;
+				client.GetAlarmDefinitionsCompleted -= AlarmSummary_OnGetAlarmDefinitionsCompleted;
+				client.GetPriorityConfigurationCompleted -= AlarmSummary_OnGetPriorityConfigurationCompleted;
+				client.AckCompleted -= AlarmSummary_OnAckCompleted;
 			}
 
 			//Stop timer tick.

@@ -12,7 +12,6 @@ namespace MisaLio.Client.Alarm
     using System.Windows.Controls;
     using System.Windows.Media;
     using System.Windows.Threading;
-    using global::MisaLio.Properties;
 
     [System.ComponentModel.DesignTimeVisibleAttribute(false)]
     public partial class QuickFilterBox : UserControl

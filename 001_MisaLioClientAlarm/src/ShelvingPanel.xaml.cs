@@ -12,7 +12,6 @@ namespace MisaLio.Client.Alarm
     using System.Collections.Generic;
     using System.Windows;
     using System.Windows.Controls;
-    using global::MisaLio.Properties;
 
     using MisaLio.Common.Dto.Alarm;
 

@@ -263,6 +263,24 @@ namespace MisaLio.Client.Alarm {
             }
         }
         
+        public static string strCannotDeserializeAlarmPriorityConfitugaration {
+            get {
+                return ResourceManager.GetString("strCannotDeserializeAlarmPriorityConfitugaration", resourceCulture);
+            }
+        }
+        
+        public static string strCannotDeserializeAlarmSourcesDefinition {
+            get {
+                return ResourceManager.GetString("strCannotDeserializeAlarmSourcesDefinition", resourceCulture);
+            }
+        }
+        
+        public static string strCannotDeserializeAlarmSummaryUpdate {
+            get {
+                return ResourceManager.GetString("strCannotDeserializeAlarmSummaryUpdate", resourceCulture);
+            }
+        }
+        
         public static string strCannotGetAlarmDataUpdates {
             get {
                 return ResourceManager.GetString("strCannotGetAlarmDataUpdates", resourceCulture);
@@ -335,6 +353,12 @@ namespace MisaLio.Client.Alarm {
             }
         }
         
+        public static string strColon {
+            get {
+                return ResourceManager.GetString("strColon", resourceCulture);
+            }
+        }
+        
         public static string strEnterFilterName {
             get {
                 return ResourceManager.GetString("strEnterFilterName", resourceCulture);
@@ -353,9 +377,27 @@ namespace MisaLio.Client.Alarm {
             }
         }
         
+        public static string strErrorCodeInfo {
+            get {
+                return ResourceManager.GetString("strErrorCodeInfo", resourceCulture);
+            }
+        }
+        
         public static string strEventTimeHeader {
             get {
                 return ResourceManager.GetString("strEventTimeHeader", resourceCulture);
+            }
+        }
+        
+        public static string strExceptionInfo {
+            get {
+                return ResourceManager.GetString("strExceptionInfo", resourceCulture);
+            }
+        }
+        
+        public static string strFailedToConfigureWebServiceClient {
+            get {
+                return ResourceManager.GetString("strFailedToConfigureWebServiceClient", resourceCulture);
             }
         }
         
@@ -635,6 +677,12 @@ namespace MisaLio.Client.Alarm {
             }
         }
         
+        public static string strTheServiceDoesNotContainsDefinitions {
+            get {
+                return ResourceManager.GetString("strTheServiceDoesNotContainsDefinitions", resourceCulture);
+            }
+        }
+        
         public static string strThresholdDetail {
             get {
                 return ResourceManager.GetString("strThresholdDetail", resourceCulture);
@@ -701,9 +749,21 @@ namespace MisaLio.Client.Alarm {
             }
         }
         
+        public static string strWaitDataInfo {
+            get {
+                return ResourceManager.GetString("strWaitDataInfo", resourceCulture);
+            }
+        }
+        
         public static string strZeroGroupsConfigured {
             get {
                 return ResourceManager.GetString("strZeroGroupsConfigured", resourceCulture);
+            }
+        }
+        
+        public static string strZeroPriorityLevelsConfigured {
+            get {
+                return ResourceManager.GetString("strZeroPriorityLevelsConfigured", resourceCulture);
             }
         }
     }

@@ -8,6 +8,10 @@ namespace MisaLio.Common.Dto.Alarm
         Active, 
         Ack,
         Faulted,
-        Deleted
+        Deleted,
+        ActiveEvent = Active,
+        InactiveEvent = Inactive,
+        Removed = Deleted,
+        Up = Inactive
     };
 }

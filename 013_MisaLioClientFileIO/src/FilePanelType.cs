@@ -3,6 +3,7 @@ namespace MisaLio.Client.FileIO
     public enum FilePanelType
     {
         Open = 1,
-        Save = 2
+        Save = 2,
+        Load = Open
     }
 }
