@@ -608,6 +608,8 @@ namespace MisaLio.Client.Controls.Input
                 var btn = e.OriginalSource as Button;
                 string keypadKeyName = btn.Name.ToUpper();
 
+                if (!_btnToKeyMap.ContainsKey(keypadKeyName))
+                    return;
                 if ( _btnToKeyMap[keypadKeyName] == KeypadKeys.LeftShift || _btnToKeyMap[keypadKeyName] == KeypadKeys.RightShift )
                 {
                     _shiftButtonPressed = !_shiftButtonPressed;
