@@ -240,7 +240,7 @@ namespace MisaLio.Client.BacnetProviderDemo
                 grid.Children.Add(stackPanel);
 
                 TextBlock tagIndex = new TextBlock();
-                tagIndex.Text = triggerTag.ToString() + ": ";
+                tagIndex.Text = (triggerTag + i).ToString() + ": ";
                 tagIndex.Width = 30;
                 tagIndex.TextAlignment = TextAlignment.Right;
                 tagIndex.VerticalAlignment = VerticalAlignment.Center;
@@ -253,7 +253,7 @@ namespace MisaLio.Client.BacnetProviderDemo
                     case TagType.Double:
                         {
                             dataItem = new DoubleDataItem();
-                            AddDataItem(dataItem, dataSource, template, triggerTag);
+                            AddDataItem(dataItem, dataSource, template, triggerTag + i);
 
                             TextBox value = new TextBox();
                             value.Text = "0";
@@ -266,7 +266,7 @@ namespace MisaLio.Client.BacnetProviderDemo
                     case TagType.Bool:
                         {
                             dataItem = new BoolDataItem();
-                            AddDataItem(dataItem, dataSource, template, triggerTag);
+                            AddDataItem(dataItem, dataSource, template, triggerTag + i);
 
                             BinaryButton value = new BinaryButton();
                             value.State = ButtonState.Unknown;
@@ -279,7 +279,7 @@ namespace MisaLio.Client.BacnetProviderDemo
                     case TagType.Uint:
                         {
                             dataItem = new UIntDataItem();
-                            AddDataItem(dataItem, dataSource, template, triggerTag);
+                            AddDataItem(dataItem, dataSource, template, triggerTag + i);
 
                             TextBox value = new TextBox();
                             value.Text = "0";

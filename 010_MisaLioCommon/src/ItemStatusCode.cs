@@ -29,6 +29,23 @@ namespace MisaLio.Common {
         /// Item updated with a value that could not be converted to the primary data type.
         /// The desired value is available via the original update value.
         /// </summary>
-        TypeMismatch
+        TypeMismatch,
+
+        // Names the client demos use (006, 018, 020, 021) for the statuses above
+        Running = Good,
+        PerfectlyGood = Good,
+        WillFail = GoodWithError,
+        Connected = GoodWithError,
+        Initialize = NotInitialized,
+        Uninitialized = NotInitialized,
+        Empty = NotInitialized,
+        Reset = DataSourceReset,
+        ResetOfDataSourcePending = DataSourceReset,
+        Error = DataSourceError,
+        TypeError = TypeMismatch,
+        /// <summary>
+        /// Not a status the server sends
+        /// </summary>
+        Unknown = 0xFF
     }
 }

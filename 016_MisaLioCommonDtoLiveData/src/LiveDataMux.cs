@@ -14,7 +14,8 @@ namespace MisaLio.Common.Dto.LiveData
         CommunicationFailure,
         OperationFailure,
         AccessDenied,
-        LicenseProblem
+        LicenseProblem,
+        ItemsListMismatch = ResendItemDefinitions
     }
 
     /// <summary>
