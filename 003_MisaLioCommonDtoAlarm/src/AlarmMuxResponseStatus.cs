@@ -11,5 +11,12 @@ namespace MisaLio.Common.Dto.Alarm
         CommunicationFailure,
         OperationFailure,
         AccessDenied,
-        LicenseProblem
+        LicenseProblem,
+        TagNotFound = NotConfigured,
+        EventDefinitionNotFound = GroupNotFound,
+        NoViewConfiguration = ConfigurationFailure,
+        NoSummaryFound = CommunicationFailure,
+        EventsIngestionRejected = OperationFailure,
+        InvalidSummaryId = AccessDenied,
+        EventDefinitionsOnlyChecksumError = LicenseProblem
     };}
