@@ -10,6 +10,19 @@ namespace MisaLio.Common.Dto.Alarm
         CommunicationFailure = 0x04,
         OperationFailure = 0x05,
         AccessDenied = 0x06,
-        LicenseProblem = 0x07
+        LicenseProblem = 0x07,
+
+        Ok = Success,
+        ResponseSuccess = Success,
+        NoData = CommunicationFailure,
+        HostOfflineOrConfigurationError = ConfigurationFailure,
+        UnusualReply = OperationFailure,
+        FailedPregeneratedResponse = OperationFailure,
+        ResponseFail = OperationFailure,
+        ResponseTimeout = CommunicationFailure,
+        ResponseRejected = CommunicationFailure,
+        NotLicensed = LicenseProblem,
+        NoPrivilege = AccessDenied,
+        UnkownExeption = OperationFailure
     }
 }

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.ServiceModel;
 using MisaLio.Common.Dto.Alarm;
-using MisaLio.Common.Dto.AlarmTopology;
-using MisaLio.Common.Utils;
-using MisaLio.Server.AlarmTopologyConfiguration;
 using MisaLio.Server.ClientPool;
 using MisaLio.Server.Diagnostics;
 using System.Threading;
@@ -86,6 +83,7 @@ namespace MisaLio.Server.Alarm
                     return AlarmMuxResponseStatus.ResponseFail;
                 case RequestStatusCodes.TimedOut:
                     return AlarmMuxResponseStatus.ResponseTimeout;
+                case RequestStatusCodes.UnableToCreateProxy:
                 case RequestStatusCodes.RejectedAsServerMarkedDown:
                     return AlarmMuxResponseStatus.ResponseRejected;
                 default:

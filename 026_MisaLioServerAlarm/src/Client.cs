@@ -1,6 +1,3 @@
-using MisaLio.Server.Core;
-using MisaLio.Server.AlarmTopologyConfiguration;
-using MisaLio.Server.AlarmDto;
 using MisaLio.Server.Diagnostics;
 using MisaLio.Server.ClientPool;
 

@@ -5,12 +5,9 @@ using System.ServiceModel;
 using System.Configuration;
 
 using MisaLio.Common;
-using MisaLio.Common.Alarm;
 using MisaLio.Common.Dto.Alarm;
-using MisaLio.Common.Configuration.Alarm;
 using MisaLio.Server.ClientPool;
 using MisaLio.Server.Diagnostics;
-using MisaLio.Server.Common.Configuration.Alarm;
 
 namespace MisaLio.Server.Alarm
 {
@@ -512,28 +509,22 @@ namespace MisaLio.Server.Alarm
             // Now we sent out all requests to the servers... we need to wait for them
             foreach (AlarmStatusAggregator request in requestsToServers)
             {
-                if (request.PrimaryRequest.StatusCode == RequestStatusCodes.Ok)
+                if (request.PrimaryRequest.StatusCode == RequestStatusCodes.Pending)
                 {
                     try
                     {
-                        request.PrimaryRequest.AlarmServer.BeginGetUpdates(request.PrimaryRequest.ServerAddress,
-                                                              ref request.PrimaryRequest.RequestId,
-                                                              GetUpdatesResponseHandler,
-                                                              request.PrimaryRequest);
+                        ThreadPool.QueueUserWorkItem(GetUpdatesResponseHandler, request.PrimaryRequest);
                     }
                     catch (Exception e)
                     {
                         TraceUtil.Error("GetUpdates failed while attempting to communciate with server {0}: {1}", request.ServerName, e.Message);
                     }
                 }
-                if (request.SecondaryRequest.StatusCode == RequestStatusCodes.Ok)
+                if (request.SecondaryRequest.StatusCode == RequestStatusCodes.Pending)
                 {
                     try
                     {
-                        request.SecondaryRequest.AlarmServer.BeginGetUpdates(request.SecondaryRequest.ServerAddress,
-                                                              ref request.SecondaryRequest.RequestId,
-                                                              GetUpdatesResponseHandler,
-                                                              request.SecondaryRequest);
+                        ThreadPool.QueueUserWorkItem(GetUpdatesResponseHandler, request.SecondaryRequest);
                     }
                     catch (Exception e)
                     {
@@ -610,16 +601,17 @@ namespace MisaLio.Server.Alarm
 
 
         /// <summary>
-        /// Callback for BeginGetUpdates.
+        /// Runs one GetUpdates request on a pool thread (Mono's WCF client cannot end an asynchronous call with a ref parameter).
         /// </summary>
-        /// <param name="ar">AsyncResult</param>
-        private static void GetUpdatesResponseHandler(IAsyncResult ar)
+        /// <param name="state">The AlarmMuxRequest</param>
+        private static void GetUpdatesResponseHandler(object state)
         {
-            AlarmMuxRequest transaction = (AlarmMuxRequest)ar.AsyncState;
+            AlarmMuxRequest transaction = (AlarmMuxRequest)state;
             
             try
             {
-                transaction.Payload = transaction.AlarmServer.EndGetUpdates(ref transaction.RequestId, ar);
+                transaction.Payload = transaction.AlarmServer.GetUpdates(transaction.ServerAddress, ref transaction.RequestId);
+                transaction.StatusCode = RequestStatusCodes.CompletedSuccessfully;
             }
             catch (FaultException<ExceptionDetail> fex)
             {

@@ -12,37 +12,46 @@ namespace MisaLio.Server.Alarm {
         [OperationContractAttribute(Action="http://tempuri.org/IAlarmServer/GetPriorityConfiguration", ReplyAction="http://tempuri.org/IAlarmServer/GetPriorityConfigurationResponse")]
         byte[] GetPriorityConfiguration();
 
+#if !ALARM_SERVER
         [OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IAlarmServer/GetPriorityConfiguration", ReplyAction="http://tempuri.org/IAlarmServer/GetPriorityConfigurationResponse")]
         System.IAsyncResult BeginGetPriorityConfiguration(System.AsyncCallback callback, object asyncState);
         
         byte[] EndGetPriorityConfiguration(System.IAsyncResult result);
+#endif
 
         [OperationContractAttribute(Action="http://tempuri.org/IAlarmServer/GetAlarmDefinitions", ReplyAction="http://tempuri.org/IAlarmServer/GetAlarmDefinitionsResponse")]
         byte[] GetAlarmDefinitions(string alarmGroups);
 
+#if !ALARM_SERVER
         [OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IAlarmServer/GetAlarmDefinitions", ReplyAction="http://tempuri.org/IAlarmServer/GetAlarmDefinitionsResponse")]
         System.IAsyncResult BeginGetAlarmDefinitions(string alarmGroups, System.AsyncCallback callback, object asyncState);
         
         byte[] EndGetAlarmDefinitions(System.IAsyncResult result);
+#endif
 
         [OperationContractAttribute(Action="http://tempuri.org/IAlarmServer/GetUpdates", ReplyAction="http://tempuri.org/IAlarmServer/GetUpdatesResponse")]
         byte[] GetUpdates(string alarmGroups, ref long lastEventId);
 
+#if !ALARM_SERVER
         [OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IAlarmServer/GetUpdates", ReplyAction="http://tempuri.org/IAlarmServer/GetUpdatesResponse")]
         System.IAsyncResult BeginGetUpdates(string alarmGroups, ref long lastEventId, System.AsyncCallback callback, object asyncState);
         
         byte[] EndGetUpdates(ref long lastEventId, System.IAsyncResult result);
+#endif
 
         [OperationContractAttribute(Action="http://tempuri.org/IAlarmServer/Ack", ReplyAction="http://tempuri.org/IAlarmServer/AckResponse")]
         int Ack(byte[] ackSignalBytes, string message, string ackedBy);
         
+#if !ALARM_SERVER
         [OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IAlarmServer/Ack", ReplyAction="http://tempuri.org/IAlarmServer/AckResponse")]
         System.IAsyncResult BeginAck(byte[] ackSignalBytes, string message, string ackedBy, System.AsyncCallback callback, object asyncState);
         
         int EndAck(System.IAsyncResult result);
+#endif
     }
 
 
+#if !ALARM_SERVER
     [DebuggerStepThroughAttribute()]
     [GeneratedCodeAttribute("System.ServiceModel", "3.0.0.0")]
     public class AlarmServerClient : System.ServiceModel.ClientBase<IAlarmServer>, IAlarmServer {
@@ -113,4 +122,5 @@ namespace MisaLio.Server.Alarm {
             return base.Channel.EndAck(result);
         }
     }
+#endif
 }

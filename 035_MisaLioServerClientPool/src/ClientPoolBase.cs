@@ -11,7 +11,15 @@ namespace MisaLio.Server.ClientPool
       NotConfigured,
       ConfigurationFailed,
       OpenFailed,
-      OperationFailed
+      OperationFailed,
+      Pending,
+      CompletedSuccessfully,
+      CompletedWithFaultyResponse,
+      TimedOut,
+      RejectedAsServerMarkedDown,
+      UnableToCreateProxy,
+      Exception,
+      Ok = Success
    }
 
    public abstract class ClientPoolBase<TChannel> where TChannel: class

@@ -1284,7 +1284,11 @@ namespace MisaLio.Common
 		TypeMismatch = 5,
 
 		Warning = GoodWithError,
-		Bad = DataSourceError
+		Bad = DataSourceError,
+		Ok = Good,
+		BadPending = GoodWithError,
+		GoodNoData = NotInitialized,
+		NotFound = DataSourceError
 	}
 	/// <summary>
 	/// Typed value conversion mode.

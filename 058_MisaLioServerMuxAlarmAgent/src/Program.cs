@@ -13,7 +13,6 @@ using System.Text;
 using System.Threading;
 using MisaLio.Common.Dto.Alarm;
 using MisaLio.Server.Alarm;
-using MisaLio.Server.Core;
 
 
 namespace MisaLio.Server.MuxAlarmAgent
@@ -226,13 +225,13 @@ namespace MisaLio.Server.MuxAlarmAgent
                 case AlarmEventType.Acked:
                     State = oldState | (int)AlarmStates.Acked;
                     break;
-                case AlarmEventType.Clear:
+                case AlarmEventType.Raise:
                     State = (oldState | (int)AlarmStates.Active) & ~(int)AlarmStates.Faulted & ~(int)AlarmStates.Acked;
                     break;
                 case AlarmEventType.Faulted:
                     State = oldState | (int)AlarmStates.Faulted;
                     break;
-                case AlarmEventType.Raise:
+                case AlarmEventType.Clear:
                     State = oldState & ~(int)AlarmStates.Active & ~(int)AlarmStates.Faulted;
                     break;
                 default:
