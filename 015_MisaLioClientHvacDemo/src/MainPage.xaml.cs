@@ -45,5 +45,36 @@ namespace MisaLio.Client.HvacDemo
         {
             UpdateStats();
         }
+
+        private double _heatingSetpoint;
+        private double _coolingSetpoint;
+
+        /// <summary>
+        /// Picks the setpoints of this run: heating in the lower half of the range, cooling in the
+        /// upper half.
+        /// </summary>
+        void InitializeStats()
+        {
+            double middle = (MinHeatingSetpoint + MaxCoolingSetpoint) / 2;
+            _heatingSetpoint = MinHeatingSetpoint + _rnd.NextDouble() * (middle - MinHeatingSetpoint);
+            _coolingSetpoint = middle + _rnd.NextDouble() * (MaxCoolingSetpoint - middle);
+            HeatingSetpoint.Text = "Heat " + _heatingSetpoint.ToString("0");
+            CoolingSetpoint.Text = "Cool " + _coolingSetpoint.ToString("0");
+        }
+
+        /// <summary>
+        /// Takes new outside and supply temperatures within their ranges; the supply temperature
+        /// against the setpoints tells whether the unit cools or heats.
+        /// </summary>
+        void UpdateStats()
+        {
+            double outsideTemp = MinOutsideTemp + _rnd.NextDouble() * (MaxOutsideTemp - MinOutsideTemp);
+            double supplyTemp = MinSupplyTemp + _rnd.NextDouble() * (MaxSupplyTemp - MinSupplyTemp);
+            OutsideTemp.Text = outsideTemp.ToString("0.0");
+            SupplyTemp.Text = supplyTemp.ToString("0.0");
+            CoolingIndicator.IsActive = supplyTemp > _coolingSetpoint;
+            HeatingIndicator.IsActive = supplyTemp < _heatingSetpoint;
+            RunTime.Text = ((int)(DateTime.UtcNow - _startTime).TotalSeconds).ToString() + " s";
+        }
     }
 }
