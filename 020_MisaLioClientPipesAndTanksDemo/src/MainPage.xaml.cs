@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Browser;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using MisaLio.Client.Controls;
@@ -145,7 +146,7 @@ namespace MisaLio.Client.PipesAndTanksDemo
             StringBuilder statusText = new StringBuilder();
 
             // Iterate over the components passed in to find the items we want now
-            foreach (LiveData.LiveDataResponseItem responseItem in ea.Items)
+            foreach (MisaLio.Common.Dto.LiveData.LiveDataResponseItem responseItem in ea.Items)
             {
                 foreach(LivePen pen in TrendControl.LivePens)
                 {
@@ -168,6 +169,31 @@ namespace MisaLio.Client.PipesAndTanksDemo
             else
             {
                 statusMessage.Visibility = Visibility.Collapsed;
+            }
+        }
+
+        /// <summary>
+        /// A pen that follows the item of the response shows its trace only while the item is good.
+        /// </summary>
+        private void UpdatePenAppearance(LivePen pen, MisaLio.Common.Dto.LiveData.LiveDataResponseItem responseItem)
+        {
+            DataItem item;
+            if (_dataItemMap.TryGetValue(responseItem.Id, out item) && item.DataSource == pen.DataSource
+                && item.TemplateName == pen.TemplateName && item.Parameters == pen.TemplateParameters)
+            {
+                pen.IsVisible = responseItem.IsGood;
+            }
+        }
+
+        /// <summary>
+        /// The liquid of the mixing tank takes the colour of the mixing phase.
+        /// </summary>
+        private void UpdateTankAppearance(MisaLio.Common.Dto.LiveData.LiveDataResponseItem responseItem)
+        {
+            if (responseItem.IsGood && responseItem.Id == new Guid((Resources["MixingPhase"] as DataItem).Id))
+            {
+                Color[] phaseColors = { Colors.Blue, Colors.Green, Colors.Orange, Colors.Brown };
+                MixingTank.FillColor = phaseColors[(int)Math.Abs(responseItem.Value.ToDouble()) % phaseColors.Length];
             }
         }
 
@@ -263,25 +289,16 @@ namespace MisaLio.Client.PipesAndTanksDemo
                 Storyboard.SetTarget(ShowPopup, popup);
                 ShowPopup.Begin();
                 popup.Visibility = Visibility.Visible;
-                while (ShowPopup.GetCurrentState() == System.Windows.Media.Animation.ClockState.Active)
-                {
-                    // This should be done asynchronously, but this actually
-                    // caused problems
-                    System.Threading.Thread.Sleep(100);
-                }
             }
             else
             {
                 HidePopup.Stop();
                 Storyboard.SetTarget(HidePopup, popup);
+                // The popup collapses once the animation has run
+                EventHandler onHidden = null;
+                onHidden = delegate { HidePopup.Completed -= onHidden; popup.Visibility = Visibility.Collapsed; };
+                HidePopup.Completed += onHidden;
                 HidePopup.Begin();
-                while (HidePopup.GetCurrentState() == System.Windows.Media.Animation.ClockState.Active)
-                {
-                    // This should be done asynchronously, but this actually
-                    // caused problems
-                    System.Threading.Thread.Sleep(100);
-                }
-                popup.Visibility = Visibility.Collapsed;
             }
         }
 
