@@ -85,7 +85,6 @@ namespace MisaLio.Server.AlarmNotification
 			AlarmDefinitions = alarmDefinitions;
 			PriorityLevels = priorityLevelDefinitions;
 			AppSettingReader.ReadString(Resources.SETTING_SERVER_MACHINE_NAME, ref UnknownText);
-			AppSettingReader.ReadString(Resources.SETTING_SERVER_MACHINE_NAME, ref UnknownText);
 			AppSettingReader.ReadString(Resources.SETTING_ACKCODE_NULLVALUE, ref HiddenAckText);
 			AppSettingReader.ReadString(Resources.SETTING_SERVICENAME, ref PlaceholderValue);
 			AppSettingReader.ReadString(Resources.SETTING_PROCONOS_NOTIFICATION_EMAIL, ref FromAddress);
@@ -116,7 +115,7 @@ namespace MisaLio.Server.AlarmNotification
 			String appSetting;
 			try
 			{ 
-				appSetting = ConfigurationManager.AppSettings[value];
+				appSetting = ConfigurationManager.AppSettings[value] ?? throw new KeyNotFoundException(value);
 			}
 			catch (Exception)
 			{
@@ -148,7 +147,7 @@ namespace MisaLio.Server.AlarmNotification
 			{
 				retValue = retValue.Replace("{contactname}", ntask.Contact.Name);
 				retValue = retValue.Replace("{notificationtime}", ntask.NotificationTimestamp.ToLocalTime().ToLongTimeString());
-				retValue = retValue.Replace("{attempts}", ntask.NotificationTimeout.ToString("#00"));
+				retValue = retValue.Replace("{attempts}", ntask.AttemptsLeft.ToString("#00"));
 			}
 			retValue = retValue.Replace("&lt;", "<").Replace("&gt;", ">");
 
