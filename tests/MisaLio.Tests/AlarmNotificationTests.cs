@@ -193,14 +193,14 @@ namespace MisaLio.Tests
             var mails = received.OrderBy(m => m.Contains("2 alarms")).ToList();
             Assert.Equal(2, mails.Count);
             // Unlicensed: the subject and body say so. Templates from App.config; ack codes count from 1001.
-            Assert.Contains("Subject: [Unlicensed] MisaLio: Active alarm Not specified, priority Not specified", mails[0]);
+            Assert.Contains("Subject: [Unlicensed] MisaLio: " + AlarmEventType.Active + " alarm Not specified, priority Not specified", mails[0]);
             Assert.Contains("dora@example.com", mails[0]);
             Assert.Contains("Subject: [Unlicensed] MisaLio: 2 alarms", mails[1]);
 
             var sends = File.ReadAllLines(sendLog).Skip(logged).Select(l => l.Substring(l.IndexOf(',') + 1)).ToList();
             Assert.Equal(4, sends.Count);
-            Assert.StartsWith("SendEmail,YES,Dora,dora@example.com,1001,[Unlicensed] MisaLio: Active alarm", sends[0]);
-            Assert.StartsWith("SendSms,NO,Dora,+15550101,1001,Simulation(No Live Server): MisaLio: Active Not specified", sends[1]);
+            Assert.StartsWith("SendEmail,YES,Dora,dora@example.com,1001,[Unlicensed] MisaLio: " + AlarmEventType.Active + " alarm", sends[0]);
+            Assert.StartsWith("SendSms,NO,Dora,+15550101,1001,Simulation(No Live Server): MisaLio: " + AlarmEventType.Active + " Not specified", sends[1]);
             Assert.Contains("Reply 1001 to acknowledge.", sends[1]);
             Assert.StartsWith("SendEmail,YES,Dora,dora@example.com,0,[Unlicensed] MisaLio: 2 alarms", sends[2]);
             Assert.Equal("SendSms,NO,Dora,+15550101,0,Simulation(No Live Server): Missing application setting: SMSMultipleNG", sends[3]);
