@@ -46,6 +46,15 @@ namespace MisaLio.Common {
         /// <summary>
         /// Not a status the server sends
         /// </summary>
-        Unknown = 0xFF
+        Unknown = 0xFF,
+
+        // Names the client data manager (011) and the live data DTOs (016) use
+        Invalid = DataSourceError,
+        InvalidValue = TypeMismatch,
+        Cached = GoodWithError,
+        /// <summary>
+        /// A written value not yet read back; not a status the server sends
+        /// </summary>
+        Dirty = 0xFE
     }
 }

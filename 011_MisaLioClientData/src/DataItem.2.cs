@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using MisaLio.Client.Core;
 namespace MisaLio.Client.Data
 {
     public class ValueWrittenEventArgs : EventArgs

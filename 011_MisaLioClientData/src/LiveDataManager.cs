@@ -516,6 +516,7 @@ namespace MisaLio.Client.Data {
 			System.Threading.Monitor.Enter(_dataItems);
 			try {
 				TimerStopInternal();
+				_timer.Tick -= new EventHandler(TimerCallbackHandler);
 			} finally {
 				System.Threading.Monitor.Exit(_dataItems);
 			}

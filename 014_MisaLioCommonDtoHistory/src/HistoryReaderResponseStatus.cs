@@ -13,6 +13,16 @@ namespace MisaLio.Common.Dto.History
         CommunicationFailure,
         OperationFailure,
         AccessDenied,
-        LicenseProblem
+        LicenseProblem,
+
+        // Names the trend control (022) shows
+        Ok = Success,
+        NotInitialized = NotConfigured,
+        ItemNotFound = DataPointNotFound,
+        BadParameters = ConfigurationFailure,
+        NotReachable = CommunicationFailure,
+        TransportFailure = OperationFailure,
+        TemplatePrepared = LicenseProblem + 1,
+        UnknownStatus
     }
 }

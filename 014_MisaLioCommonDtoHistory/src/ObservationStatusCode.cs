@@ -7,6 +7,10 @@ namespace MisaLio.Common.Dto.History
     public enum ObservationStatusCode : byte
     {
         Bad = 0,            // ObservationValue is empty field is populated
-        Good                // ObservationValue is populated
+        Good,               // ObservationValue is populated
+        Ok = Good,
+        Normal = Good,
+        NotAvailable = Bad,
+        BadQuality = Bad
     }
 }

@@ -14,7 +14,6 @@ using System.Windows.Threading;
 using MisaLio.Client.Data;
 using MisaLio.Client.Data.HistoryReaderSoapWebService;
 using MisaLio.Common.Dto.History;
-using MisaLio.Common.Utility;
 
 namespace MisaLio.Client.Trend
 {
