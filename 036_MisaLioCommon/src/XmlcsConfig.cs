@@ -1288,7 +1288,10 @@ namespace MisaLio.Common
 		Ok = Good,
 		BadPending = GoodWithError,
 		GoodNoData = NotInitialized,
-		NotFound = DataSourceError
+		NotFound = DataSourceError,
+		LastKnownData = DataSourceReset,
+		CommunicationErrorNoLastKnownValue = NotInitialized,
+		Comm_Failure = DataSourceError
 	}
 	/// <summary>
 	/// Typed value conversion mode.

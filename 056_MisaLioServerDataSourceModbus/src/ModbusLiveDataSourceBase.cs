@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Configuration;
 using System.Text;
+using System.Linq;
 
 using MisaLio.Server.Diagnostics;
 using MisaLio.Common;
@@ -790,7 +791,7 @@ namespace MisaLio.Server.DataSource.Modbus
         {
             get
             {
-                return _map.Count;
+                return _map.Values.Sum(registers => registers.Count);
             }
         }
 

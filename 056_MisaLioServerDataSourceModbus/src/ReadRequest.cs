@@ -3,6 +3,35 @@ using System;
 namespace MisaLio.Server.DataSource.Modbus {
 
 	public class ReadRequest : RequestBase {
+		public ReadRequest(ModbusRegisterTypes registerType, ushort address, TypeCode typeCode, ByteOrderingModes byteOrdering) {
+			_registerType = registerType;
+			_address = address;
+			_typeCode = typeCode;
+			_byteOrderingMode = byteOrdering;
+			_itemCount = 1;
+			switch (registerType) {
+				case ModbusRegisterTypes.DiscreteOutputCoil:
+					_functionCode = ModbusFunctionCodes.ReadDiscreteOutputCoils;
+					break;
+				case ModbusRegisterTypes.DiscreteInputContact:
+					_functionCode = ModbusFunctionCodes.ReadDiscreteInputContacts;
+					break;
+				case ModbusRegisterTypes.AnalogOutputHoldingRegister:
+				case ModbusRegisterTypes.AnalogOutputHoldingRegister16:
+				case ModbusRegisterTypes.AnalogOutputHoldingRegister32:
+					_functionCode = ModbusFunctionCodes.ReadAnalogOutputHoldingRegisters;
+					break;
+				case ModbusRegisterTypes.AnalogInputRegister:
+				case ModbusRegisterTypes.AnalogInputRegister16:
+				case ModbusRegisterTypes.AnalogInputRegister32:
+					_functionCode = ModbusFunctionCodes.ReadAnalogInputRegisters;
+					break;
+				default:
+					_functionCode = ModbusFunctionCodes.Unknown;
+					break;
+			}
+		}
+
 		public int ItemCount {
 			get { return _itemCount; }
 			set { _itemCount = value; }

@@ -26,7 +26,7 @@ namespace MisaLio.Server.DataSource.Modbus {
 		#endregion //Request information propertes
 
 		public override string ToString() {
-			return string.Format("FuncCode: 0x{0:X2} ValueType: {1}, RegisterType: 0x{2:X2}, Address: 0x{3:X4}", _functionCode, _typeCode, _registerType, _address);
+			return string.Format("FuncCode: 0x{0:X2} ValueType: {1}, RegisterType: 0x{2:X2}, Address: 0x{3:X4}", (byte)_functionCode, _typeCode, (byte)_registerType, _address);
 		}
 		
 		#region Protected fields

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using MisaLio.Server.DataSourceModel;
 using MisaLio.Server.Diagnostics;
 using MisaLio.Common;
 

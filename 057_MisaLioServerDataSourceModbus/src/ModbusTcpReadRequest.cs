@@ -1,4 +1,3 @@
-using MisaLio.Server.ModbusLibrary;
 using System;
 
 namespace MisaLio.Server.DataSource.Modbus

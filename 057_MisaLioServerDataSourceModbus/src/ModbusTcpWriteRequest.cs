@@ -1,5 +1,4 @@
 using MisaLio.Common;
-using MisaLio.Server.ModbusLibrary;
 using System;
 
 namespace MisaLio.Server.DataSource.Modbus

@@ -1,0 +1,7 @@
+namespace MisaLio.Server.DataSource.Modbus
+{
+    public enum ModbusRegisterSize
+    {
+        Word, Dword
+    }
+}
