@@ -12,6 +12,15 @@ namespace MisaLio.Common.Dto.Alarm
         ActiveEvent = Active,
         InactiveEvent = Inactive,
         Removed = Deleted,
-        Up = Inactive
+        Up = Inactive,
+        Unack = Active,
+        Ok = Inactive,
+        Down = Deleted,
+        Acked = Ack,
+        Clear = Inactive,
+        Raise = Active,
+        Activated = Active,
+        Cleared = Inactive,
+        Fault = Faulted
     };
 }

@@ -18,5 +18,17 @@ namespace MisaLio.Common.Dto.Alarm
         NoSummaryFound = CommunicationFailure,
         EventsIngestionRejected = OperationFailure,
         InvalidSummaryId = AccessDenied,
-        EventDefinitionsOnlyChecksumError = LicenseProblem
+        EventDefinitionsOnlyChecksumError = LicenseProblem,
+        Ok = Success,
+        ResponseSuccess = Success,
+        NoData = CommunicationFailure,
+        HostOfflineOrConfigurationError = ConfigurationFailure,
+        UnusualReply = OperationFailure,
+        FailedPregeneratedResponse = OperationFailure,
+        ResponseFail = OperationFailure,
+        ResponseTimeout = CommunicationFailure,
+        ResponseRejected = CommunicationFailure,
+        NotLicensed = LicenseProblem,
+        NoPrivilege = AccessDenied,
+        UnkownExeption = OperationFailure
     };}
