@@ -19,7 +19,14 @@ namespace MisaLio.Server.ClientPool
       RejectedAsServerMarkedDown,
       UnableToCreateProxy,
       Exception,
-      Ok = Success
+      Ok = Success,
+      Undefined = Success,
+      ConnectFailure = OpenFailed,
+      ConnectionFailure = OpenFailed,
+      EndpointError = ConfigurationFailed,
+      PoolFailure = NotConfigured,
+      ResponseFailure = OperationFailed,
+      ProcessingError = OperationFailed
    }
 
    public abstract class ClientPoolBase<TChannel> where TChannel: class

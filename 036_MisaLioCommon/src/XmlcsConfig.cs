@@ -1291,7 +1291,11 @@ namespace MisaLio.Common
 		NotFound = DataSourceError,
 		LastKnownData = DataSourceReset,
 		CommunicationErrorNoLastKnownValue = NotInitialized,
-		Comm_Failure = DataSourceError
+		Comm_Failure = DataSourceError,
+		Stale = GoodWithError,
+		Faulted = DataSourceError,
+		Reset = DataSourceReset,
+		Configuring = NotInitialized
 	}
 	/// <summary>
 	/// Typed value conversion mode.

@@ -79,7 +79,7 @@ namespace MisaLio.Server.DataSource {
         /// <summary>
         /// Gets or sets the sample buffer length.
         /// </summary>
-        [ConfigurationPropertyAttribute("sampleBufferLength", IsRequired = false)]
+        [ConfigurationPropertyAttribute("sampleBufferLength", IsRequired = false, DefaultValue = 16)]
         public int SampleBufferLength {
             get { 
                 if (this[_sampleBufferLength] != null)

@@ -6,5 +6,7 @@ namespace MisaLio.Common.Dto.LiveData
    {
       DataReturned = 0,
       BatchNotPresent = 1,
+      NoError = DataReturned,
+      NoSession = BatchNotPresent,
    }
 }

@@ -219,7 +219,7 @@ namespace MisaLio.Server.LiveData
 							batchDefinitionId,
 							clientId,
 							lifeSpan,
-							serverRequestItem.First.RequestBytes,
+							serverRequestItem.Second.RequestBytes,
 							serverRequestItem.Second.RequestId,
 							getHistory,
 							GetDataCompleted,
@@ -276,7 +276,7 @@ namespace MisaLio.Server.LiveData
 				var statusFromLDS = serverRequestItem.Combine();
 
 				if ((overAllStatus == LiveDataMuxResponseStatus.Success && statusFromLDS != LiveDataMuxResponseStatus.Success)
-					|| (statusFromLDS != LiveDataMuxResponseStatus.Idle ))
+					|| (statusFromLDS == LiveDataMuxResponseStatus.Idle ))
 				{
 					overAllStatus = statusFromLDS;
 				}

@@ -43,7 +43,7 @@ namespace MisaLio.Server.DataSource.Sql
             }
         }
 
-        [ConfigurationProperty("resetTimeout", IsRequired = false)]
+        [ConfigurationProperty("resetTimeout", IsRequired = false, DefaultValue = 10)]
         public int ResetTimeout
         {
             get
@@ -84,7 +84,7 @@ namespace MisaLio.Server.DataSource.Sql
             }
         }
 
-        [ConfigurationProperty("batchSelects", IsRequired = false)]
+        [ConfigurationProperty("batchSelects", IsRequired = false, DefaultValue = true)]
         public bool BatchSelects
         {
             get
@@ -99,7 +99,7 @@ namespace MisaLio.Server.DataSource.Sql
             }
         }
         
-        [ConfigurationProperty("useZeroAndOneForBoolean", IsRequired = false)]
+        [ConfigurationProperty("useZeroAndOneForBoolean", IsRequired = false, DefaultValue = true)]
         public bool UseZeroAndOneForBoolean
         {
             get

@@ -1,5 +1,4 @@
 using System;
-using SC = MisaLio.Server.Core;
 using Configuration = System.Configuration;
 using data = System.Data;
 using MisaLio.Server.Diagnostics;

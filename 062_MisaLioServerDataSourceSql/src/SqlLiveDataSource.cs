@@ -56,6 +56,7 @@ namespace MisaLio.Server.DataSource.Sql
         {
             _configurationElement = configurationElement as SqlLiveDataConfigurationElement;
             TraceUtil.Verbose("Open: data source {0}", _configurationElement.Name);
+            InternalOpen();
             TraceUtil.Info("Open: data source {0}, starting watchdog thread", _configurationElement.Name);
             _watchDogThread = new Thread(WatchDogThread);
             _watchDogThread.Start();

@@ -5,6 +5,7 @@ using MisaLio.Server.LiveData;
 using System.Collections.Generic;
 using System.ServiceModel;
 using System.Threading;
+using GetLiveDataErrorCode = MisaLio.Common.Dto.LiveData.LiveDataResponseStatus;
 
 namespace MisaLio.Server.WcfLiveDataAgent
 {

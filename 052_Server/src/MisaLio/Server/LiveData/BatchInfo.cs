@@ -1,7 +1,7 @@
 /*
  * Holds the bookkeeping for one batch: its item groups keyed by string, its client subscriptions
- * keyed by Guid, and a Sequence counter. Each subscription records when it was created in UTC, a
- * Revision and a Timeout given at construction.
+ * keyed by Guid, and a DefinitionChange counter. Each subscription records when it was last queried in UTC
+ * (Expiry), its LastQueriedCookie and a ClientLifeSpan given at construction.
  */
 using System;
 using System.Collections.Generic;
@@ -12,13 +12,13 @@ namespace MisaLio.Server.LiveData
     {
         #region Public Fields
 
-        public Guid BatchId;
+        public Guid Id;
 
-        public Dictionary<string, SourceGroup> Items = new Dictionary<string, SourceGroup>();
+        public Dictionary<string, SourceGroup> ItemsPerDataSource = new Dictionary<string, SourceGroup>();
 
-        public Dictionary<Guid, ClientSubscription> Subscriptions = new Dictionary<Guid, ClientSubscription>();
+        public Dictionary<Guid, ClientSubscription> Clients = new Dictionary<Guid, ClientSubscription>();
 
-        public long Sequence;
+        public long DefinitionChange;
 
         #endregion
 
@@ -26,7 +26,7 @@ namespace MisaLio.Server.LiveData
 
         public BatchSession(Guid batchId)
         {
-            BatchId = batchId;
+            Id = batchId;
         }
 
         #endregion
@@ -36,11 +36,11 @@ namespace MisaLio.Server.LiveData
     {
         #region Public Fields
 
-        public DateTime CreatedUtc = DateTime.UtcNow;
+        public DateTime Expiry = DateTime.UtcNow;
 
-        public long Revision;
+        public long LastQueriedCookie;
 
-        public TimeSpan Timeout;
+        public TimeSpan ClientLifeSpan;
 
         #endregion
 
@@ -48,7 +48,7 @@ namespace MisaLio.Server.LiveData
 
         public ClientSubscription(TimeSpan timeout)
         {
-            Timeout = timeout;
+            ClientLifeSpan = timeout;
         }
 
         #endregion

@@ -1,5 +1,5 @@
 /*
- * Bundles a registered live data source with its name, an integer Interval and its
+ * Bundles a registered live data source with its config hash, its sample buffer length and its
  * TemplateConfigurationElement values keyed by string. The constructor sets all of these once, and
  * they are exposed as public fields.
  */
@@ -12,13 +12,13 @@ namespace MisaLio.Server.LiveData
     {
         #region Public Fields
 
-        public ILiveDataSource Source;
+        public ILiveDataSource ProviderInstance;
 
         public Dictionary<string, TemplateConfigurationElement> Templates;
 
-        public int Interval;
+        public int SampleBufferLength;
 
-        public string Name;
+        public string HashProperty;
 
         #endregion
 
@@ -30,10 +30,10 @@ namespace MisaLio.Server.LiveData
             int interval,
             string name)
         {
-            Source = source;
+            ProviderInstance = source;
             Templates = templates;
-            Interval = interval;
-            Name = name;
+            SampleBufferLength = interval;
+            HashProperty = name;
         }
 
         #endregion

@@ -120,7 +120,7 @@ namespace MisaLio.Server.LiveData
                     }
                     else
                     {
-                        client = new ClientSubscription(new TimeSpan(0, 0, 0, 0, lifeSpan));
+                        client = new ClientSubscription(new TimeSpan(0, 0, lifeSpan));
                         definition.Clients.Add(clientId, client);
                     }
                 }
@@ -312,7 +312,7 @@ namespace MisaLio.Server.LiveData
             TypedValue typedValue = null;
             try
             {
-                typedValue = new TypedValue(value, template.Type, TypedValueConversion.Convert);
+                typedValue = new TypedValue(value, template.Type, TypedValueConversion.Optimistic);
             }
             catch (Exception exception)
             {
@@ -393,8 +393,8 @@ namespace MisaLio.Server.LiveData
             TraceUtil.Verbose("Loading datasource \"{0}\"...", dataSourceElement.Name);
             try
             {
-                string assemblyType = dataSourceSection.Type.Split (new char[] { ',' } )[ 0 ];
-                string assemblyName = dataSourceSection.Type.Split( new char[] { ',' } )[ 1 ];
+                string assemblyType = dataSourceSection.Type.Split (new char[] { ',' } )[ 0 ].Trim( );
+                string assemblyName = dataSourceSection.Type.Split( new char[] { ',' } )[ 1 ].Trim( );
 
                 ILiveDataSource provider = Activator.CreateInstance(assemblyName, assemblyType).Unwrap( ) as ILiveDataSource;
                 provider.Open(dataSourceElement as ConfigurationElement, dataSourceSection);
@@ -564,7 +564,6 @@ namespace MisaLio.Server.LiveData
             catch (Exception e)
             {
                 TraceUtil.Error("Performance counter installation failed {0}.", e.ToString());
-                return;
             }
 
             string licensePath = string.Empty;
@@ -575,12 +574,12 @@ namespace MisaLio.Server.LiveData
                     StringResolver.LookupString(5630),
                     StringResolver.LookupString(7066)
                 );
-                _license = LicenseFactory.ReadFromPath(licensePath, StringResolver.LookupString(6254));
+                _license = LicenseFactory.LoadLicense(licensePath, StringResolver.LookupString(6254));
                 TraceUtil.Info("Applying license {0}", _license);
             }
             catch (Exception e)
             {
-                _license = LicenseFactory.CreateUnlicensedLicense();
+                _license = LicenseFactory.CreateTrialLicense();
                 TraceUtil.Error("Failed to apply license file, using default {0} - {1}", licensePath, e.Message);
             }
 
@@ -589,7 +588,7 @@ namespace MisaLio.Server.LiveData
                 DateTime exp = _license.GetExpiryDate();
                 if (DateTime.UtcNow > exp)
                 {
-                    _license = LicenseFactory.CreateUnlicensedLicense();
+                    _license = LicenseFactory.CreateTrialLicense();
                     // Set an unlicensed configuration
                     _license.LiveDataPoints = 0;
                     TraceUtil.Error(
@@ -730,7 +729,7 @@ namespace MisaLio.Server.LiveData
                                 SubscribedItem itemDefinition = definitions.ItemDefinitions[ arg.ItemId ];
                                 lock ( itemDefinition )
                                 {
-                                    itemDefinition.AddValue( this, arg, cookie );
+                                    itemDefinition.Record( this, arg, cookie );
                                 }
                                 definition.DefinitionChange = cookie;
                                 return;
@@ -822,8 +821,8 @@ namespace MisaLio.Server.LiveData
                                 {
                                     string adjustedItemPath = null;
                                     TemplateConfigurationElement template = null;
-                                    if (dsl.Templates.TryGetValue(definition.TemplateName, out template))
-                                        adjustedItemPath = ApplyParameters(template.ReadPath, definition.ReadParameters);
+                                    if (dsl.Templates.TryGetValue(definition.Name, out template))
+                                        adjustedItemPath = ApplyParameters(template.ReadPath, definition.Properties);
                                     dsl.ProviderInstance.Unsubscribe(def.Id, itemId, adjustedItemPath);
                                 }
                             }
@@ -933,7 +932,7 @@ namespace MisaLio.Server.LiveData
                 foreach (SourceGroup idd in definition.ItemsPerDataSource.Values)
                 {
                     foreach (SubscribedItem item in idd.ItemDefinitions.Values)
-                        item.AppendValues( result, lastQueriedCookie, newDefinition, retrieveHistory, ref newCookie );
+                        item.CollectSamples( result, lastQueriedCookie, newDefinition, retrieveHistory, ref newCookie );
                 }
             }
 
@@ -998,19 +997,19 @@ namespace MisaLio.Server.LiveData
                 SubscribedItem item = pair.Key;
                 DataSourceEntry dataSource = pair.Value;
                 TemplateConfigurationElement template;
-                if ( !dataSource.Templates.TryGetValue( item.TemplateName, out template ) )
+                if ( !dataSource.Templates.TryGetValue( item.Name, out template ) )
                 {
-                    TraceUtil.Error( StringResolver.LookupString( 8109 ), definition.Id, item.TemplateName );
+                    TraceUtil.Error( StringResolver.LookupString( 8109 ), definition.Id, item.Name );
                 }
                 else
                 {
-                    string itemPath = ApplyParameters( template.ReadPath, item.ReadParameters );
+                    string itemPath = ApplyParameters( template.ReadPath, item.Properties );
                     if ( subscribedItemCount >= _license.LiveDataPoints )
                     {
                         TraceUtil.Error( StringResolver.LookupString( 8091 ), definition.Id, itemPath, _license.LiveDataPoints );
                         break;
                     }
-                    if ( dataSource.ProviderInstance.Subscribe( definition.Id, item.Id, itemPath, item.ItemType ) )
+                    if ( dataSource.ProviderInstance.Subscribe( definition.Id, item.Id, itemPath, item.ValueType ) )
                     {
                         subscribedItemCount++;
                         subscribed = true;

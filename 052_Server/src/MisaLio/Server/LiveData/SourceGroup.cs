@@ -1,5 +1,5 @@
 /*
- * Groups subscribed items under one named data source, keyed by Guid in Channels.
+ * Groups subscribed items under one named data source, keyed by Guid in ItemDefinitions.
  */
 using System;
 using System.Collections.Generic;
@@ -11,9 +11,9 @@ namespace MisaLio.Server.LiveData
     {
         #region Public Fields
 
-        public string Name;
+        public string DataSourceName;
 
-        public Dictionary<Guid, SubscribedItem> Channels = new Dictionary<Guid, SubscribedItem>();
+        public Dictionary<Guid, SubscribedItem> ItemDefinitions = new Dictionary<Guid, SubscribedItem>();
 
         #endregion
         #region Ctor
