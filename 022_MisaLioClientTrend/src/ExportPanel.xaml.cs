@@ -64,7 +64,7 @@ namespace MisaLio.Client.Trend
             {
                 foreach (var data in item)
                 {
-                    Pen pen = data.Pen;
+                    Pen pen = data.SourcePen;
                     if (!list.Contains(pen))
                     {
                         list.Add(pen);
@@ -132,8 +132,8 @@ namespace MisaLio.Client.Trend
 
         private void ExportData(PenSeries data, StringBuilder sb, string timeFormat, bool localTime, char delimiter)
         {
-            string uid = data.Pen.Id.ToString();
-            string tag = data.Pen.Description;        
+            string uid = data.SourcePen.Id.ToString();
+            string tag = data.SourcePen.Description;        
             if (delimiter == ',') // make sure the tag doesn't contain delimiter
             {
                 tag = tag.Replace(',', ';');
@@ -143,9 +143,9 @@ namespace MisaLio.Client.Trend
                 tag = tag.Replace(';', ',');
             }
             
-            foreach (var item in data.AnalogData)
+            foreach (var item in data.Points)
             {
-                var obs = item.DataObservation;
+                var obs = item.Observation;
                 DateTime timestamp = localTime ? obs.Timestamp.ToLocalTime() : obs.Timestamp;
                 
                 sb.AppendFormat("{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}\n",
@@ -203,7 +203,7 @@ namespace MisaLio.Client.Trend
                 {
                     foreach (var data in item)
                     {
-                        if (pens.Contains(data.Pen))
+                        if (pens.Contains(data.SourcePen))
                         {
                             ExportData(data, sb, timeFormat, localTime, delimiter);
                         }

@@ -79,7 +79,7 @@ namespace MisaLio.Client.Trend
                 else
                 {
                     penList.Add(penId, true);
-                    penStringBuilder.Append(penId.ToString() + "|");
+                    penStringBuilder.Append(penId.ToString() + ";");
                 }
             }
             _pensString = penStringBuilder.ToString();
@@ -206,7 +206,7 @@ namespace MisaLio.Client.Trend
             try
             {
                 var list = new DataObservationList();
-                if (e.Result == ResponseStatus.OK)
+                if (e.Result == (int)HistoryReaderResponseStatus.Ok)
                 {
                     //Fetch the observations
                     if (e.responseObservationBytes != null)
@@ -271,7 +271,7 @@ namespace MisaLio.Client.Trend
             {
                 var list = new DataObservationList();
 
-                if (e.Result == ResponseStatus.OK)
+                if (e.Result == (int)HistoryReaderResponseStatus.Ok)
                 {
                     //Fetch the observations
                     if (e.responseObservationBytes != null)

@@ -197,7 +197,7 @@ namespace MisaLio.Client.Trend
                 eaMessage = (null == ea.Error) ? Strings.strNoMessageReturned : ea.Error.Message;
                 eaStatus = LiveDataMuxResponseStatus.TransportFailure;
             }
-            else if (eaStatus == LiveDataMuxResponseStatus.Ok)
+            else if ((eaStatus = (LiveDataMuxResponseStatus)ea.Result) == LiveDataMuxResponseStatus.Ok)
             {
                 dataSourceDefinitionsBytes = ea.dataSourceDefinitionBytes;
             }

@@ -3,6 +3,7 @@ namespace MisaLio.Client.Trend
     public enum LogType
     {
         DoNotLogDuplicates,
-        LogAlways
+        LogAlways,
+        Error = DoNotLogDuplicates
     }
 }

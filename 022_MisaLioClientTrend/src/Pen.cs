@@ -138,7 +138,7 @@ namespace MisaLio.Client.Trend
       set
       {
         _visible = value;
-        NotifyPropetyChanged("Visible");
+        NotifyPropetyChanged("IsVisible");
       }
     }
 
@@ -333,6 +333,7 @@ namespace MisaLio.Client.Trend
       _dataSource = lpen._dataSource;
       _templateName = lpen._templateName;
       _templateParams = lpen._templateParams;
+      _scaleFactor = lpen._scaleFactor;
     }
     /// <summary>
     /// Serializes itself to a binary stream
@@ -344,6 +345,7 @@ namespace MisaLio.Client.Trend
       w.Write(_dataSource);
       w.Write(_templateName);
       w.Write(_templateParams);
+      w.Write(_scaleFactor);
     }
     /// <summary>
     /// Deserializes itself from the provided binary stream
@@ -355,6 +357,7 @@ namespace MisaLio.Client.Trend
       _dataSource = r.ReadString();
       _templateName = r.ReadString();
       _templateParams = r.ReadString();
+      _scaleFactor = r.ReadDouble();
     }
 
   }

@@ -6,6 +6,11 @@ namespace MisaLio.Client.Trend
 {
     public partial class PenScaleConverter : IValueConverter
     {
+        public Object Convert(Object value, Type targetType, Object parameter, System.Globalization.CultureInfo culture)
+        {
+            return ((PenScale)value == PenScale.Right) ? Strings.strRightScaleShort : Strings.strLeftScaleShort;
+        }
+
         public Object ConvertBack(Object value, Type targetType, Object parameter, System.Globalization.CultureInfo culture)
         {
             String val = (String)value;

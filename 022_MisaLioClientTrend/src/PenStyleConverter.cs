@@ -6,6 +6,21 @@ namespace MisaLio.Client.Trend
 {
     public partial class PenStyleConverter : IValueConverter
     {
+        public Object Convert(Object value, Type targetType, Object parameter, System.Globalization.CultureInfo culture)
+        {
+            switch ((PenStyle)value)
+            {
+                case PenStyle.Point:
+                    return Strings.strPenStylePoint;
+                case PenStyle.Bar:
+                    return Strings.strPenStyleBar;
+                case PenStyle.Hlc:
+                    return Strings.strPenStyleHlc;
+                default:
+                    return Strings.strPenStyleLine;
+            }
+        }
+
         public Object ConvertBack(Object value, Type targetType, Object parameter, System.Globalization.CultureInfo culture)
         {
             String val = (String)value;

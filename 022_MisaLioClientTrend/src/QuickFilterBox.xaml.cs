@@ -24,7 +24,7 @@ namespace MisaLio.Client.Trend
         public event OnQuickFilterChanged QuickFilterChanged = null;
         
         private string m_searchTerm = 
-            Client.Resources.Strings.Strings.strEnterSearchText;
+            Strings.strEnterSearchText;
         /// <summary>
         /// The last filter sent to subscribers, empty until one is raised.
         /// </summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using MisaLio.Common.Dto.History;
 
 namespace MisaLio.Client.Trend
 {

@@ -758,5 +758,167 @@ namespace MisaLio.Client.Trend {
                 return ResourceManager.GetString("strViewConfigurationSaved", resourceCulture);
             }
         }
+        
+        public static string LiveDataMuxStatus {
+            get {
+                return ResourceManager.GetString("LiveDataMuxStatus", resourceCulture);
+            }
+        }
+        
+        public static string NumberFormat {
+            get {
+                return ResourceManager.GetString("NumberFormat", resourceCulture);
+            }
+        }
+        
+        public static string strCannotConnectToLiveDataWebSite {
+            get {
+                return ResourceManager.GetString("strCannotConnectToLiveDataWebSite", resourceCulture);
+            }
+        }
+        
+        public static string strCannotServicesAtSite {
+            get {
+                return ResourceManager.GetString("strCannotServicesAtSite", resourceCulture);
+            }
+        }
+        
+        public static string strColon {
+            get {
+                return ResourceManager.GetString("strColon", resourceCulture);
+            }
+        }
+        
+        public static string strDataAliasBank {
+            get {
+                return ResourceManager.GetString("strDataAliasBank", resourceCulture);
+            }
+        }
+        
+        public static string strDataPointMustBeNumeric {
+            get {
+                return ResourceManager.GetString("strDataPointMustBeNumeric", resourceCulture);
+            }
+        }
+        
+        public static string strDataPointTopologyError {
+            get {
+                return ResourceManager.GetString("strDataPointTopologyError", resourceCulture);
+            }
+        }
+        
+        public static string strDataReceivedMustBeHookedBeforeCallingGetData {
+            get {
+                return ResourceManager.GetString("strDataReceivedMustBeHookedBeforeCallingGetData", resourceCulture);
+            }
+        }
+        
+        public static string strDispatcherMustBeStoppedToReinitialize {
+            get {
+                return ResourceManager.GetString("strDispatcherMustBeStoppedToReinitialize", resourceCulture);
+            }
+        }
+        
+        public static string strDispatcherNotInitializedWithPens {
+            get {
+                return ResourceManager.GetString("strDispatcherNotInitializedWithPens", resourceCulture);
+            }
+        }
+        
+        public static string strEquals {
+            get {
+                return ResourceManager.GetString("strEquals", resourceCulture);
+            }
+        }
+        
+        public static string strExceptionInDataPointDispatcher {
+            get {
+                return ResourceManager.GetString("strExceptionInDataPointDispatcher", resourceCulture);
+            }
+        }
+        
+        public static string strFailedToReadDefinitions {
+            get {
+                return ResourceManager.GetString("strFailedToReadDefinitions", resourceCulture);
+            }
+        }
+        
+        public static string strIdsMustBeUniqueToUsePensOfPrivateDispatcher {
+            get {
+                return ResourceManager.GetString("strIdsMustBeUniqueToUsePensOfPrivateDispatcher", resourceCulture);
+            }
+        }
+        
+        public static string strLiveDataServerReturnedOk {
+            get {
+                return ResourceManager.GetString("strLiveDataServerReturnedOk", resourceCulture);
+            }
+        }
+        
+        public static string strMisaLioHistoryReaderWebServiceEndpoint {
+            get {
+                return ResourceManager.GetString("strMisaLioHistoryReaderWebServiceEndpoint", resourceCulture);
+            }
+        }
+        
+        public static string strModifierDataBank {
+            get {
+                return ResourceManager.GetString("strModifierDataBank", resourceCulture);
+            }
+        }
+        
+        public static string strNoMessageReturned {
+            get {
+                return ResourceManager.GetString("strNoMessageReturned", resourceCulture);
+            }
+        }
+        
+        public static string strNonAlpha {
+            get {
+                return ResourceManager.GetString("strNonAlpha", resourceCulture);
+            }
+        }
+        
+        public static string strRequestReturnedNoData {
+            get {
+                return ResourceManager.GetString("strRequestReturnedNoData", resourceCulture);
+            }
+        }
+        
+        public static string strUnableToConnectToWebService {
+            get {
+                return ResourceManager.GetString("strUnableToConnectToWebService", resourceCulture);
+            }
+        }
+        
+        public static string strUnableToMergeTrendResultsError {
+            get {
+                return ResourceManager.GetString("strUnableToMergeTrendResultsError", resourceCulture);
+            }
+        }
+        
+        public static string strUndefinedStatus {
+            get {
+                return ResourceManager.GetString("strUndefinedStatus", resourceCulture);
+            }
+        }
+        
+        public static string strUnknownOrMissingParameter {
+            get {
+                return ResourceManager.GetString("strUnknownOrMissingParameter", resourceCulture);
+            }
+        }
+        
+        public static string strUnknownProblem {
+            get {
+                return ResourceManager.GetString("strUnknownProblem", resourceCulture);
+            }
+        }
+        
+        public static string strUnknownWebServiceException {
+            get {
+                return ResourceManager.GetString("strUnknownWebServiceException", resourceCulture);
+            }
+        }
     }
 }

@@ -26,7 +26,7 @@ namespace MisaLio.Client.Trend
 
     #region Members
 
-    SeriesMap seriesMap = new SeriesMap();
+    PenTraceMap seriesMap = new PenTraceMap();
     string description;
     bool isMouseDown;
     bool usePenThickness;
@@ -37,7 +37,7 @@ namespace MisaLio.Client.Trend
     long ticksPerSecond = TimeSpan.TicksPerSecond;
 
     SpotGrid spots = new SpotGrid();
-    List<ExtensionTrace> pointSets = new List<ExtensionTrace>();
+    List<DashedTrace> pointSets = new List<DashedTrace>();
 
     TrendSeriesOptions leftScaleInfo = new TrendSeriesOptions();
     TrendSeriesOptions rightScaleInfo = new TrendSeriesOptions();
@@ -45,7 +45,7 @@ namespace MisaLio.Client.Trend
     #endregion
 
     #region Properties
-    internal SeriesMap Series
+    internal PenTraceMap Series
     {
       get { return seriesMap; }
     }
@@ -290,8 +290,8 @@ namespace MisaLio.Client.Trend
         {
           foreach (PenSeries series in seriesList)
           {
-            if (series.DataPointCache != null && series.DataPointCache.Count > 0 && series.DataPointCache.Last().Observation.Timestamp < minLast)
-              minLast = series.DataPointCache.Last().Observation.Timestamp;
+            if (series.Points != null && series.Points.Count > 0 && series.Points.Last().Observation.Timestamp < minLast)
+              minLast = series.Points.Last().Observation.Timestamp;
           }
         }
 
@@ -941,7 +941,7 @@ namespace MisaLio.Client.Trend
         GraphCanvas.Children.Clear();
 
         SpotCanvas.Children.Clear();
-        seriesMap.ClearSeries();
+        seriesMap.DetachAll();
         left = right = DateTime.MinValue;
         spots.Clear2();
       }
@@ -1004,9 +1004,9 @@ namespace MisaLio.Client.Trend
         {
           ObservationRecord prevDraw = null;
 
-          foreach (ObservationRecord observationMark in draperSeries.DataPointCache)
+          foreach (ObservationRecord observationMark in draperSeries.Points)
           {
-            if (observationMark.Observation.Timestamp >= left || observationMark.Observation.Timestamp <= right)
+            if (observationMark.Observation.Timestamp >= left && observationMark.Observation.Timestamp <= right)
             {
               if (prevDraw != null && prevDraw.Observation.Timestamp < left)
               {
@@ -1041,7 +1041,7 @@ namespace MisaLio.Client.Trend
 
         SpotCanvas.Children.Clear();
         spots.Clear2();
-        seriesMap.ClearSeries();
+        seriesMap.DetachAll();
 
         SigGenChart_SetDrawingCoordinates();
         SigGenChart_ComputeTimeScale();
@@ -1055,11 +1055,11 @@ namespace MisaLio.Client.Trend
         if (leftScaleInfo.IsVisible)
         {
           useFixedLeftScale = true;
-          if ((leftScaleInfo.Maximum == double.NaN || leftScaleInfo.Maximum == double.MinValue))
+          if ((double.IsNaN(leftScaleInfo.Maximum) || leftScaleInfo.Maximum == double.MinValue))
           {
             leftScaleInfo.Maximum = 0;
           }
-          if ((leftScaleInfo.Minimum == double.NaN || leftScaleInfo.Minimum == double.MinValue))
+          if ((double.IsNaN(leftScaleInfo.Minimum) || leftScaleInfo.Minimum == double.MinValue))
           {
             leftScaleInfo.Minimum = 0;
           }
@@ -1068,11 +1068,11 @@ namespace MisaLio.Client.Trend
         if (rightScaleInfo.IsVisible)
         {
           useFixedRightScale = true;
-          if ((rightScaleInfo.Maximum == double.NaN || rightScaleInfo.Maximum == double.MinValue))
+          if ((double.IsNaN(rightScaleInfo.Maximum) || rightScaleInfo.Maximum == double.MinValue))
           {
             rightScaleInfo.Maximum = 0;
           }
-          if ((rightScaleInfo.Minimum == double.NaN || rightScaleInfo.Minimum == double.MinValue))
+          if ((double.IsNaN(rightScaleInfo.Minimum) || rightScaleInfo.Minimum == double.MinValue))
           {
             rightScaleInfo.Minimum = 0;
           }
@@ -1217,7 +1217,7 @@ namespace MisaLio.Client.Trend
           GraphCanvas.Children.Clear();
           SpotCanvas.Children.Clear();
           spots.Clear2();
-          seriesMap.ClearSeries();
+          seriesMap.DetachAll();
           SigGenChart_ComputeTimeScale();
           SigGenChart_PaintTimeScale();
           if (showLeftScale)
@@ -1256,7 +1256,7 @@ namespace MisaLio.Client.Trend
 
         ObservationRecord prevMark = null;
         if (draperSeries != null)
-          prevMark = draperSeries.DataPointCache.LastOrDefault();
+          prevMark = draperSeries.Points.LastOrDefault();
 
         if (prevMark == null)
         {
@@ -1266,7 +1266,7 @@ namespace MisaLio.Client.Trend
             draperSeries = new PenSeries(pen, UsePenThickness, pen.Scale == PenScale.Left ? leftScaleInfo : rightScaleInfo, this.SafeActualWidth, this.SafeActualHeight);
             observationSeriesList.Add(draperSeries);
 
-            GraphCanvas.Children.Add(draperSeries.Plotline);
+            GraphCanvas.Children.Add(draperSeries.Curve);
             SigGenChart_PlotPoint(draperSeries, prevMark, dataObservation);
           }
         }
@@ -1290,7 +1290,7 @@ namespace MisaLio.Client.Trend
             draperSeries = new PenSeries(pen, UsePenThickness, pen.Scale == PenScale.Left ? leftScaleInfo : rightScaleInfo, this.SafeActualWidth, this.SafeActualHeight);
             observationSeriesList.Add(draperSeries);
 
-            GraphCanvas.Children.Add(draperSeries.Plotline);
+            GraphCanvas.Children.Add(draperSeries.Curve);
             SigGenChart_PlotPoint(draperSeries, prevMark, dataObservation);
           }
         }
@@ -1300,7 +1300,7 @@ namespace MisaLio.Client.Trend
       {
         foreach (PenSeries s in ss)
         {
-          s.Plotline.UpdateLayout();
+          s.Curve.UpdateLayout();
         }
       }
 
@@ -1346,11 +1346,11 @@ namespace MisaLio.Client.Trend
         return;
 
       double x = observation.Timestamp.Subtract(left).Ticks * xpixelstick;
-      double yPosval = maxY + gridXOffset - (observation.ScaledValue - line.ScaleOptions.Minimum) * line.ScaleOptions.Scale;
+      double yPosval = maxY + gridXOffset - (observation.ScaledValue - line.Axis.Minimum) * line.Axis.Scale;
 
       if (previousMark != null)
       {
-        double prevY = previousMark.Point.Y;
+        double prevY = previousMark.Location.Y;
 
         if ((int)previousMark.Observation.SamplingRate != 0 && previousMark.Observation.ScaledLastValue != previousMark.Observation.ScaledValue)
         {
@@ -1361,17 +1361,17 @@ namespace MisaLio.Client.Trend
             //Plot the last value of the previous period
             DateTime lastTime = previousMark.Observation.Timestamp.AddSeconds(period);
             double lastValue = previousMark.Observation.LastValue;
-            double scaledLastValue = AdjustPenThickness(lastValue, line.Params);
+            double scaledLastValue = AdjustPenThickness(lastValue, line.SourcePen);
             double lastX = Math.Max(lastTime.Subtract(left).Ticks * xpixelstick, -10);
-            prevY = maxY + gridXOffset - (scaledLastValue - line.ScaleOptions.Minimum) * line.ScaleOptions.Scale;
+            prevY = maxY + gridXOffset - (scaledLastValue - line.Axis.Minimum) * line.Axis.Scale;
 
-            if (line.Params.PenStyle != PenStyle.Hlc)
+            if (line.SourcePen.PenStyle != PenStyle.Hlc)
             {
-              if (line.Params.PenStyle == PenStyle.Bar)
-                line.Plotline.Points.Add(new Point(lastX, previousMark.Point.Y));
+              if (line.SourcePen.PenStyle == PenStyle.Bar)
+                line.Curve.Points.Add(new Point(lastX, previousMark.Location.Y));
 
-              if (line.Params.PenStyle == PenStyle.Bar || line.Params.PenStyle == PenStyle.Line)
-                line.Plotline.Points.Add(new Point(lastX, prevY));
+              if (line.SourcePen.PenStyle == PenStyle.Bar || line.SourcePen.PenStyle == PenStyle.Line)
+                line.Curve.Points.Add(new Point(lastX, prevY));
 
               PlotPointNode(line, lastX, prevY);
             }
@@ -1395,38 +1395,38 @@ namespace MisaLio.Client.Trend
                 IsScalingApplied = true
               };
 
-              spots.AddSpot(new ObservationSpot(line.Params, lastObservation, new Point(lastX, previousMark.Point.Y), line.Params.Brush));
+              spots.AddSpot(new ObservationSpot(line.SourcePen, lastObservation, new Point(lastX, previousMark.Location.Y), line.SourcePen.Brush));
             }
           }
         }
 
-        previousMark.ContinuationPoint = new Point(Math.Max(x, -10), prevY);
-        if (previousMark.Observation.Status == ObservationStatusCode.Ok && line.Params.PenStyle == PenStyle.Bar)
-          line.Plotline.Points.Add(previousMark.ContinuationPoint);
+        previousMark.Offset = new Point(Math.Max(x, -10), prevY);
+        if (previousMark.Observation.Status == ObservationStatusCode.Ok && line.SourcePen.PenStyle == PenStyle.Bar)
+          line.Curve.Points.Add(previousMark.Offset);
       }
 
       Point newPoint = new Point(Math.Max(x, -10), yPosval);
 
       if (observation.Status == ObservationStatusCode.Ok)
       {
-        var points = line.DataPointCache;
+        var points = line.Points;
         points.Add(new ObservationRecord()
         {
           Observation = observation,
-          Point = newPoint
+          Location = newPoint
         });
 
-        if (line.Params.PenStyle == PenStyle.Hlc)
+        if (line.SourcePen.PenStyle == PenStyle.Hlc)
         {
           //Plot a PlotHLCNode
           PlotHlcNode(line, observation);
         }
         else
         {
-          if (line.Params.PenStyle == PenStyle.Line || line.Params.PenStyle == PenStyle.Bar)
+          if (line.SourcePen.PenStyle == PenStyle.Line || line.SourcePen.PenStyle == PenStyle.Bar)
           {
             //Continuing along the same path
-            line.Plotline.Points.Add(newPoint);
+            line.Curve.Points.Add(newPoint);
           }
 
           //Plot a PlotPointNode
@@ -1435,7 +1435,7 @@ namespace MisaLio.Client.Trend
       }
       else
       {
-        var points = line.DataPointCache;
+        var points = line.Points;
         points.Add(new ObservationRecord()
         {
           Observation = observation
@@ -1443,22 +1443,22 @@ namespace MisaLio.Client.Trend
 
         if (previousMark != null)
         {
-          if (line.Params.PenStyle == PenStyle.Line)
+          if (line.SourcePen.PenStyle == PenStyle.Line)
           {
             //Horizontal line from the previous value
-            newPoint.Y = previousMark.ContinuationPoint.Y;
+            newPoint.Y = previousMark.Offset.Y;
 
-            line.Plotline.Points.Add(newPoint);
+            line.Curve.Points.Add(newPoint);
           }
 
           //Plot a PlotPointNode
-          PlotPointNode(line, newPoint.X, previousMark.ContinuationPoint.Y);
+          PlotPointNode(line, newPoint.X, previousMark.Offset.Y);
         }
       }
 
       if (usePenThickness)
       {
-        var observationIndicator = new ObservationSpot(line.Params, observation, newPoint, line.Params.Brush);
+        var observationIndicator = new ObservationSpot(line.SourcePen, observation, newPoint, line.SourcePen.Brush);
 
         spots.AddSpot(observationIndicator);
       }
@@ -1472,11 +1472,11 @@ namespace MisaLio.Client.Trend
 
       barHeight = System.Math.Max(2, (new TimeSpan(0, 0, (int)observation.SamplingRate)).Ticks * xpixelstick * 0.75);
 
-      iyPosMax = (int)(maxY + gridXOffset - (observation.ScaledMaxValue - line.ScaleOptions.Minimum) * line.ScaleOptions.Scale);
-      iyPosMin = (int)(maxY + gridXOffset - (observation.ScaledMinValue - line.ScaleOptions.Minimum) * line.ScaleOptions.Scale);
+      iyPosMax = (int)(maxY + gridXOffset - (observation.ScaledMaxValue - line.Axis.Minimum) * line.Axis.Scale);
+      iyPosMin = (int)(maxY + gridXOffset - (observation.ScaledMinValue - line.Axis.Minimum) * line.Axis.Scale);
       ibarHeight = (int)barHeight;
 
-      int yPosVal = (int)(maxY + gridXOffset - (observation.ScaledLastValue - line.ScaleOptions.Minimum) * line.ScaleOptions.Scale);
+      int yPosVal = (int)(maxY + gridXOffset - (observation.ScaledLastValue - line.Axis.Minimum) * line.Axis.Scale);
 
       //Plot the upper or vertical part of the node
       if ((int)observation.SamplingRate != 0)
@@ -1485,17 +1485,17 @@ namespace MisaLio.Client.Trend
         {
           Width = GraphCanvas.ActualWidth,
           Height = GraphCanvas.ActualHeight,
-          Stroke = line.Params.Brush,
+          Stroke = line.SourcePen.Brush,
           StrokeThickness = 1,
           X1 = ixVal,
           X2 = ixVal,
           Y1 = iyPosMax,
           Y2 = iyPosMin,
-          Visibility = line.Params.IsVisible ? Visibility.Visible : Visibility.Collapsed
+          Visibility = line.SourcePen.IsVisible ? Visibility.Visible : Visibility.Collapsed
         };
 
         GraphCanvas.Children.Add(hlcBar);
-        line.DataMarks.Add(hlcBar);
+        line.Segments.Add(hlcBar);
       }
 
       //Plot the lower or hoizontal part of the node
@@ -1504,17 +1504,17 @@ namespace MisaLio.Client.Trend
 
         Width = GraphCanvas.ActualWidth,
         Height = GraphCanvas.ActualHeight,
-        Stroke = line.Params.Brush,
+        Stroke = line.SourcePen.Brush,
         StrokeThickness = 1,
         X1 = ixVal,
         X2 = ixVal + ibarHeight,
         Y1 = yPosVal,
         Y2 = yPosVal,
-        Visibility = line.Params.IsVisible ? Visibility.Visible : Visibility.Collapsed
+        Visibility = line.SourcePen.IsVisible ? Visibility.Visible : Visibility.Collapsed
       };
 
       GraphCanvas.Children.Add(hlcMark);
-      line.DataMarks.Add(hlcMark);
+      line.Segments.Add(hlcMark);
     }
     private void PlotPointNode(PenSeries line, double x, double yPos)
     {
@@ -1528,16 +1528,16 @@ namespace MisaLio.Client.Trend
           Height = ELLIPSEWIDTHHEIGHT,
           Width = ELLIPSEWIDTHHEIGHT,
           Fill = new SolidColorBrush(Colors.White),
-          Stroke = line.Params.Brush,
+          Stroke = line.SourcePen.Brush,
           StrokeThickness = 1,
-          Visibility = line.Params.IsVisible ? Visibility.Visible : Visibility.Collapsed
+          Visibility = line.SourcePen.IsVisible ? Visibility.Visible : Visibility.Collapsed
         };
 
         plotNode.SetValue(Canvas.TopProperty, (double)(yPos - ELLIPSEWIDTHHEIGHT / 2));
         plotNode.SetValue(Canvas.LeftProperty, (double)(x - ELLIPSEWIDTHHEIGHT / 2));
 
         GraphCanvas.Children.Add(plotNode);
-        line.PointNodes.Add(plotNode);
+        line.Markers.Add(plotNode);
       }
     }
 
@@ -1558,9 +1558,9 @@ namespace MisaLio.Client.Trend
 
       lock (pointSets)
       {
-        foreach (ExtensionTrace node in pointSets)
+        foreach (DashedTrace node in pointSets)
         {
-          GraphCanvas.Children.Remove(node.mostCurrentValueLine);
+          GraphCanvas.Children.Remove(node.DashedLine);
           node.Dispose();
         }
 
@@ -1570,14 +1570,14 @@ namespace MisaLio.Client.Trend
         {
           PenSeries lastDataPointWithSamplingRate0 = series.LastOrDefault();
           if (lastDataPointWithSamplingRate0 == null ||
-              lastDataPointWithSamplingRate0.DataPointCache.Count <= 0 ||
-              lastDataPointWithSamplingRate0.DataPointCache[0] == null)
+              lastDataPointWithSamplingRate0.Points.Count <= 0 ||
+              lastDataPointWithSamplingRate0.Points[0] == null)
             continue;
 
-          if ((int)lastDataPointWithSamplingRate0.DataPointCache[0].Observation.SamplingRate != 0)
+          if ((int)lastDataPointWithSamplingRate0.Points[0].Observation.SamplingRate != 0)
             continue;
 
-          ObservationRecord lastDataMark = lastDataPointWithSamplingRate0.DataPointCache.LastOrDefault();
+          ObservationRecord lastDataMark = lastDataPointWithSamplingRate0.Points.LastOrDefault();
 
           if (lastDataMark == null || lastDataMark.Observation == null)
             continue;
@@ -1585,15 +1585,15 @@ namespace MisaLio.Client.Trend
           if (lastDataMark.Observation.Status != ObservationStatusCode.Ok)
             continue;
 
-          Point pos = lastDataMark.Point;
+          Point pos = lastDataMark.Location;
           if (pos.X >= currentPos)
             continue;
 
-          ExtensionTrace newLine = new ExtensionTrace(lastDataPointWithSamplingRate0);
-          newLine.mostCurrentValueLine.Points.Add(new Point(lastDataMark.Point.X, lastDataMark.Point.Y));
-          newLine.mostCurrentValueLine.Points.Add(new Point(currentPos, lastDataMark.Point.Y));
+          DashedTrace newLine = new DashedTrace(lastDataPointWithSamplingRate0);
+          newLine.DashedLine.Points.Add(new Point(lastDataMark.Location.X, lastDataMark.Location.Y));
+          newLine.DashedLine.Points.Add(new Point(currentPos, lastDataMark.Location.Y));
 
-          GraphCanvas.Children.Add(newLine.mostCurrentValueLine);
+          GraphCanvas.Children.Add(newLine.DashedLine);
           pointSets.Add(newLine);
         }
       }

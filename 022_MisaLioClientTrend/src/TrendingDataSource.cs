@@ -3,6 +3,7 @@ namespace MisaLio.Client.Trend
     public enum TrendingDataSource
     {
         Historical,
-        Live
+        Live,
+        History = Historical
     }
 }

@@ -1249,6 +1249,8 @@ namespace MisaLio.Common
 			}
 		}
 	}
+#if !SILVERLIGHT
+	// The Silverlight MisaLio.Common (010) takes TypedValue from this file and holds these two enums itself.
 	/// <summary>
 	/// ItemStatusCode specifies the status of the data value according to OPC DA 2.05a specification.
 	/// </summary>
@@ -1314,4 +1316,5 @@ namespace MisaLio.Common
 		/// </summary>
 		Optimistic = 2
 	}
+#endif
 }
