@@ -119,21 +119,21 @@ namespace MisaLio.Server.History
             set { base[_getObservationPrologCommand] = value; }
         }
 
-        [ConfigurationProperty ("writeInterval", IsRequired=false)]
+        [ConfigurationProperty ("writeInterval", IsRequired=false, DefaultValue=5)]
         public int      WriteInterval
         {
             get { return (base[_writeInterval] != null ? (int) base[_writeInterval] : 5); }
             set { base[_writeInterval] = value; }
         }
 
-        [ConfigurationProperty ("maintenanceInterval", IsRequired=false)]
+        [ConfigurationProperty ("maintenanceInterval", IsRequired=false, DefaultValue=60)]
         public int      MaintenanceInterval
         {
             get { return (base[_maintenanceInterval] != null ? (int) base[_maintenanceInterval] : 60); }
             set { base[_maintenanceInterval] = value; }
         }
 
-        [ConfigurationProperty ("maxObservationAge", IsRequired=false)]
+        [ConfigurationProperty ("maxObservationAge", IsRequired=false, DefaultValue=3600)]
         public int      MaxObservationAge
         {
             get { return (base[_maxObservationAge] != null ? (int) base[_maxObservationAge] : 3600); }
@@ -168,7 +168,7 @@ namespace MisaLio.Server.History
             set { base[_writeTxnCommitCommand] = value; }
         }
 
-        [ConfigurationProperty ("batchSelects", IsRequired=false)]
+        [ConfigurationProperty ("batchSelects", IsRequired=false, DefaultValue=true)]
         public bool     BatchSelects
         {
             get { return (base[_batchSelects] != null ? (bool) base[_batchSelects] : true); }

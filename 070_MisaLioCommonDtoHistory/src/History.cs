@@ -16,6 +16,9 @@ namespace MisaLio.Common.Dto.History
         Good,
         Ok = Good,
         Fault = Bad,
+        UnknownOrBad = Bad,
+        Normal = Good,
+        System = Bad,
     }
 
     public enum SamplingRate
@@ -33,6 +36,7 @@ namespace MisaLio.Common.Dto.History
         Minute = OneMin,
         TenMinutes = TenMin,
         Hour = OneHour,
-        Day = OneDay
+        Day = OneDay,
+        Absolute = Raw
     }
 }

@@ -10,6 +10,9 @@ namespace MisaLio.Common.Dto.History
         OperationFailure,
         AccessDenied,
         LicenseProblem,
+        Ok = Success,
+        Error = OperationFailure,
+        NoServerResponse = CommunicationFailure,
     } ;
 
 }
