@@ -470,21 +470,21 @@ namespace MisaLio.Server.Alarm
             set { this[_getLastAlarmEventIdCommand] = value; }
         }
 
-        [System.Configuration.ConfigurationPropertyAttribute("writeInterval", IsRequired = false)]
+        [System.Configuration.ConfigurationPropertyAttribute("writeInterval", IsRequired = false, DefaultValue = 5)]
         public int WriteInterval
         {
             get { return (int)(this[_writeInterval] != null ? this[_writeInterval] : 5); }
             set { this[_writeInterval] = value; }
         }
 
-        [System.Configuration.ConfigurationPropertyAttribute("maintenanceInterval", IsRequired = false)]
+        [System.Configuration.ConfigurationPropertyAttribute("maintenanceInterval", IsRequired = false, DefaultValue = 60)]
         public int MaintenanceInterval
         {
             get { return (int)(this[_maintenanceInterval] != null ? this[_maintenanceInterval] : 60); }
             set { this[_maintenanceInterval] = value; }
         }
 
-        [System.Configuration.ConfigurationPropertyAttribute("maxEventAge", IsRequired = false)]
+        [System.Configuration.ConfigurationPropertyAttribute("maxEventAge", IsRequired = false, DefaultValue = 60 * 60)]
         public int MaxEventAge
         {
             get { return (int)(this[_maxEventAge] != null ? this[_maxEventAge] : 60 * 60); }

@@ -9,6 +9,7 @@ namespace MisaLio.Server.Alarm
     using System.Diagnostics;
     using System.Globalization;
     using System.IO;
+    using System.Linq;
     using System.Text;
     using System.Threading;
 
@@ -397,6 +398,7 @@ namespace MisaLio.Server.Alarm
                 if (ex.Message.Contains("doesn't exist") || ex.Message.Contains("does not exist"))
                 {
                     this.CreateTable();
+                    this.InitializeDatabase();
                 }
                 else
                 {
@@ -514,7 +516,6 @@ namespace MisaLio.Server.Alarm
                     {
                         ex.Message
                     });
-                    return;
                 }
             }
             else
@@ -526,7 +527,7 @@ namespace MisaLio.Server.Alarm
             try
             {
                 text = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "MisaLio.Server.Alarm", "drametix.slk");
-                this.licenseInfo = LicenseManager.LoadLicense(text, "DrametixFX");
+                this.licenseInfo = LicenseManager.LoadLicense(text, LicenseManager.PublicKeyXml);
                 TraceUtil.Info("AlarmServer license: {0}", new object[]
                 {
                     this.licenseInfo
@@ -569,7 +570,7 @@ namespace MisaLio.Server.Alarm
             {
                 throw new ArgumentException("IDbTargetConfigurationSection.ActiveDbTarget was not initialized");
             }
-            IDbTargetConfigurationElement[] dbTargets = dbTargetConfigurationSection.DbTargets;
+            IDbTargetConfigurationElement[] dbTargets = dbTargetConfigurationSection.DbTargets.Cast<IDbTargetConfigurationElement>().ToArray();
             int num = 0;
             while (num < dbTargets.Length)
             {
@@ -584,7 +585,7 @@ namespace MisaLio.Server.Alarm
             {
                 throw new ArgumentException("IDbTargetConfigurationElement named \"" + dbTargetConfigurationSection.ActiveDbTarget + "\" was not defined");
             }
-            this.isWriteCommandWithLong = (!this.dbTargetConfigurationElement.WriteCommand.Contains("{4:d}"));
+            this.isWriteCommandWithLong = (!this.dbTargetConfigurationElement.WriteCommand.Contains("{3:"));
             this.InitializeDbConnection();
             this.InitializeDatabase();
             try
@@ -663,8 +664,10 @@ namespace MisaLio.Server.Alarm
         private void WriteRun()
         {
             TraceUtil.Info("XXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXX", new object[0]);
-            while (!this.stopRequestedEvent.WaitOne(this.dbTargetConfigurationElement.WriteInterval * 1000, false))
+            bool stopRequested;
+            do
             {
+                stopRequested = this.stopRequestedEvent.WaitOne(this.dbTargetConfigurationElement.WriteInterval * 1000, false);
                 AlarmEvent[] array;
                 lock (this.unwrittenAlarmEvents)
                 {
@@ -677,6 +680,7 @@ namespace MisaLio.Server.Alarm
                     this.WriteEvents(array);
                 }
             }
+            while (!stopRequested);
             TraceUtil.Info("YYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYY", new object[0]);
         }
 
@@ -727,7 +731,7 @@ namespace MisaLio.Server.Alarm
                         this.DoubleWriteCommandTicks(EscapeSqlText(alarmEvent.Message))
                     });
                 }
-                if (stringBuilder.Length + text.Length <= this.dbTargetConfigurationElement.MaxQueryLength - this.dbTargetConfigurationElement.WriteTxnBeginCommand.Length - this.dbTargetConfigurationElement.WriteTxnCommitCommand.Length)
+                if (stringBuilder.Length == 0 || stringBuilder.Length + text.Length <= this.dbTargetConfigurationElement.MaxQueryLength - this.dbTargetConfigurationElement.WriteTxnBeginCommand.Length - this.dbTargetConfigurationElement.WriteTxnCommitCommand.Length)
                 {
                     stringBuilder.Append(text);
                     stringBuilder.Append(this.dbTargetConfigurationElement.QueryDelimiter);
@@ -765,8 +769,8 @@ namespace MisaLio.Server.Alarm
                         });
                         break;
                     }
-                    stringBuilder = new StringBuilder(text);
-                    stringBuilder.Append(this.dbTargetConfigurationElement.QueryDelimiter);
+                    stringBuilder = new StringBuilder();
+                    if (flag) continue;
                 }
                 num++;
             }
@@ -1012,7 +1016,7 @@ namespace MisaLio.Server.Alarm
 
                                                             if (alarm == null)
                                                             {
-                                                                TraceUtil.Warning("Live data item {0} and alarm {0} do not exist", new object[]
+                                                                TraceUtil.Warning("Live data item {0} and alarm {1} do not exist", new object[]
                                                                 {
                                                                     subscription.variableName,
                                                                     current7
@@ -1110,7 +1114,7 @@ namespace MisaLio.Server.Alarm
         public void Stop()
         {
             TraceUtil.Info("XXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXX", new object[0]);
-            if (this.alarmsXmlFileWatcher.EnableRaisingEvents)
+            if (this.alarmsXmlFileWatcher != null && this.alarmsXmlFileWatcher.EnableRaisingEvents)
             {
                 this.alarmsXmlFileWatcher.EnableRaisingEvents = false;
                 this.alarmsXmlFileWatcher.Changed -= new FileSystemEventHandler(this.HandleAlarmsXmlFileChanged);
@@ -1156,6 +1160,7 @@ namespace MisaLio.Server.Alarm
                     }
                 }
             }
+            if (this.dbConnection != null)
             lock (this.dbConnection)
             {
                 try
@@ -1311,7 +1316,7 @@ namespace MisaLio.Server.Alarm
                     foreach (AlarmEvaluator current2 in alarmGroup.ByItemId.Values)
                     {
                         long num;
-                        current2.Events.LoadFromMemory(alarmEventsList, lastEventId, out num);
+                        current2.Events.CollectSince(alarmEventsList, lastEventId, out num);
                         if (num > latestEventId)
                         {
                             latestEventId = num;

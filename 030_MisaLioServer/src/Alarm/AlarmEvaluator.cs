@@ -654,7 +654,7 @@ namespace MisaLio.Server.Alarm
 					{
 						TraceUtil.Verbose(
 							"Result for alarm id:{0} has not changed state since last event.  Ignoring (last:{1}, current:{2})",
-							mDataTrackState.Value, val);
+							mId, mDataTrackState.Value, val);
 					}
 
 					//Update process state

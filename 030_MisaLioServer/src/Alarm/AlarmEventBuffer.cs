@@ -135,7 +135,7 @@ namespace MisaLio.Server.Alarm
 			long since,
 			out long latestEventId)
 		{
-			TraceUtil.Verbose("Generating data for event id: {0}");
+			TraceUtil.Verbose("Generating data for event id: {0}", since);
 			latestEventId = since;
 			lock (this)
 			{
