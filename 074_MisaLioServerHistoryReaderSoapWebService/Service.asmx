@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="MisaLio.Server.HistoryReaderSoapWebService.Service, MisaLio.Server.HistoryReaderSoapWebService" %>

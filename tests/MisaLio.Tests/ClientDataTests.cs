@@ -1,0 +1,119 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.Threading.Tasks;
+using MisaLio.Client.Data.HistoryReaderSoapWebService;
+using MisaLio.Common.Dto.History;
+using Npgsql;
+using Xunit;
+
+namespace MisaLio.Tests
+{
+    // 011's proxies, built for net48, against the SOAP services served as the README starts them.
+    public class ClientDataTests
+    {
+        static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
+        const string Database = "Host=127.0.0.1;Port=5432;Username=misalio;Password=misalio;Database=misalio";
+        static readonly Guid Tag01 = new Guid("153d96c4-60c4-4eaa-b37f-587108693bea");
+
+        /// <summary>
+        /// A web app folder served by the IIS stand-in (stubs/iis/start) on a free port, in a process group of its own.
+        /// </summary>
+        sealed class WebApp : IDisposable
+        {
+            readonly Process _process;
+            public readonly string Url;
+
+            public WebApp(string folder, string page)
+            {
+                int port;
+                do port = StandIn.FreePort(SocketType.Stream); while (port > 55000); // the script listens on port + 10000 too
+                Url = "http://127.0.0.1:" + port + "/" + page;
+                _process = Process.Start(new ProcessStartInfo("setsid", "bash stubs/iis/start " + folder + " " + port) { WorkingDirectory = Root, UseShellExecute = false });
+                for (var until = DateTime.UtcNow.AddSeconds(90); ; System.Threading.Thread.Sleep(500))
+                {
+                    try { using (new WebClient().OpenRead(Url + "?wsdl")) return; }
+                    catch (WebException) when (DateTime.UtcNow < until) { }
+                }
+            }
+
+            public void Dispose()
+            {
+                Process.Start("kill", "-TERM -- -" + _process.Id).WaitForExit();
+                _process.WaitForExit();
+            }
+        }
+
+        static T Call<T>(Action<EventHandler<T>> subscribe, Action call) where T : System.ComponentModel.AsyncCompletedEventArgs
+        {
+            var done = new TaskCompletionSource<T>();
+            subscribe((sender, e) => done.TrySetResult(e));
+            call();
+            Assert.True(done.Task.Wait(60000));
+            Assert.Null(done.Task.Result.Error);
+            return done.Task.Result;
+        }
+
+        static void Sql(string command, params object[] values)
+        {
+            using (var connection = new NpgsqlConnection(Database))
+            {
+                connection.Open();
+                var sql = new NpgsqlCommand(command, connection);
+                for (int i = 0; i < values.Length; i++)
+                    sql.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
+                sql.ExecuteNonQuery();
+            }
+        }
+
+        [Fact]
+        public void TrendProxyReadsTopologyAndRecordedObservationsFromTheHistoryReaderSoapService()
+        {
+            // Rows as the recorder writes them (ticks, value, min, max, last; no value when not good), in 2001 so
+            // that they meet no recorded row.
+            var from = new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            Sql("CREATE TABLE IF NOT EXISTS history_observations (ts bigint, value double precision, minvalue double precision, maxvalue double precision, lastvalue double precision, datapointid varchar(36), samplingrate integer)");
+            Sql("DELETE FROM history_observations WHERE datapointid = @p0 AND ts < @p1", Tag01.ToString(), from.AddYears(1).Ticks);
+            const string insert = "INSERT INTO history_observations VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)";
+            Sql(insert, from.AddSeconds(1).Ticks, 1.5, 1.5, 1.5, 1.5, Tag01.ToString(), 0);
+            Sql(insert, from.AddSeconds(2).Ticks, 2.5, 2.5, 2.5, 2.5, Tag01.ToString(), 0);
+            Sql(insert, from.AddSeconds(3).Ticks, null, null, null, null, Tag01.ToString(), 0);
+            Sql(insert, from.Ticks, 2.0, 1.5, 2.5, 2.5, Tag01.ToString(), 10);
+
+            using (var app = new WebApp("074_MisaLioServerHistoryReaderSoapWebService", "Service.asmx"))
+            {
+                var client = new ServiceSoapClient(new BasicHttpBinding(), new EndpointAddress(app.Url));
+
+                var topology = Call<GetDataPointTopologyCompletedEventArgs>(h => client.GetDataPointTopologyCompleted += h, () => client.GetDataPointTopologyAsync());
+                Assert.Equal((int)HistoryReaderResponseStatus.Ok, topology.Result);
+                var areas = new AreaDefinitionItemList();
+                areas.Deserialize(topology.definitionBytes);
+                Assert.Equal(Tag01, areas[0].Areas[0].DataPoints[0].Id);
+
+                // The trend control joins the ids by ';'.
+                var updates = Call<GetUpdatesCompletedEventArgs>(h => client.GetUpdatesCompleted += h,
+                    () => client.GetUpdatesAsync(Tag01 + ";", from, from.AddMinutes(1), (int)SamplingRate.Raw));
+                Assert.Equal((int)HistoryReaderResponseStatus.Ok, updates.Result);
+                var raw = new DataObservationList();
+                raw.Deserialize(updates.responseObservationBytes);
+                Assert.Equal(new[] { 1.5, 2.5, 0 }, raw.Select(o => o.Value).ToArray());
+                Assert.Equal(new[] { ObservationStatusCode.Good, ObservationStatusCode.Good, ObservationStatusCode.Bad }, raw.Select(o => o.Status).ToArray());
+
+                // Six points a minute: the ten-second rows.
+                var data = Call<GetDataCompletedEventArgs>(h => client.GetDataCompleted += h,
+                    () => client.GetDataAsync(Tag01 + ";", from, from.AddMinutes(1), 6));
+                var tenSeconds = new DataObservationList();
+                tenSeconds.Deserialize(data.responseObservationBytes);
+                var row = Assert.Single(tenSeconds);
+                Assert.Equal(SamplingRate.TenSec, row.SamplingRate);
+                Assert.Equal(new[] { 2.0, 1.5, 2.5, 2.5 }, new[] { row.Value, row.MinValue, row.MaxValue, row.LastValue });
+                Assert.Equal(from, row.Timestamp);
+            }
+            Sql("DELETE FROM history_observations WHERE datapointid = @p0 AND ts < @p1", Tag01.ToString(), from.AddYears(1).Ticks);
+        }
+    }
+}
