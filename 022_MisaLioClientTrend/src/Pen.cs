@@ -81,7 +81,7 @@ namespace MisaLio.Client.Trend
       set
       {
         _id = value;
-        NotifyPropetyChanged("PenId");
+        NotifyPropetyChanged("Id");
       }
     }
 
