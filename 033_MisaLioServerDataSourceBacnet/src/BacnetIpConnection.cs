@@ -56,7 +56,10 @@ namespace MisaLio.Server.DataSource.Bacnet
             //unpack apdu header
             Apdu apdu = new Apdu();
             bufPtr += (int)apdu.ReadHeader(_recvBuf, bufPtr, totalBytesRead);
-            switch (apdu.ServiceChoice)
+            //acknowledgements and errors carry the service they answer: dispatch them on their pdu type
+            switch (apdu.Type == PduTypes.SimpleAck ? ApduServices.SimpleAck :
+                    apdu.Type == PduTypes.ComplexAck ? ApduServices.ComplexAck :
+                    apdu.Type == PduTypes.Error ? ApduServices.Error : apdu.ServiceChoice)
             {
                 case ApduServices.UnconfirmedCovNotification:
                 case ApduServices.UnconfirmedEventNotification:
@@ -180,7 +183,7 @@ namespace MisaLio.Server.DataSource.Bacnet
                 bvlc.Type = BvlcTypes.BvlcForR110;
                 bvlc.Function = BvlcFunctions.BvlcOriginalBroadcastNpdu;
 
-                Npdu npdu = new Npdu(NpduVersions.ProtocolVersion, (Byte)(NpduControlBits.PriorityNormalMessage | NpduControlBits.DestinationSpecifier | NpduControlBits.SourceSpecifier));
+                Npdu npdu = new Npdu(NpduVersions.ProtocolVersion, NpduControls.PriorityNormalMessage | NpduControls.DestinationSpecifier | NpduControls.SourceSpecifier);
                 npdu.Dnet = 0xFFFF;
                 npdu.Dlen = 0; //broadcast
                 npdu.HopCount = 255;
@@ -194,7 +197,7 @@ namespace MisaLio.Server.DataSource.Bacnet
                 apdu.TaggedItems.Add(new ObjectIdentifierItem(new Tag((byte)0xC4), ApduObjectTypes.Device, serverDeviceId));
                 apdu.TaggedItems.Add(new UnsignedIntegerItem(480)); //always value 480
                 EnumeratedItem segmentationItem = new EnumeratedItem(new Tag((byte)0x91));
-                segmentationItem.Value = (uint)ApduSegmentTypes.NoSegmentation;
+                segmentationItem.Value = (uint)SegmentationTypes.NoSegmentation;
                 apdu.TaggedItems.Add(segmentationItem);
                 apdu.TaggedItems.Add(new UnsignedIntegerItem(vendorId));
 

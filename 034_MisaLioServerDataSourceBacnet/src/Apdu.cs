@@ -308,7 +308,7 @@ namespace MisaLio.Server.DataSource.Bacnet
                 var tag = new Tag(dataBytes[offset + counter]);
                 counter += 1;
 
-                if (tag.Type == TagTypes.Application)
+                if (tag.Type == ApduTagType.Application)
                 {
                     if (tag.TagNumber == 12)
                     {

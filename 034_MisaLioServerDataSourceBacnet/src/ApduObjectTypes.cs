@@ -5,6 +5,6 @@ namespace MisaLio.Server.DataSource.Bacnet
 {
     public enum ApduObjectTypes : byte
     {
-        AnalogInput = 0, AnalogOutput, AnalogValue, BinaryInput, BinaryOutput, BinaryValue, DeviceObject = 0x08, MultiStateInput = 0x0D, MultiStateOutput = 0x0E, Unknown=0xFF
+        AnalogInput = 0, AnalogOutput, AnalogValue, BinaryInput, BinaryOutput, BinaryValue, DeviceObject = 0x08, MultiStateInput = 0x0D, MultiStateOutput = 0x0E, Unknown=0xFF, Device = DeviceObject
     }
 }

@@ -28,10 +28,10 @@ namespace MisaLio.Server.DataSource.Bacnet
                     if (property == ApduProperties.Unknown)
                         throw new BacnetConversionException(String.Format("Bacnet Path '{0}' has invalid property '{1}'", path, m.Groups[3].Value));
 
-                    if (m.Groups[6].Value.Length > 0)
+                    if (m.Groups[5].Value.Length > 0)
                     {
-                        if (!int.TryParse(m.Groups[6].Value, out index))
-                            throw new BacnetConversionException(String.Format("Bacnet Path '{0}' has invalid index '{1}'", path, m.Groups[6].Value));
+                        if (!int.TryParse(m.Groups[5].Value, out index))
+                            throw new BacnetConversionException(String.Format("Bacnet Path '{0}' has invalid index '{1}'", path, m.Groups[5].Value));
                     }
                     else
                     {

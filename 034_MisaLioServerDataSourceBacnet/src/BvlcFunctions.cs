@@ -8,5 +8,6 @@ namespace MisaLio.Server.DataSource.Bacnet
     {
         BvlcResult = 0x00, WriteBroadcastDistributionTable, ReadBroadcastDistributionTable, ReadBroadcastDistributionTableAck, ForwardedNpdu, RegisterForeignDevice, ReadForeignDeviceTable, ReadForeignDeviceTableAck, DeleteForeignDeviceTableEntry, DistributeBroadcastToNetwork
         , OriginalUnicastNpdu = 0x0A, OriginalBroadcastNpdu = 0x0B, Unknown=0xFF
+        , Unicast = OriginalUnicastNpdu, BroadcastNpdu = OriginalBroadcastNpdu, BvlcForwardedNpdu = ForwardedNpdu, BvlcOriginalUnicastNpdu = OriginalUnicastNpdu, BvlcOriginalBroadcastNpdu = OriginalBroadcastNpdu
     }
 }

@@ -5,6 +5,6 @@ namespace MisaLio.Server.DataSource.Bacnet
 {
     public enum BvlcTypes : byte
     {
-        BacnetIp = 0x81, Unknown=0x00
+        BacnetIp = 0x81, Unknown=0x00, BACnetIP = BacnetIp, BvlcForR110 = BacnetIp
     }
 }

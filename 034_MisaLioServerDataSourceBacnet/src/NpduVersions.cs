@@ -5,6 +5,6 @@ namespace MisaLio.Server.DataSource.Bacnet
 {
     public enum NpduVersions : byte
     {
-        One = 0x01,Unknown=0x00
+        One = 0x01,Unknown=0x00, BACnetProtocolVersion1 = One, ProtocolVersion = One
     }
 }

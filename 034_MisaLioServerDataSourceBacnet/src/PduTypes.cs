@@ -5,6 +5,6 @@ namespace MisaLio.Server.DataSource.Bacnet
 {
     public enum PduTypes : byte
     {
-        ConfirmedRequest = 0x00, UnconfirmedRequest, SimpleAck, ComplexAck, SegmentAck, Error, Reject, Abort, Unknown = 0xFF
+        ConfirmedRequest = 0x00, UnconfirmedRequest, SimpleAck, ComplexAck, SegmentAck, Error, Reject, Abort, Unknown = 0xFF, UnconfirmedServiceRequest = UnconfirmedRequest, Unconfirmed = UnconfirmedRequest
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using MisaLio.Common;
-using MisaLio.Server.Core;
 
 namespace MisaLio.Server.DataSource.Bacnet
 {

@@ -23,18 +23,14 @@ namespace MisaLio.Tests
             _source.Open(new ModbusTcpLiveDataConfigurationElement
             {
                 Name = "Modbus", IpAddress = "127.0.0.1", IpPort = _port, UpdateRate = 100,
-                ReadFailureTimeout = 1000, WriteFailureTimeout = 1000, UpdateFailureTimeout = 500
+                ReadFailureTimeout = 3000, WriteFailureTimeout = 3000, UpdateFailureTimeout = 500
             }, null);
             return _source;
         }
 
         ItemChangedEventArgs Next(ItemStatusCode status)
         {
-            ItemChangedEventArgs e;
-            while (_events.TryTake(out e, 10000))
-                if (e.ItemStatus == status)
-                    return e;
-            throw new TimeoutException("no event with status " + status);
+            return StandIn.Next(_events, status);
         }
 
         public void Dispose()

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using MisaLio.Common;
+using MisaLio.Server.DataSource;
 
 namespace MisaLio.Tests
 {
@@ -34,12 +37,24 @@ namespace MisaLio.Tests
             }
         }
 
+        /// <summary>
+        /// The next event of a data source with the status, skipping others.
+        /// </summary>
+        public static ItemChangedEventArgs Next(BlockingCollection<ItemChangedEventArgs> events, ItemStatusCode status)
+        {
+            ItemChangedEventArgs e;
+            while (events.TryTake(out e, 10000))
+                if (e.ItemStatus == status)
+                    return e;
+            throw new TimeoutException("no event with status " + status);
+        }
+
         public void Dispose()
         {
-            if (!_process.HasExited)
-                _process.Kill();
+            if (_process.HasExited)
+                return;
+            _process.Kill();
             _process.WaitForExit();
-            _process.Dispose();
         }
     }
 }

@@ -1,0 +1,18 @@
+namespace MisaLio.Server.DataSource.Bacnet
+{
+    /// <summary>
+    /// The high limit of the device instance range of a Who-Is (context tag 1, three bytes).
+    /// </summary>
+    public class DeviceInstanceHighTaggedItem : DeviceInstanceLowTaggedItem
+    {
+        public DeviceInstanceHighTaggedItem()
+            : this(0)
+        {
+        }
+
+        public DeviceInstanceHighTaggedItem(uint deviceId)
+            : base(new Tag(0x1B), deviceId)
+        {
+        }
+    }
+}
