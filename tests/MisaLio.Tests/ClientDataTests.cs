@@ -73,16 +73,18 @@ namespace MisaLio.Tests
         [Fact]
         public void TrendProxyReadsTopologyAndRecordedObservationsFromTheHistoryReaderSoapService()
         {
-            // Rows as the recorder writes them (ticks, value, min, max, last; no value when not good), in 2001 so
-            // that they meet no recorded row.
-            var from = new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            Sql("CREATE TABLE IF NOT EXISTS history_observations (ts bigint, value double precision, minvalue double precision, maxvalue double precision, lastvalue double precision, datapointid varchar(36), samplingrate integer)");
-            Sql("DELETE FROM history_observations WHERE datapointid = @p0 AND ts < @p1", Tag01.ToString(), from.AddYears(1).Ticks);
+            // Rows as the recorder writes them (ticks, value, min, max, last; no value when not good), in 2100 so
+            // that they meet no recorded row and no maintenance.
+            var from = new DateTime(2100, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            Sql("CREATE TABLE IF NOT EXISTS history_observations (ts bigint NOT NULL, value double precision, minvalue double precision, maxvalue double precision, lastvalue double precision, datapointid uuid NOT NULL, samplingrate integer NOT NULL)");
+            Sql("DELETE FROM history_observations WHERE datapointid = @p0 AND ts >= @p1", Tag01, from.AddSeconds(-10).Ticks);
             const string insert = "INSERT INTO history_observations VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)";
-            Sql(insert, from.AddSeconds(1).Ticks, 1.5, 1.5, 1.5, 1.5, Tag01.ToString(), 0);
-            Sql(insert, from.AddSeconds(2).Ticks, 2.5, 2.5, 2.5, 2.5, Tag01.ToString(), 0);
-            Sql(insert, from.AddSeconds(3).Ticks, null, null, null, null, Tag01.ToString(), 0);
-            Sql(insert, from.Ticks, 2.0, 1.5, 2.5, 2.5, Tag01.ToString(), 10);
+            Sql(insert, from.AddSeconds(-1).Ticks, 0.5, 0.5, 0.5, 0.5, Tag01, 0);
+            Sql(insert, from.AddSeconds(1).Ticks, 1.5, 1.5, 1.5, 1.5, Tag01, 0);
+            Sql(insert, from.AddSeconds(2).Ticks, 2.5, 2.5, 2.5, 2.5, Tag01, 0);
+            Sql(insert, from.AddSeconds(3).Ticks, null, null, null, null, Tag01, 0);
+            Sql(insert, from.AddSeconds(-10).Ticks, 0.5, 0.5, 0.5, 0.5, Tag01, 10);
+            Sql(insert, from.Ticks, 2.0, 1.5, 2.5, 2.5, Tag01, 10);
 
             using (var app = new WebApp("074_MisaLioServerHistoryReaderSoapWebService", "Service.asmx"))
             {
@@ -94,26 +96,27 @@ namespace MisaLio.Tests
                 areas.Deserialize(topology.definitionBytes);
                 Assert.Equal(Tag01, areas[0].Areas[0].DataPoints[0].Id);
 
-                // The trend control joins the ids by ';'.
+                // The trend control joins the ids by ';'; the last observation before the range comes first.
                 var updates = Call<GetUpdatesCompletedEventArgs>(h => client.GetUpdatesCompleted += h,
                     () => client.GetUpdatesAsync(Tag01 + ";", from, from.AddMinutes(1), (int)SamplingRate.Raw));
                 Assert.Equal((int)HistoryReaderResponseStatus.Ok, updates.Result);
                 var raw = new DataObservationList();
                 raw.Deserialize(updates.responseObservationBytes);
-                Assert.Equal(new[] { 1.5, 2.5, 0 }, raw.Select(o => o.Value).ToArray());
-                Assert.Equal(new[] { ObservationStatusCode.Good, ObservationStatusCode.Good, ObservationStatusCode.Bad }, raw.Select(o => o.Status).ToArray());
+                Assert.Equal(new[] { 0.5, 1.5, 2.5, 0 }, raw.Select(o => o.Value).ToArray());
+                Assert.Equal(new[] { ObservationStatusCode.Good, ObservationStatusCode.Good, ObservationStatusCode.Good, ObservationStatusCode.Bad }, raw.Select(o => o.Status).ToArray());
 
                 // Six points a minute: the ten-second rows.
                 var data = Call<GetDataCompletedEventArgs>(h => client.GetDataCompleted += h,
                     () => client.GetDataAsync(Tag01 + ";", from, from.AddMinutes(1), 6));
                 var tenSeconds = new DataObservationList();
                 tenSeconds.Deserialize(data.responseObservationBytes);
-                var row = Assert.Single(tenSeconds);
+                Assert.Equal(2, tenSeconds.Count);
+                var row = tenSeconds[1];
                 Assert.Equal(SamplingRate.TenSec, row.SamplingRate);
                 Assert.Equal(new[] { 2.0, 1.5, 2.5, 2.5 }, new[] { row.Value, row.MinValue, row.MaxValue, row.LastValue });
                 Assert.Equal(from, row.Timestamp);
             }
-            Sql("DELETE FROM history_observations WHERE datapointid = @p0 AND ts < @p1", Tag01.ToString(), from.AddYears(1).Ticks);
+            Sql("DELETE FROM history_observations WHERE datapointid = @p0 AND ts >= @p1", Tag01, from.AddSeconds(-10).Ticks);
         }
     }
 }
