@@ -1297,7 +1297,10 @@ namespace MisaLio.Common
 		Stale = GoodWithError,
 		Faulted = DataSourceError,
 		Reset = DataSourceReset,
-		Configuring = NotInitialized
+		Configuring = NotInitialized,
+		ConnectionBad = DataSourceError,
+		Pending = NotInitialized,
+		Uncertain = GoodWithError
 	}
 	/// <summary>
 	/// Typed value conversion mode.
