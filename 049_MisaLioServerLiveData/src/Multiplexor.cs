@@ -193,15 +193,10 @@ namespace MisaLio.Server.LiveData
 				{
 					try
 					{
-						serverRequestItem.First.Server.BeginGetLiveData(
-							batchDefinitionId,
-							clientId,
-							lifeSpan,
-							serverRequestItem.First.RequestBytes,
-							serverRequestItem.First.RequestId,
-							getHistory,
-							GetDataCompleted,
-							serverRequestItem.First);
+						// Mono's WCF client cannot run the Begin/End pair with out parameters: the
+						// synchronous call runs on a pool thread, so both servers are still asked at once.
+						var request = serverRequestItem.First;
+						System.Threading.ThreadPool.QueueUserWorkItem(state => GetDataCompleted(request, batchDefinitionId, clientId, lifeSpan, getHistory));
 					}
 					catch (Exception exception)
 					{
@@ -215,15 +210,8 @@ namespace MisaLio.Server.LiveData
 				{
 					try
 					{
-						serverRequestItem.Second.Server.BeginGetLiveData(
-							batchDefinitionId,
-							clientId,
-							lifeSpan,
-							serverRequestItem.Second.RequestBytes,
-							serverRequestItem.Second.RequestId,
-							getHistory,
-							GetDataCompleted,
-							serverRequestItem.Second);
+						var request = serverRequestItem.Second;
+						System.Threading.ThreadPool.QueueUserWorkItem(state => GetDataCompleted(request, batchDefinitionId, clientId, lifeSpan, getHistory));
 					}
 					catch (Exception exception)
 					{
@@ -396,12 +384,12 @@ namespace MisaLio.Server.LiveData
 			return new PendingRequest(client.InnerChannel as ILiveDataServer, itemsBytes, cookieSent, sourceUri);
 		}
 
-		private static void GetDataCompleted(IAsyncResult asyncResult)
+		private static void GetDataCompleted(PendingRequest queryItem, Guid batchDefinitionId, Guid clientId, int lifeSpan, bool getHistory)
 		{
-			var queryItem = (PendingRequest)asyncResult.AsyncState;
 			try
 			{
-				queryItem.ResponseBytes = queryItem.Server.EndGetLiveData(out queryItem.RequestId, out queryItem.Attempts, asyncResult);
+				queryItem.ResponseBytes = queryItem.Server.GetLiveData(out queryItem.RequestId, out queryItem.Attempts,
+					batchDefinitionId, clientId, lifeSpan, queryItem.RequestBytes, queryItem.RequestId, getHistory);
 			}
 			catch (FaultException<ExceptionDetail> faultException)
 			{
@@ -686,7 +674,45 @@ namespace MisaLio.Server.LiveData
 
 		public int EndSession(Guid batchId, Guid clientId, IConfigurator configurator)
 		{
-			throw new NotImplementedException("EndSession is not supported.");
+			List<string> partitionNames;
+			lock (this._batchIdToPartitionNamesMap)
+			{
+				if (!this._batchIdToPartitionNamesMap.TryGetValue(batchId, out partitionNames))
+				{
+					return (int)LiveDataMuxResponseStatus.Success;
+				}
+			}
+
+			var status = LiveDataMuxResponseStatus.Success;
+			foreach (var partitionName in partitionNames)
+			{
+				NameOverride servers;
+				lock (this._partitionToLiveDataServerMap)
+				{
+					if (!this._partitionToLiveDataServerMap.TryGetValue(partitionName, out servers))
+					{
+						continue;
+					}
+				}
+				foreach (var serverUri in new[] { servers.Original, servers.Alternate })
+				{
+					ClientBase<ILiveDataServer> client;
+					if (string.IsNullOrEmpty(serverUri) || this._connectionPool.GetClient(serverUri, out client) != RequestStatusCodes.Success)
+					{
+						continue;
+					}
+					try
+					{
+						(client.InnerChannel as ILiveDataServer).EndSession(batchId, clientId);
+					}
+					catch (Exception exception)
+					{
+						TraceUtil.Error("LiveDataMux.Multiplexor::EndSession() => BatchId({0}), ClientId({1}), LiveDataServer({2}) failed: {3}", batchId, clientId, serverUri, exception.Message);
+						status = LiveDataMuxResponseStatus.ResponseFailure;
+					}
+				}
+			}
+			return (int)status;
 		}
 
 		public int GetDataSourceDefinitions(
