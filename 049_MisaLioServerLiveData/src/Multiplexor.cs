@@ -694,6 +694,7 @@ namespace MisaLio.Server.LiveData
 						continue;
 					}
 				}
+				var ended = false;
 				foreach (var serverUri in new[] { servers.Original, servers.Alternate })
 				{
 					ClientBase<ILiveDataServer> client;
@@ -704,12 +705,16 @@ namespace MisaLio.Server.LiveData
 					try
 					{
 						(client.InnerChannel as ILiveDataServer).EndSession(batchId, clientId);
+						ended = true;
 					}
 					catch (Exception exception)
 					{
 						TraceUtil.Error("LiveDataMux.Multiplexor::EndSession() => BatchId({0}), ClientId({1}), LiveDataServer({2}) failed: {3}", batchId, clientId, serverUri, exception.Message);
-						status = LiveDataMuxResponseStatus.ResponseFailure;
 					}
+				}
+				if (!ended)
+				{
+					status = LiveDataMuxResponseStatus.ResponseFailure;
 				}
 			}
 			return (int)status;
