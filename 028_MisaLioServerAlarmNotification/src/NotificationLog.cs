@@ -68,7 +68,7 @@ namespace MisaLio.Server.AlarmNotification
         private static void Write(NotificationLogAction action, bool isSent, string contactName,
                                   string emailOrPhone, int ackCode, string message)
         {
-            TraceUtil.Info("Notification message {0}sent to {1}, address {2}, ackcode: {3}", 
+            TraceUtil.Info("Notification {1} message {2}sent to {3}, address {4}, ackcode: {5}", 
                 LOG_SEND_TO_CONTACT,
                 action == NotificationLogAction.SendEmail ? "e-mail" : "SMS",
                 isSent == true ? "" : "NOT ",
@@ -105,7 +105,7 @@ namespace MisaLio.Server.AlarmNotification
         /// </summary>
         public static void WriteReceive(string senderPhone, string message)
         {
-            TraceUtil.Info("Notification message received fm contact. Sent from: {0}, Message: {1}",
+            TraceUtil.Info("Notification message received fm contact. Sent from: {1}, Message: {2}",
                 LOG_RECEIVED_FROM_CONTACT, senderPhone, message);
 
             // append to log file
@@ -132,7 +132,7 @@ namespace MisaLio.Server.AlarmNotification
         /// </summary>
         public static void WriteAck(string contactName, string message, Guid alarmId, int thresholdIndex)
         {
-            TraceUtil.Info("Notification message received from contact. Contact: {0}, Message: {1}, AlarmID: {2}, ThresholdIndex: {3}",
+            TraceUtil.Info("Notification message received from contact. Contact: {1}, Message: {2}, AlarmID: {3}, ThresholdIndex: {4}",
                 LOG_ACKNOWLEDGED, contactName, message, alarmId, thresholdIndex);
 
             // append to log file
