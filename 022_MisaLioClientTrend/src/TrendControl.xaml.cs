@@ -147,7 +147,9 @@ namespace MisaLio.Client.Trend
                 Refresh();
                 return;
             }
-            // The charts skip observations that are not newer than those they show.
+            // Updates wait for the whole range; the charts skip observations not newer than those they show.
+            if (!_buffer.HaveAllResults)
+                return;
             _live.GetUpdates(_start, now, _samplingRate, TrendingDataTarget.Chart);
             _historical.GetUpdates(_start, now, _samplingRate, TrendingDataTarget.Chart);
         }
