@@ -35,24 +35,24 @@ namespace MisaLio.Server.DataSource.Bacnet
             set { this[_deviceId] = value; }
         }
 
-        [ConfigurationProperty("keepAliveTimeout", IsRequired = false)]
+        [ConfigurationProperty("keepAliveTimeout", IsRequired = false, DefaultValue = 60)]
         public int KeepAliveTimeout
         {
-            get { return this[_keepAliveTimeout] == null ? 60 : (int)this[_keepAliveTimeout]; }
+            get { return (int)this[_keepAliveTimeout]; }
             set { this[_keepAliveTimeout] = value; }
         }
 
-        [ConfigurationProperty("updateRate", IsRequired = false)]
+        [ConfigurationProperty("updateRate", IsRequired = false, DefaultValue = 1000)]
         public int UpdateRate
         {
-            get { return this[_updateRate] == null ? 1000 : (int)this[_updateRate]; }
+            get { return (int)this[_updateRate]; }
             set { this[_updateRate] = value; }
         }
 
-        [ConfigurationProperty("requestTimeout", IsRequired = false)]
+        [ConfigurationProperty("requestTimeout", IsRequired = false, DefaultValue = 3000)]
         public int RequestTimeout
         {
-            get { return this[_requestTimeout] == null ? 3000 : (int)this[_requestTimeout]; }
+            get { return (int)this[_requestTimeout]; }
             set { this[_requestTimeout] = value; }
         }
     }

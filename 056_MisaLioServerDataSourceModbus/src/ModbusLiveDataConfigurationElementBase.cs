@@ -37,59 +37,59 @@ namespace MisaLio.Server.DataSource.Modbus
             _properties.Add(_byteOrderingMode);
         }
 
-        [ConfigurationProperty("unitId", IsRequired = false)]
+        [ConfigurationProperty("unitId", IsRequired = false, DefaultValue = 1)]
         public int UnitId
         {
-            get { return (this[_unitId] == null) ? 1 : (int)this[_unitId]; }
+            get { return (int)this[_unitId]; }
             set { this[_unitId] = value; }
         }
 
         [ConfigurationProperty("useAsyncRequests", IsRequired = false)]
         public bool UseAsyncRequests
         {
-            get { return (this[_useAsyncRequests] == null) ? false : (bool)this[_useAsyncRequests]; }
+            get { return (bool)this[_useAsyncRequests]; }
             set { this[_useAsyncRequests] = value; }
         }
 
-        [ConfigurationProperty("updateRate", IsRequired = false)]
+        [ConfigurationProperty("updateRate", IsRequired = false, DefaultValue = 1000)]
         public int UpdateRate
         {
-            get { return (this[_updateRate] == null) ? 1000 : (int)this[_updateRate]; }
+            get { return (int)this[_updateRate]; }
             set { this[_updateRate] = value; }
         }
 
-        [ConfigurationProperty("updateFailureTimeout", IsRequired = false)]
+        [ConfigurationProperty("updateFailureTimeout", IsRequired = false, DefaultValue = 2000)]
         public int UpdateFailureTimeout
         {
-            get { return (this[_updateFailureTimeout] == null) ? 2000 : (int)this[_updateFailureTimeout]; }
+            get { return (int)this[_updateFailureTimeout]; }
             set { this[_updateFailureTimeout] = value; }
         }
 
-        [ConfigurationProperty("readFailureTimeout", IsRequired = false)]
+        [ConfigurationProperty("readFailureTimeout", IsRequired = false, DefaultValue = 2000)]
         public int ReadFailureTimeout
         {
-            get { return (this[_readFailureTimeout] == null) ? 2000 : (int)this[_readFailureTimeout]; }
+            get { return (int)this[_readFailureTimeout]; }
             set { this[_readFailureTimeout] = value; }
         }
 
-        [ConfigurationProperty("writeFailureTimeout", IsRequired = false)]
+        [ConfigurationProperty("writeFailureTimeout", IsRequired = false, DefaultValue = 2000)]
         public int WriteFailureTimeout
         {
-            get { return (this[_writeFailureTimeout] == null) ? 2000 : (int)this[_writeFailureTimeout]; }
+            get { return (int)this[_writeFailureTimeout]; }
             set { this[_writeFailureTimeout] = value; }
         }
 
-        [ConfigurationProperty("maxRegistersPerRequest", IsRequired = false)]
+        [ConfigurationProperty("maxRegistersPerRequest", IsRequired = false, DefaultValue = 125)]
         public int MaxRegistersPerRequest
         {
-            get { return (this[_maxRegistersPerRequest] == null) ? 125 : (int)this[_maxRegistersPerRequest]; }
+            get { return (int)this[_maxRegistersPerRequest]; }
             set { this[_maxRegistersPerRequest] = value; }
         }
 
-        [ConfigurationProperty("byteOrderingMode", IsRequired = false)]
+        [ConfigurationProperty("byteOrderingMode", IsRequired = false, DefaultValue = ByteOrderingModes.Hbhw)]
         public ByteOrderingModes ByteOrderingMode
         {
-            get { return (this[_byteOrderingMode] == null) ? ByteOrderingModes.Hbhw : (ByteOrderingModes)this[_byteOrderingMode]; }
+            get { return (ByteOrderingModes)this[_byteOrderingMode]; }
             set { this[_byteOrderingMode] = value; }
         }
     }

@@ -41,7 +41,7 @@ namespace MisaLio.Server.DataSource.Modbus
             set { this[_ipAddress] = value; }
         }
 
-        [ConfigurationProperty("usePing", IsRequired = false)]
+        [ConfigurationProperty("usePing", IsRequired = false, DefaultValue = true)]
         public bool UsePing
         {
             get

@@ -43,10 +43,10 @@ namespace MisaLio.Server.DataSource.Opc
             _properties.Add(_ignoreOpcQuality);
         }
 
-        [ConfigurationProperty("caseSensitive", IsRequired = false)]
+        [ConfigurationProperty("caseSensitive", IsRequired = false, DefaultValue = true)]
         public bool CaseSensitive
         {
-            get { return this[_caseSensitive] == null ? true : (bool)this[_caseSensitive]; }
+            get { return (bool)this[_caseSensitive]; }
             set { this[_caseSensitive] = value; }
         }
 
@@ -57,52 +57,52 @@ namespace MisaLio.Server.DataSource.Opc
             set { this[_progId] = value; }
         }
 
-        [ConfigurationProperty("hostName", IsRequired = false)]
+        [ConfigurationProperty("hostName", IsRequired = false, DefaultValue = "")]
         public string HostName
         {
-            get { return this[_hostName] == null ? string.Empty : (string)this[_hostName]; }
+            get { return (string)this[_hostName]; }
             set { this[_hostName] = value; }
         }
 
-        [ConfigurationProperty("keepAliveCheckRate", IsRequired = false)]
+        [ConfigurationProperty("keepAliveCheckRate", IsRequired = false, DefaultValue = 10)]
         public int KeepAliveCheckRate
         {
-            get { return this[_keepAliveCheckRate] == null ? 10 : (int)this[_keepAliveCheckRate]; }
+            get { return (int)this[_keepAliveCheckRate]; }
             set { this[_keepAliveCheckRate] = value; }
         }
 
-        [ConfigurationProperty("subscriptionUpdateRate", IsRequired = false)]
+        [ConfigurationProperty("subscriptionUpdateRate", IsRequired = false, DefaultValue = 1000)]
         public int SubscriptionUpdateRate
         {
-            get { return this[_subscriptionUpdateRate] == null ? 1000 : (int)this[_subscriptionUpdateRate]; }
+            get { return (int)this[_subscriptionUpdateRate]; }
             set { this[_subscriptionUpdateRate] = value; }
         }
 
-        [ConfigurationProperty("maxGroupSize", IsRequired = false)]
+        [ConfigurationProperty("maxGroupSize", IsRequired = false, DefaultValue = 10)]
         public int MaxGroupSize
         {
-            get { return this[_maxGroupSize] == null ? 10 : (int)this[_maxGroupSize]; }
+            get { return (int)this[_maxGroupSize]; }
             set { this[_maxGroupSize] = value; }
         }
 
-        [ConfigurationProperty("resetTimeout", IsRequired = false)]
+        [ConfigurationProperty("resetTimeout", IsRequired = false, DefaultValue = 10)]
         public int ResetTimeout
         {
-            get { return this[_resetTimeout] == null ? 10 : (int)this[_resetTimeout]; }
+            get { return (int)this[_resetTimeout]; }
             set { this[_resetTimeout] = value; }
         }
 
         [ConfigurationProperty("useCacheOnSyncRead", IsRequired = false)]
         public bool UseCacheOnSyncRead
         {
-            get { return this[_useCacheOnSyncRead] == null ? false : (bool)this[_useCacheOnSyncRead]; }
+            get { return (bool)this[_useCacheOnSyncRead]; }
             set { this[_useCacheOnSyncRead] = value; }
         }
 
         [ConfigurationProperty("ignoreOpcQuality", IsRequired = false)]
         public bool IgnoreOpcQuality
         {
-            get { return this[_ignoreOpcQuality] == null ? false : (bool)this[_ignoreOpcQuality]; }
+            get { return (bool)this[_ignoreOpcQuality]; }
             set { this[_ignoreOpcQuality] = value; }
         }
     }
