@@ -73,7 +73,7 @@ namespace MisaLio.Tests
         }
 
         [Fact]
-        public void SubscribedItemsTurnBadWhenTheDeviceIsLost()
+        public void SubscribedItemsTurnBadWhileTheDeviceIsLost()
         {
             var source = Open();
             var device = new StandIn("BacnetDevice", _port, _devicePort);
@@ -88,6 +88,8 @@ namespace MisaLio.Tests
                 device.Dispose();
                 Assert.Null(StandIn.Next(_events, ItemStatusCode.Bad).Value);
                 Assert.Contains("Timed out", source.Read("BACnet AnalogInput:5.PresentValue", TypeCode.Double).ErrorDescription);
+                device = new StandIn("BacnetDevice", _port, _devicePort);
+                Assert.NotNull(StandIn.Next(_events, ItemStatusCode.Good).Value);
             }
             finally
             {
