@@ -18,13 +18,13 @@ namespace MisaLio.Server.AlarmSoapWebService
     /// <summary>
     /// The Web Service class for subscription based alarm services
     /// </summary>
-    [WebService(Namespace = "http://alarmservice.example/")]
+    [WebService(Namespace = "http://MisaLio.net/")]
     [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
     [ToolboxItem(false)]
     public class Service : System.Web.Services.WebService, IConfigurator
     {
         private static Multiplexor multiplexor = new Multiplexor();
-        private static Licensing.LicenseChecker signer = new Licensing.LicenseChecker();
+        private static Licensing.LicenseGate signer = new Licensing.LicenseGate();
         private static TraceUtilInitializer tuInit = new TraceUtilInitializer("MisaLio.AlarmSoap");
 
         public System.Configuration.Configuration GetConfiguration()
@@ -37,7 +37,7 @@ namespace MisaLio.Server.AlarmSoapWebService
         public Int32 GetUpdates(string alarmGroupsString, out byte[] responseEventBytes, ref byte[] checkPointsBytes)
         {
             #region License check
-            if (signer.GetLicenseState(Context) != Licensing.LicenseChecker.LicenseState.Valid)
+            if (signer.CheckAccess(Context) != Licensing.LicenseGate.AccessStatus.Allowed)
             {
                 responseEventBytes = null;
                 return (Int32)AlarmMuxResponseStatus.NotLicensed;
@@ -80,7 +80,7 @@ namespace MisaLio.Server.AlarmSoapWebService
         public Int32 GetPriorityConfiguration(out byte[] priorityConfigBytes)
         {
             #region License check
-            if (signer.GetLicenseState(Context) != Licensing.LicenseChecker.LicenseState.Valid)
+            if (signer.CheckAccess(Context) != Licensing.LicenseGate.AccessStatus.Allowed)
             {
                 priorityConfigBytes = null;
                 return (Int32)AlarmMuxResponseStatus.NotLicensed;
@@ -111,7 +111,7 @@ namespace MisaLio.Server.AlarmSoapWebService
         public Int32 Ack(byte[] ackSignalBytes, string message, string ackedBy)
         {
             #region License check
-            if (signer.GetLicenseState(Context) != Licensing.LicenseChecker.LicenseState.Valid)
+            if (signer.CheckAccess(Context) != Licensing.LicenseGate.AccessStatus.Allowed)
             {
                 return (Int32)AlarmMuxResponseStatus.NotLicensed;
             }
@@ -159,7 +159,7 @@ namespace MisaLio.Server.AlarmSoapWebService
         {
            
             #region License check
-            if (signer.GetLicenseState(Context) != Licensing.LicenseChecker.LicenseState.Valid)
+            if (signer.CheckAccess(Context) != Licensing.LicenseGate.AccessStatus.Allowed)
             {
                 definitionBytes = new byte[0];
                 return (Int32)AlarmMuxResponseStatus.NotLicensed;
@@ -203,7 +203,7 @@ namespace MisaLio.Server.AlarmSoapWebService
         public Int32 GetAlarmTopology(out byte[] topologyBytes)
         {
             #region License check
-            if (signer.GetLicenseState(Context) != Licensing.LicenseChecker.LicenseState.Valid)
+            if (signer.CheckAccess(Context) != Licensing.LicenseGate.AccessStatus.Allowed)
             {
                 topologyBytes = new byte[0];
                 return (Int32)AlarmMuxResponseStatus.NotLicensed;

@@ -1300,7 +1300,8 @@ namespace MisaLio.Common
 		Configuring = NotInitialized,
 		ConnectionBad = DataSourceError,
 		Pending = NotInitialized,
-		Uncertain = GoodWithError
+		Uncertain = GoodWithError,
+		Error = DataSourceError
 	}
 	/// <summary>
 	/// Typed value conversion mode.

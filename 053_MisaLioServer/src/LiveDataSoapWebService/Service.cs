@@ -13,10 +13,10 @@ using System.Configuration;
 
 namespace MisaLio.Server.LiveDataSoapWebService
 {
-    [WebService(Namespace = "http://MisaLio.example/")]
+    [WebService(Namespace = "http://MisaLio.net/")]
     [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
     [ToolboxItem(false)]
-    public class Service : WebService, MisaLio.Server.LiveData.IConfigurator
+    public class Service : WebService, MisaLio.Server.IConfigurator
     {
         public System.Configuration.Configuration GetConfiguration()
         {

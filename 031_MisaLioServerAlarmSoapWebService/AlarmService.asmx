@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="MisaLio.Server.AlarmSoapWebService.Service, MisaLio.Server.AlarmSoapWebService" %>

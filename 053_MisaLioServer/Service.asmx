@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="MisaLio.Server.LiveDataSoapWebService.Service, MisaLio.Server.LiveDataSoapWebService" %>
