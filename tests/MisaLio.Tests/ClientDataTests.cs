@@ -23,7 +23,7 @@ namespace MisaLio.Tests
         /// <summary>
         /// A web app folder served by the IIS stand-in (stubs/iis/start) on a free port, in a process group of its own.
         /// </summary>
-        sealed class WebApp : IDisposable
+        internal sealed class WebApp : IDisposable
         {
             readonly Process _process;
             public readonly string Url;

@@ -17,25 +17,25 @@ namespace MisaLio.Server.SilverlightSecurityDemoWebApplication.WebApplication
         protected void AllowLiveDataAll_Click(object sender, EventArgs e)
         {
             FormsAuthentication.SetAuthCookie("admin@nortatec.com", true); // Allows access to all LiveData sources
-            Response.Redirect("SecurityDemoLiveData.aspx");
+            Response.Redirect("default.aspx");
         }
 
         protected void AllowLiveDataOpcDemo_Click(object sender, EventArgs e)
         {
             FormsAuthentication.SetAuthCookie("demooperator@nortatec.com", true); // Allows access to OpcDemo only
-            Response.Redirect("SecurityDemoLiveData.aspx");
+            Response.Redirect("default.aspx");
         }
 
         protected void ProhibitLiveData_Click(object sender, EventArgs e)
         {
             FormsAuthentication.SetAuthCookie("userwithnoaccess@nortatec.com", true); // Has password, but has no rights
-            Response.Redirect("SecurityDemoLiveData.aspx");
+            Response.Redirect("default.aspx");
         }
 
         protected void NoAuthLiveData_Click(object sender, EventArgs e)
         {
             FormsAuthentication.SignOut(); // Unauthenticated user
-            Response.Redirect("SecurityDemoLiveData.aspx");
+            Response.Redirect("default.aspx");
         }
         #endregion
 
@@ -44,25 +44,25 @@ namespace MisaLio.Server.SilverlightSecurityDemoWebApplication.WebApplication
         protected void AllowAlarmAll_Click(object sender, EventArgs e)
         {
             FormsAuthentication.SetAuthCookie("admin@nortatec.com", true);
-            Response.Redirect("SecurityDemoAlarm.aspx");
+            Response.Redirect("AlarmSecurityDemo.aspx");
         }
 
         protected void AllowAlarmPipes_Click(object sender, EventArgs e)
         {
             FormsAuthentication.SetAuthCookie("demooperator@nortatec.com", true);
-            Response.Redirect("SecurityDemoAlarm.aspx");
+            Response.Redirect("AlarmSecurityDemo.aspx");
         }
 
         protected void ProhibitAlarm_Click(object sender, EventArgs e)
         {
             FormsAuthentication.SetAuthCookie("userwithnoaccess@nortatec.com", true); // Has password, but has no rights
-            Response.Redirect("SecurityDemoAlarm.aspx");
+            Response.Redirect("AlarmSecurityDemo.aspx");
         }
 
         protected void NoAuthAlarm_Click(object sender, EventArgs e)
         {
             FormsAuthentication.SignOut(); // Unauthenticated user
-            Response.Redirect("SecurityDemoAlarm.aspx");
+            Response.Redirect("AlarmSecurityDemo.aspx");
         }
         #endregion
 
@@ -71,25 +71,25 @@ namespace MisaLio.Server.SilverlightSecurityDemoWebApplication.WebApplication
         protected void AllowHistoryAll_Click(object sender, EventArgs e)
         {
             FormsAuthentication.SetAuthCookie("admin@nortatec.com", true); // Allows access to all history pens
-            Response.Redirect("SecurityDemoTrend.aspx");
+            Response.Redirect("SecurityDemoHistory.aspx");
         }
 
         protected void AllowHistoryTank1_Click(object sender, EventArgs e)
         {
             FormsAuthentication.SetAuthCookie("demooperator@nortatec.com", true); // Allows access to Tank1 history pens only
-            Response.Redirect("SecurityDemoTrend.aspx");
+            Response.Redirect("SecurityDemoHistory.aspx");
         }
 
         protected void ProhibitHistory_Click(object sender, EventArgs e)
         {
             FormsAuthentication.SetAuthCookie("userwithnoaccess@nortatec.com", true); // Has password, but has no rights
-            Response.Redirect("SecurityDemoTrend.aspx");
+            Response.Redirect("SecurityDemoHistory.aspx");
         }
 
         protected void NoAuthHistory_Click(object sender, EventArgs e)
         {
             FormsAuthentication.SignOut(); // Unauthenticated user
-            Response.Redirect("SecurityDemoTrend.aspx");
+            Response.Redirect("SecurityDemoHistory.aspx");
         } 
 
         #endregion
