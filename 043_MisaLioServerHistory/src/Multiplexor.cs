@@ -44,6 +44,29 @@ namespace MisaLio.Server.History
             return this.I_GetObservations(dataPointIdsString, fromUtc, toUtc, l_SamplingRate, out responseObservationBytes, configurator);
         }
 
+        public HistoryReaderResponseStatus GetDataBySamplingRate(String dataPointIdsString, DateTime fromUtc, DateTime toUtc, SamplingRate samplingRate, out DataObservationList observations, IConfigurator configurator)
+        {
+            Byte[] l_Bytes;
+            return I_Deserialize(this.GetUpdates(dataPointIdsString, fromUtc, toUtc, samplingRate, out l_Bytes, configurator), l_Bytes, out observations);
+        }
+
+        public HistoryReaderResponseStatus GetDataByMaxPoints(String dataPointIdsString, DateTime fromUtc, DateTime toUtc, Int16 maxPoints, out DataObservationList observations, IConfigurator configurator)
+        {
+            Byte[] l_Bytes;
+            return I_Deserialize(this.GetData(dataPointIdsString, fromUtc, toUtc, maxPoints, out l_Bytes, configurator), l_Bytes, out observations);
+        }
+
+        private static HistoryReaderResponseStatus I_Deserialize(HistoryReaderResponseStatus aipar_Status, Byte[] aipar_Bytes, out DataObservationList aopar_Observations)
+        {
+            aopar_Observations = null;
+            if (aipar_Status == HistoryReaderResponseStatus.Ok)
+            {
+                aopar_Observations = new DataObservationList();
+                aopar_Observations.Deserialize(aipar_Bytes);
+            }
+            return aipar_Status;
+        }
+
         private HistoryReaderResponseStatus I_GetObservations(String aipar_DataPointIdsString, DateTime aipar_FromUtc, DateTime aipar_ToUtc, SamplingRate aipar_SamplingRate, out Byte[] aopar_ResponseObservationBytes, IConfigurator aipar_Configurator)
         {
             Configuration l_Configuration = aipar_Configurator.GetConfiguration();
@@ -574,6 +597,19 @@ namespace MisaLio.Server.History
             definitionBytes = l_AreaTopology.Serialize();
 
             return HistoryReaderResponseStatus.Ok;
+        }
+
+        public HistoryReaderResponseStatus GetDataPointTopology(out AreaDefinitionItemList areaDefinitions, IConfigurator configurator)
+        {
+            Byte[] l_Bytes;
+            HistoryReaderResponseStatus l_Status = this.GetDataPointTopology(out l_Bytes, configurator);
+            areaDefinitions = null;
+            if (l_Status == HistoryReaderResponseStatus.Ok)
+            {
+                areaDefinitions = new AreaDefinitionItemList();
+                areaDefinitions.Deserialize(l_Bytes);
+            }
+            return l_Status;
         }
         #endregion
 

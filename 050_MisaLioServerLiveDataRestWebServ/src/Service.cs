@@ -17,6 +17,8 @@ using MisaLio.Server.LiveData;
 using MisaLio.Server.Diagnostics;
 using MisaLio.Server.Licensing;
 using MisaLio.Server.WebSecurity;
+using LiveDataReadResultCode = MisaLio.Server.LiveDataRestWebService.LiveDataQueryResultCode;
+using LiveDataWriteResultCode = MisaLio.Server.LiveDataRestWebService.LiveDataQueryResultCode;
 
 namespace MisaLio.Server.LiveDataRestWebService
 {
@@ -27,7 +29,7 @@ namespace MisaLio.Server.LiveDataRestWebService
 	{
         private static Multiplexor multiplexor = new Multiplexor();
         
-        private static LicenseChecker licenseChecker = new LicenseChecker();
+        private static LicenseGate licenseChecker = new LicenseGate();
         private static TraceUtilInitializer traceUtilInitializer = new TraceUtilInitializer("LiveData.REST.Service");
 
 		public Configuration GetConfiguration ()
@@ -49,7 +51,7 @@ namespace MisaLio.Server.LiveDataRestWebService
 			{
 				restResult.Status = (int) LiveDataQueryResultCode.InvalidAuth;
 			}
-			else if (licenseChecker.GetLicenseState(Context) != LicenseChecker.LicenseState.Valid)
+			else if (licenseChecker.CheckAccess(Context) != LicenseGate.AccessStatus.Allowed)
 			{
 				restResult.Status = (int) LiveDataQueryResultCode.InvalidLicense;
 			}
@@ -106,7 +108,7 @@ namespace MisaLio.Server.LiveDataRestWebService
 				return (int) LiveDataQueryResultCode.InvalidAuth;
 			}
 			
-			if (licenseChecker.GetLicenseState(Context) != LicenseChecker.LicenseState.Valid)
+			if (licenseChecker.CheckAccess(Context) != LicenseGate.AccessStatus.Allowed)
 			{
 				return (int) LiveDataQueryResultCode.InvalidLicense;
 			}
@@ -155,7 +157,7 @@ namespace MisaLio.Server.LiveDataRestWebService
                 return;
 			}
 			
-			if (licenseChecker.GetLicenseState(Context) != LicenseChecker.LicenseState.Valid)
+			if (licenseChecker.CheckAccess(Context) != LicenseGate.AccessStatus.Allowed)
 			{
                 var restReadResult = new LiveDataReadResult();
                 restReadResult.Status = (int)LiveDataReadResultCode.InvalidLicense;
@@ -219,7 +221,7 @@ namespace MisaLio.Server.LiveDataRestWebService
         public void Write(MisaLio.Common.Dto.LiveData.Rest.LiveDataWriteParameters writeParams)
         {
 			#region Authorization and checks
-			if (licenseChecker.GetLicenseState(Context) != LicenseChecker.LicenseState.Valid)
+			if (licenseChecker.CheckAccess(Context) != LicenseGate.AccessStatus.Allowed)
 			{
                 var restWriteResult = new LiveDataWriteResult();
                 restWriteResult.Status = (int)LiveDataWriteResultCode.InvalidLicense;
@@ -303,7 +305,7 @@ namespace MisaLio.Server.LiveDataRestWebService
 				restDataSourceDefinitionResult.Status = (int) LiveDataQueryResultCode.InvalidAuth;
                 restDataSourceDefinitionResult.ErrorDescription = "Invalid authorization";
 			}
-			else if (licenseChecker.GetLicenseState(Context) != LicenseChecker.LicenseState.Valid)
+			else if (licenseChecker.CheckAccess(Context) != LicenseGate.AccessStatus.Allowed)
 			{
 				restDataSourceDefinitionResult.Status = (int) LiveDataQueryResultCode.InvalidLicense;
                 restDataSourceDefinitionResult.ErrorDescription = "Invalid or expired license";

@@ -140,7 +140,7 @@ namespace MisaLio.Common.Dto.History
 
     }
 
-    [DataContract]
+    [CollectionDataContract]
     public class DataObservationList : System.Collections.Generic.List<DataObservation>
     {
 

@@ -26,7 +26,7 @@ namespace MisaLio.Tests
         [Fact]
         public void TopologyIsTheAreaTreeOfTheHistoryPartitions()
         {
-            Assert.Equal(HistoryReaderResponseStatus.Ok, new Multiplexor().GetDataPointTopology(out var bytes, new Configurator(ReaderConfig)));
+            Assert.Equal(HistoryReaderResponseStatus.Ok, new Multiplexor().GetDataPointTopology(out byte[] bytes, new Configurator(ReaderConfig)));
             var areas = new AreaDefinitionItemList();
             areas.Deserialize(bytes);
 

@@ -17,6 +17,7 @@ using System.Web.Services;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.Configuration;
+using LicenseStatus = MisaLio.Server.Licensing.LicenseGate.AccessResult;
 
 
 namespace MisaLio.Server.HistoryReaderRestWebService

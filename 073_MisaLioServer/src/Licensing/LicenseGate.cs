@@ -13,7 +13,8 @@ namespace MisaLio.Server.Licensing
         {
             Allowed,
             Expired,
-            TooManyClients
+            TooManyClients,
+            OK = Allowed
         }
 
         private static LicenseInfo _licenseInfo;
@@ -30,7 +31,7 @@ namespace MisaLio.Server.Licensing
                 pathLicenseFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)
                                                , StaticSettings.AppDataFolderName
                                                , LicenseManager.LicenseFileName);
-                _licenseInfo = LicenseManager.LoadLicense(pathLicenseFile, LicenseManager.PublicKeyFileName);
+                _licenseInfo = LicenseManager.LoadLicense(pathLicenseFile, LicenseManager.PublicKeyXml);
             }
             catch (Exception ex)
             {

@@ -1,0 +1,1 @@
+<%@ Application Inherits="MisaLio.Server.RestWebServicesRouter" Language="C#" %>

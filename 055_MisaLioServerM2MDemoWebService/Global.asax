@@ -1,0 +1,1 @@
+<%@ Application Inherits="MisaLio.Server.M2MDemoWebService.Global" Language="C#" %>
