@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Security.Principal;
 using System.Web;
 using System.Web.Hosting;
@@ -18,7 +19,7 @@ namespace MisaLio.Tests
 {
     /// <summary>
     /// A web app run in process: an application domain on a copy of the app's Web.config (with the test's
-    /// replacements), one request context per operation as the ASP.NET host gives it, and what the operation writes
+    /// replacements: pattern, replacement, ...), one request context per operation as the ASP.NET host gives it, and what the operation writes
     /// to the response. Mono's WCF cannot host the REST services (see the README), so the tests call them so.
     /// </summary>
     sealed class InProcessWebApp : IDisposable
@@ -32,7 +33,7 @@ namespace MisaLio.Tests
             Directory.CreateDirectory(_folder);
             var config = File.ReadAllText(Path.Combine(Root, app, "Web.config"));
             for (int i = 0; i < replacements.Length; i += 2)
-                config = config.Replace(replacements[i], replacements[i + 1]);
+                config = Regex.Replace(config, replacements[i], replacements[i + 1]);
             File.WriteAllText(Path.Combine(_folder, "Web.config"), config);
             _domain = AppDomain.CreateDomain(app, null, new AppDomainSetup
             {
@@ -95,9 +96,42 @@ namespace MisaLio.Tests
             _server = server;
         }
 
-        InProcessWebApp LiveDataApp()
+        // The Web.config's authorization group uncommented: the XML provider's shipped rights apply.
+        const string WithRights = @"<!--(\s*<(sectionGroup|authorizationProviderConfig)[\s\S]*?)-->";
+        const string Operator = "demooperator@nortatec.com";
+
+        InProcessWebApp LiveDataApp(string rights = "^$")
         {
-            return new InProcessWebApp("050_MisaLioServerLiveDataRestWebServ", "http://127.0.0.1:8701/LiveDataServer", _server.Address);
+            return new InProcessWebApp("050_MisaLioServerLiveDataRestWebServ", "http://127.0.0.1:8701/LiveDataServer", _server.Address, rights, "$1");
+        }
+
+        [Fact]
+        public void EachUserGetsOnlyWhatItsRightsAllow()
+        {
+            // Default.xml where the XML provider reads it, as the SOAP tests put it.
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SoapWebServiceTests).TypeHandle);
+            using (var app = LiveDataApp(WithRights))
+            {
+                Assert.Contains(@"""Value"":1.5", app.Call("LiveData/Read", Operator, () => new LiveDataRest.Service().Read("OpcDemo", "regularDoubleTag", "tagIndex=01;")));
+                Assert.Equal(@"{""ErrorDescription"":""Access for M2MDemo denied"",""Status"":6,""Value"":null}",
+                    app.Call("LiveData/Read", Operator, () => new LiveDataRest.Service().Read("M2MDemo", "hostName", "hostId=x;")));
+                Assert.Equal(@"{""ErrorDescription"":""Invalid authorization"",""Status"":6,""Value"":null}",
+                    app.Call("LiveData/Read", null, () => new LiveDataRest.Service().Read("OpcDemo", "regularDoubleTag", "tagIndex=01;")));
+                var definitions = app.Call("LiveData/DataSourceDefinitions", Operator, () => new LiveDataRest.Service().GetDataSourceDefinitions());
+                Assert.Contains(@"""Name"":""OpcDemo""", definitions);
+                Assert.DoesNotContain(@"""Name"":""M2MDemo""", definitions);
+            }
+            using (var app = new InProcessWebApp("073_MisaLioServer", WithRights, "$1"))
+            {
+                // The operator reads the tank level (Tag 01) only.
+                var topology = app.Call("Service.svc/Topology", Operator, () => new HistoryRest.Service().Topology());
+                Assert.Contains(@"""Description"":""Tag 01""", topology);
+                Assert.DoesNotContain("Tags 01 and 02 added", topology);
+                Assert.Equal(@"{""AreaDefinitions"":null,""ErrorDescription"":""The service could not query the permissions of the user."",""Status"":" + (int)HistoryReaderResponseStatus.AccessDenied + "}",
+                    app.Call("Service.svc/Topology", "userwithnoaccess@nortatec.com", () => new HistoryRest.Service().Topology()));
+                Assert.Equal(@"{""ErrorDescription"":""The user does not belong to any role."",""Observations"":null,""Status"":" + (int)HistoryReaderResponseStatus.AccessDenied + "}",
+                    app.Call("Service.svc/Data", Operator, () => new HistoryRest.Service().Data("735ebe38-7133-4c42-8b70-44c154dd8e0d", "1009843200000", "1009843260000", "0", null)));
+            }
         }
 
         [Fact]
