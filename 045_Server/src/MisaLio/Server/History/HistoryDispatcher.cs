@@ -24,7 +24,7 @@ namespace MisaLio.Server.History
     public class HistoryDispatcher : IConfigurator
     {
         #region Private methods, constants, and variables
-        private const string TraceSourceName = @"MisaLioHistoryRecorderService";
+        internal const string TraceSourceName = @"MisaLioHistoryRecorderService";
         private const string TimestampFormat = @"yyyy-MM-dd HH:mm:ss.fff";
         private const int MinimumScanRate = 500;
         private const int WriteInterval = 10;
@@ -33,7 +33,7 @@ namespace MisaLio.Server.History
         private readonly EventWaitHandle downsamplerExit = new EventWaitHandle(false, EventResetMode.ManualReset); // EventWaitHandle to stop downsampler
         private readonly EventWaitHandle dbWriterExit = new EventWaitHandle(false, EventResetMode.ManualReset);    // EventWaitHandle to stop dbWriter
         private readonly EventWaitHandle maintenanceExit = new EventWaitHandle(false, EventResetMode.ManualReset); // EventWaitHandle to stop maintenance event
-        private static Multiplexor data = new Multiplexor();    // this stuff can be static ... we only get one instance
+        private static MisaLio.Server.LiveData.Multiplexor data = new MisaLio.Server.LiveData.Multiplexor();    // this stuff can be static ... we only get one instance
         private Thread downsamplerThread;                       // thread that does the work of pulling data
         private Thread dbWriterThread;                          // thread that writes data to the db
         private Thread maintenanceThread;                       // thread that runs the maintenance command
@@ -97,26 +97,27 @@ namespace MisaLio.Server.History
             {
                 Monitor.Enter(mux, ref add);
 
-                var temp = new Dictionary<Guid, DataPointState>();
+                var temp = new Dictionary<Guid, DataPointHistory>();
                 foreach (var id in dpDictionary.Keys)
                 {
-                    if (temp.ContainsKey(id))
+                    if (mux.ContainsKey(id))
                     {
-                        var mi = temp[id];
-                        if (mi.RequiresReplacement(dpDictionary[id]))
+                        var mi = (DataPointHistory)mux[id];
+                        if (mi.IsExpressionChanged(dpDictionary[id]))
                         {
                             temp.Remove(id);
-                            temp.Add(id, new DataPointState(dpDictionary[id]));
+                            temp.Add(id, new DataPointHistory(dpDictionary[id]));
                         }
                         else
                         {
-                            mi.Update(dpDictionary[id]);
+                            mi.UpdateDescription(dpDictionary[id]);
+                            temp.Add(id, mi);
                         }
                     }
                     else
                     {
                         // The id is not currently in the tag list, this is a new id
-                        temp.Add(id, new DataPointState(dpDictionary[id]));
+                        temp.Add(id, new DataPointHistory(dpDictionary[id]));
                     }
                 }
 
@@ -126,7 +127,7 @@ namespace MisaLio.Server.History
                 {
                     if (mux.Count >= liInfo.HistoricalDataPoints)
                     {
-                        TraceUtil.Error("HistoryDispatcher.AddDataPointDefinitions: Unverified license can only record data for {0} tags. Not reading data for tag {1} ...", key, liInfo.HistoricalDataPoints);
+                        TraceUtil.Error("HistoryDispatcher.AddDataPointDefinitions: Unverified license can only record data for {0} tags. Not reading data for tag {1} ...", liInfo.HistoricalDataPoints, key);
                     }
                     else
                     {
@@ -290,9 +291,9 @@ namespace MisaLio.Server.History
                 Monitor.Enter(mux, ref combinedLock);
 
                 // ... go through the datapoints and assign the outputs using expressions directly
-                foreach (DataPointState muxItem in mux.Values)
+                foreach (DataPointHistory muxItem in mux.Values)
                 {
-                    muxItem.BindOutputs(datapointTypeCodes, expressions);
+                    muxItem.BindVariables(datapointTypeCodes, expressions);
                     dpNum++;
                 }
             }
@@ -417,7 +418,6 @@ namespace MisaLio.Server.History
             catch (Exception e0)
             {
                 TraceUtil.Error("HistoryDispatcher.Start: ERROR TRYING TO INITIALIZE PERFORMANCE COUNTERS: [{0}]", e0.ToString());
-                return;
             }
             
             // get license information
@@ -425,12 +425,12 @@ namespace MisaLio.Server.History
             try
             {
                 path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"MisaLio\HistoryRecorderService", "LicenseKey.xml");
-                liInfo = LicenseProvider.LoadLicense(path, "HistoryRecorderService");
+                liInfo = LicenseProvider.LoadVerifiedLicense(path, LicenseProvider.PublicKeyXml);
                 TraceUtil.Info("HistoryDispatcher.Start: License information, {0}", liInfo);
             }
             catch (Exception e0)
             {
-                liInfo = LicenseProvider.LoadLicense();
+                liInfo = LicenseProvider.CreateTrialLicense();
                 TraceUtil.Error("HistoryDispatcher.Start: Error in License file \"{0}\": [{1}]", path, e0.Message);
             }
             if (!liInfo.IsTrial)
@@ -439,7 +439,7 @@ namespace MisaLio.Server.History
                 var expiry = liInfo.GetExpiryDate();
                 if (DateTime.UtcNow > expiry)
                 {
-                    liInfo = LicenseProvider.LoadLicense();
+                    liInfo = LicenseProvider.CreateTrialLicense();
                     liInfo.HistoricalDataPoints = 0;
                     TraceUtil.Error("HistoryDispatcher.Start: The license key has expired on {0}.", expiry.ToString(TimestampFormat));
                 }
@@ -477,6 +477,7 @@ namespace MisaLio.Server.History
             useAnsiQuotes = !(dt.WriteCommand.Contains(@"SQL_MODE=ANSI_QUOTES"));
 
             CreateDbConnection();
+            CreateDbTables();
             try
             {
                 LoadDataPointConfiguration();
@@ -486,6 +487,12 @@ namespace MisaLio.Server.History
                 TraceUtil.Error(string.Format("HistoryDispatcher.Start: Error in {0} file: [{1}]", DataPointsFile, e.Message));
                 throw e;
             }
+
+            // monitor the RecorderDataPoints.xml file for changes
+            configWatcher = new FileSystemWatcher(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"MisaLio\HistoryRecorderService"), DataPointsFile);
+            configWatcher.NotifyFilter = NotifyFilters.LastWrite;
+            configWatcher.Changed += ConfigChanged;
+            configWatcher.EnableRaisingEvents = true;
 
             // start the maintenance thread that runs the maintenance command
             maintenanceThread = new Thread(MaintenanceProc);
@@ -498,12 +505,6 @@ namespace MisaLio.Server.History
             // and the dbwriter thread
             dbWriterThread = new Thread(DbWriterProc);
             dbWriterThread.Start();
-
-            // monitor the RecorderDataPoints.xml file for changes
-            configWatcher = new FileSystemWatcher(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"MisaLio\HistoryRecorderService"), DataPointsFile);
-            configWatcher.NotifyFilter = NotifyFilters.LastWrite;
-            configWatcher.Changed += ConfigChanged;
-            configWatcher.EnableRaisingEvents = true;
 
             TraceUtil.Info(@"HistoryDispatcher.Start: Done.");
         }
@@ -567,12 +568,12 @@ namespace MisaLio.Server.History
             }
 
             // collect the data points
-            var dataPoints = new List<DataPointState>();
+            var dataPoints = new List<DataPointHistory>();
             var muxLock = false;
             try
             {
                 Monitor.Enter(mux, ref muxLock);
-                foreach (DataPointState dataPoint in mux.Values)
+                foreach (DataPointHistory dataPoint in mux.Values)
                 {
                     dataPoints.Add(dataPoint);
                 }
@@ -712,7 +713,7 @@ namespace MisaLio.Server.History
                 {
                     if (mux.ContainsKey(id))
                     {
-                        var dataPoint = mux[id] as DataPointState;
+                        var dataPoint = mux[id] as DataPointHistory;
                         definitions.Add(new DataPointDefinitionItem
                         {
                             Id = dataPoint.Id,
@@ -974,7 +975,7 @@ namespace MisaLio.Server.History
                     command = string.Format(CultureInfo.InvariantCulture, dt.WriteCommand, ob.Timestamp, slld, sllr, slle, suld, ob.DataPointId, (int)ob.SamplingRate);
                 }
 
-                if (sbld.Length + command.Length <= (dt.MaxQueryLength - dt.WriteTxnBeginCommand.Length - dt.WriteTxnCommitCommand.Length))
+                if (sbld.Length == 0 || sbld.Length + command.Length <= (dt.MaxQueryLength - dt.WriteTxnBeginCommand.Length - dt.WriteTxnCommitCommand.Length))
                 {
                     sbld.Append(command);
                     sbld.Append(dt.QueryDelimiter);
@@ -989,6 +990,7 @@ namespace MisaLio.Server.History
 
                     // If we have built the max string or reached the end, write out what we have
                     TraceUtil.Verbose("HistoryDispatcher.WriteObservations: Query string length {0}: {1}", i, s);
+                    RecoverDbConnection();
                     try
                     {
                         var activeLock = false;
@@ -1038,12 +1040,11 @@ namespace MisaLio.Server.History
                                 }
                             }
                         }
-                        break;
                     }
 
-                    // Start the next batch with the current observation
-                    sbld = new StringBuilder(command);
-                    sbld.Append(dt.QueryDelimiter);
+                    // Start the next batch, with the current observation when it did not fit
+                    sbld = new StringBuilder();
+                    if (retry) i--;
                 }
             }
 

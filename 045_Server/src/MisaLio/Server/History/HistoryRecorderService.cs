@@ -14,8 +14,6 @@ using System.Collections;
 using System.Timers;
 using MisaLio.Common;
 using MisaLio.Common.Dto.History;
-using MisaLio.Server.HistoryDto;
-using MisaLio.Server.HistoryConfiguration;
 using MisaLio.Server.Diagnostics;
 using MisaLio.Server.LiveData;
 using MisaLio.Expression;
@@ -31,7 +29,7 @@ namespace MisaLio.Server.History
         HistoryState state;
         ParsedExpression parsedExpression;
 
-        public DataPointHistory(MisaLio.Server.HistoryDto.DataPointDefinition dataPointDefinition)
+        public DataPointHistory(MisaLio.Server.History.DataPointDefinition dataPointDefinition)
         {
             _id = dataPointDefinition.Id;
             _expression = dataPointDefinition.Expression;
@@ -42,7 +40,7 @@ namespace MisaLio.Server.History
         /// Only the expression is compared, ordinally, so a change in letter case alone counts as a
         /// change. Description edits go through UpdateDescription instead.
         /// </summary>
-        internal bool IsExpressionChanged(MisaLio.Server.HistoryDto.DataPointDefinition dataPointDefinition)
+        internal bool IsExpressionChanged(MisaLio.Server.History.DataPointDefinition dataPointDefinition)
         {
             lock (this)
             {
@@ -51,7 +49,7 @@ namespace MisaLio.Server.History
             }
         }
 
-        internal void UpdateDescription(MisaLio.Server.HistoryDto.DataPointDefinition dataPointDefinition)
+        internal void UpdateDescription(MisaLio.Server.History.DataPointDefinition dataPointDefinition)
         {
             lock (this)
             {
@@ -119,7 +117,7 @@ namespace MisaLio.Server.History
                         Timestamp = timestamp,
                         DataPointId = _id,
                         Status = ObservationStatusCode.System,
-                        SamplingRate = SamplingRate.None,
+                        SamplingRate = SamplingRate.Raw,
                         Value = 0,
                         MinValue = 0,
                         MaxValue = 0,
@@ -163,7 +161,7 @@ namespace MisaLio.Server.History
                     Timestamp = timestamp,
                     DataPointId = _id,
                     Status = ObservationStatusCode.Normal,
-                    SamplingRate = SamplingRate.None,
+                    SamplingRate = SamplingRate.Raw,
                     Value = value,
                     MinValue = value,
                     MaxValue = value,
@@ -244,7 +242,7 @@ namespace MisaLio.Server.History
 
         public Service()
         {
-            TraceUtil.Initialize("HistoryRecorderService", "Triggers historical data storage on event callback");
+            TraceUtil.Initialize("HistoryRecorderService", HistoryDispatcher.TraceSourceName);
             _dispatcher = new HistoryDispatcher();
             InitializeComponent();
         }

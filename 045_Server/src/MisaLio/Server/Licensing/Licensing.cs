@@ -294,7 +294,7 @@ namespace MisaLio.Server.Licensing
             }
 
             // Find the signature node
-            XmlNodeList nodeList = licenseDom.GetElementsByTagName(SignedXml.XmlDsigNamespaceUrl);
+            XmlNodeList nodeList = licenseDom.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl);
             // No signature found
             if (nodeList.Count <= 0)
             {
