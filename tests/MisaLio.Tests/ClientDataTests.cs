@@ -5,9 +5,13 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
+using System.Threading;
 using System.Threading.Tasks;
 using MisaLio.Client.Data.HistoryReaderSoapWebService;
+using MisaLio.Common;
 using MisaLio.Common.Dto.History;
+using MisaLio.Common.Dto.LiveData;
+using Live = MisaLio.Client.Data.LiveDataSoapWebService;
 using Npgsql;
 using Xunit;
 
@@ -34,7 +38,7 @@ namespace MisaLio.Tests
                 do port = StandIn.FreePort(SocketType.Stream); while (port > 55000); // the script listens on port + 10000 too
                 Url = "http://127.0.0.1:" + port + "/" + page;
                 _process = Process.Start(new ProcessStartInfo("setsid", "bash stubs/iis/start " + folder + " " + port) { WorkingDirectory = Root, UseShellExecute = false });
-                for (var until = DateTime.UtcNow.AddSeconds(90); ; System.Threading.Thread.Sleep(500))
+                for (var until = DateTime.UtcNow.AddSeconds(90); ; Thread.Sleep(500))
                 {
                     try { using (new WebClient().OpenRead(Url + "?wsdl")) return; }
                     catch (WebException) when (DateTime.UtcNow < until) { }
@@ -117,6 +121,71 @@ namespace MisaLio.Tests
                 Assert.Equal(from, row.Timestamp);
             }
             Sql("DELETE FROM history_observations WHERE datapointid = @p0 AND ts >= @p1", Tag01, from.AddSeconds(-10).Ticks);
+        }
+
+        [Fact]
+        public void DataManagerProxySubscribesPollsWritesAndReadsBackThroughTheLiveDataSoapService()
+        {
+            using (var server = new LiveDataServerFixture())
+            {
+                // 053's web app in a folder of this run, its live data server endpoint at the fixture's server.
+                var folder = Path.Combine(Path.GetTempPath(), server.Table + "_soap");
+                var source = Path.Combine(Root, "053_MisaLioServer");
+                Directory.CreateDirectory(Path.Combine(folder, "bin"));
+                File.Copy(Path.Combine(source, "Service.asmx"), Path.Combine(folder, "Service.asmx"));
+                File.WriteAllText(Path.Combine(folder, "Web.config"), File.ReadAllText(Path.Combine(source, "Web.config")).Replace("http://127.0.0.1:8701/LiveDataServer", server.Address));
+                foreach (var file in Directory.GetFiles(Path.Combine(source, "bin")))
+                    File.Copy(file, Path.Combine(folder, "bin", Path.GetFileName(file)));
+                try
+                {
+                    using (var app = new WebApp(folder, "Service.asmx"))
+                    {
+                        var client = new Live.ServiceSoapClient(new BasicHttpBinding(), new EndpointAddress(app.Url));
+
+                        var definitions = Call<Live.GetDataSourceDefinitionsCompletedEventArgs>(h => client.GetDataSourceDefinitionsCompleted += h, () => client.GetDataSourceDefinitionsAsync());
+                        Assert.Equal((int)LiveDataMuxResponseStatus.Success, definitions.Result);
+                        var sources = new DataSourceDefinitionList();
+                        sources.Deserialize(definitions.dataSourceDefinitionBytes);
+                        Assert.Contains(sources, source => source.Name == "OpcDemo");
+
+                        // As LiveDataManager polls: the items with the first request, then the checkpoints of each answer.
+                        Guid batchId = Guid.NewGuid(), clientId = Guid.NewGuid(), itemId = Guid.NewGuid();
+                        var items = new LiveDataRequestItemList { new LiveDataRequestItem { Id = itemId, DataSourceName = "OpcDemo", TemplateName = "regularDoubleTag",
+                            TemplateParameters = new SerializablePairList { new System.Collections.Generic.KeyValuePair<string, string>("tagIndex", "01") } } };
+                        byte[] checkPoints = null;
+                        double? value = null;
+                        for (int i = 0; i < 40 && value != 1.5; i++, Thread.Sleep(250))
+                        {
+                            var poll = Call<Live.GetLiveDataCompletedEventArgs>(h => client.GetLiveDataCompleted += h,
+                                () => client.GetLiveDataAsync(batchId, clientId, 60, checkPoints == null ? items.Serialize() : null, false, checkPoints));
+                            Assert.Equal((int)LiveDataMuxResponseStatus.Success, poll.Result);
+                            checkPoints = poll.checkPointsBytes;
+                            var response = new LiveDataResponseItemList();
+                            response.Deserialize(poll.responseItemBytes);
+                            foreach (var item in response.Where(item => item.Id == itemId && item.IsGood))
+                                value = item.Value.ToDouble();
+                        }
+                        Assert.Equal(1.5, value);
+
+                        // A data item's write, then the read that LiveDataManager sends after it.
+                        var written = Call<Live.WriteCompletedEventArgs>(h => client.WriteCompleted += h, () => client.WriteAsync("OpcDemo", "regularDoubleTag", "tagIndex=02", 7.5));
+                        var write = new SyncWriteResponseItem();
+                        write.Deserialize(written.Result);
+                        Assert.Null(write.ErrorDescription);
+                        var readBack = Call<Live.ReadCompletedEventArgs>(h => client.ReadCompleted += h, () => client.ReadAsync("OpcDemo", "regularDoubleTag", "tagIndex=02"));
+                        var read = new SyncReadResponseItem();
+                        read.Deserialize(readBack.Result);
+                        Assert.Equal(7.5, read.Value.ToDouble());
+                        Assert.Equal(7.5, server.Sql("SELECT value FROM {0} WHERE tag = '02'"));
+
+                        Assert.Equal((int)LiveDataMuxResponseStatus.Success, Call<Live.EndSessionCompletedEventArgs>(h => client.EndSessionCompleted += h, () => client.EndSessionAsync(batchId, clientId)).Result);
+                    }
+                }
+                finally
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
         }
     }
 }
