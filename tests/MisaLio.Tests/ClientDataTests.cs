@@ -12,13 +12,14 @@ using MisaLio.Common;
 using MisaLio.Common.Dto.History;
 using MisaLio.Common.Dto.LiveData;
 using Live = MisaLio.Client.Data.LiveDataSoapWebService;
+using Demo = MisaLio.Client.LiveDataSoapWebServiceDemo.LiveDataSoapWebService;
 using Npgsql;
 using Xunit;
 
 namespace MisaLio.Tests
 {
     // 011's proxies, built for net48, against the SOAP services served as the README starts them.
-    public class ClientDataTests
+    public class ClientDataTests : IClassFixture<ClientDataTests.LiveDataSoapService>
     {
         static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
         const string Database = "Host=127.0.0.1;Port=5432;Username=misalio;Password=misalio;Database=misalio";
@@ -26,14 +27,27 @@ namespace MisaLio.Tests
 
         /// <summary>
         /// A web app folder served by the IIS stand-in (stubs/iis/start) on a free port, in a process group of its own.
+        /// With replacements (pairs of old and new text), a copy of the folder whose Web.config has them is served.
         /// </summary>
         internal sealed class WebApp : IDisposable
         {
             readonly Process _process;
+            readonly string _copy;
             public readonly string Url;
 
-            public WebApp(string folder, string page)
+            public WebApp(string folder, string page, params string[] replacements)
             {
+                if (replacements.Length > 0)
+                {
+                    _copy = Path.Combine(Path.GetTempPath(), "misalio-app-" + Guid.NewGuid().ToString("N"));
+                    Directory.CreateDirectory(Path.Combine(_copy, "bin"));
+                    foreach (var file in Directory.GetFiles(Path.Combine(Root, folder)).Concat(Directory.GetFiles(Path.Combine(Root, folder, "bin"))))
+                        File.Copy(file, file.Replace(Path.Combine(Root, folder), _copy));
+                    var config = Path.Combine(_copy, "Web.config");
+                    for (int i = 0; i < replacements.Length; i += 2)
+                        File.WriteAllText(config, File.ReadAllText(config).Replace(replacements[i], replacements[i + 1]));
+                    folder = _copy;
+                }
                 int port;
                 do port = StandIn.FreePort(SocketType.Stream); while (port > 55000); // the script listens on port + 10000 too
                 Url = "http://127.0.0.1:" + port + "/" + page;
@@ -49,10 +63,39 @@ namespace MisaLio.Tests
             {
                 Process.Start("kill", "-TERM -- -" + _process.Id).WaitForExit();
                 _process.WaitForExit();
+                if (_copy != null)
+                    Directory.Delete(_copy, true);
             }
         }
 
-        static T Call<T>(Action<EventHandler<T>> subscribe, Action call) where T : System.ComponentModel.AsyncCompletedEventArgs
+        /// <summary>
+        /// The live data SOAP service (053) served by the IIS stand-in, its live data server endpoint at a running live data server.
+        /// </summary>
+        public sealed class LiveDataSoapService : IDisposable
+        {
+            public readonly LiveDataServerFixture Server = new LiveDataServerFixture();
+            internal readonly WebApp App;
+
+            public LiveDataSoapService()
+            {
+                App = new WebApp("053_MisaLioServer", "Service.asmx", "http://127.0.0.1:8701/LiveDataServer", Server.Address);
+            }
+
+            public void Dispose()
+            {
+                App.Dispose();
+                Server.Dispose();
+            }
+        }
+
+        readonly LiveDataSoapService _live;
+
+        public ClientDataTests(LiveDataSoapService live)
+        {
+            _live = live;
+        }
+
+        internal static T Call<T>(Action<EventHandler<T>> subscribe, Action call) where T : System.ComponentModel.AsyncCompletedEventArgs
         {
             var done = new TaskCompletionSource<T>();
             subscribe((sender, e) => done.TrySetResult(e));
@@ -123,69 +166,82 @@ namespace MisaLio.Tests
             Sql("DELETE FROM history_observations WHERE datapointid = @p0 AND ts >= @p1", Tag01, from.AddSeconds(-10).Ticks);
         }
 
+        // Polls as LiveDataManager and 017's page do (the items until an answer has checkpoints, then those checkpoints)
+        // until the item has the value; answers the last checkpoints.
+        static byte[] PollUntil(double expected, Guid itemId, byte[] items, byte[] checkPoints, Func<byte[], byte[], Tuple<int, byte[], byte[]>> getLiveData)
+        {
+            double? value = null;
+            for (int i = 0; i < 40 && value != expected; i++, Thread.Sleep(250))
+            {
+                var poll = getLiveData(checkPoints == null ? items : null, checkPoints);
+                Assert.Equal((int)LiveDataMuxResponseStatus.Success, poll.Item1);
+                checkPoints = poll.Item3;
+                var response = new LiveDataResponseItemList();
+                response.Deserialize(poll.Item2);
+                foreach (var item in response.Where(item => item.Id == itemId && item.IsGood))
+                    value = item.Value.ToDouble();
+            }
+            Assert.Equal(expected, value);
+            return checkPoints;
+        }
+
+        static byte[] Items(Guid itemId, string tagIndex)
+        {
+            return new LiveDataRequestItemList { new LiveDataRequestItem { Id = itemId, DataSourceName = "OpcDemo", TemplateName = "regularDoubleTag",
+                TemplateParameters = new SerializablePairList { new System.Collections.Generic.KeyValuePair<string, string>("tagIndex", tagIndex) } } }.Serialize();
+        }
+
         [Fact]
         public void DataManagerProxySubscribesPollsWritesAndReadsBackThroughTheLiveDataSoapService()
         {
-            using (var server = new LiveDataServerFixture())
+            var client = new Live.ServiceSoapClient(new BasicHttpBinding(), new EndpointAddress(_live.App.Url));
+
+            var definitions = Call<Live.GetDataSourceDefinitionsCompletedEventArgs>(h => client.GetDataSourceDefinitionsCompleted += h, () => client.GetDataSourceDefinitionsAsync());
+            Assert.Equal((int)LiveDataMuxResponseStatus.Success, definitions.Result);
+            var sources = new DataSourceDefinitionList();
+            sources.Deserialize(definitions.dataSourceDefinitionBytes);
+            Assert.Contains(sources, source => source.Name == "OpcDemo");
+
+            Guid batchId = Guid.NewGuid(), clientId = Guid.NewGuid(), itemId = Guid.NewGuid();
+            PollUntil(1.5, itemId, Items(itemId, "01"), null, (items, checkPoints) =>
             {
-                // 053's web app in a folder of this run, its live data server endpoint at the fixture's server.
-                var folder = Path.Combine(Path.GetTempPath(), server.Table + "_soap");
-                var source = Path.Combine(Root, "053_MisaLioServer");
-                Directory.CreateDirectory(Path.Combine(folder, "bin"));
-                File.Copy(Path.Combine(source, "Service.asmx"), Path.Combine(folder, "Service.asmx"));
-                File.WriteAllText(Path.Combine(folder, "Web.config"), File.ReadAllText(Path.Combine(source, "Web.config")).Replace("http://127.0.0.1:8701/LiveDataServer", server.Address));
-                foreach (var file in Directory.GetFiles(Path.Combine(source, "bin")))
-                    File.Copy(file, Path.Combine(folder, "bin", Path.GetFileName(file)));
-                try
-                {
-                    using (var app = new WebApp(folder, "Service.asmx"))
-                    {
-                        var client = new Live.ServiceSoapClient(new BasicHttpBinding(), new EndpointAddress(app.Url));
+                var poll = Call<Live.GetLiveDataCompletedEventArgs>(h => client.GetLiveDataCompleted += h, () => client.GetLiveDataAsync(batchId, clientId, 60, items, false, checkPoints));
+                return Tuple.Create(poll.Result, poll.responseItemBytes, poll.checkPointsBytes);
+            });
 
-                        var definitions = Call<Live.GetDataSourceDefinitionsCompletedEventArgs>(h => client.GetDataSourceDefinitionsCompleted += h, () => client.GetDataSourceDefinitionsAsync());
-                        Assert.Equal((int)LiveDataMuxResponseStatus.Success, definitions.Result);
-                        var sources = new DataSourceDefinitionList();
-                        sources.Deserialize(definitions.dataSourceDefinitionBytes);
-                        Assert.Contains(sources, source => source.Name == "OpcDemo");
+            // A data item's write, then the read that LiveDataManager sends after it.
+            var written = Call<Live.WriteCompletedEventArgs>(h => client.WriteCompleted += h, () => client.WriteAsync("OpcDemo", "regularDoubleTag", "tagIndex=02", 7.5));
+            var write = new SyncWriteResponseItem();
+            write.Deserialize(written.Result);
+            Assert.Null(write.ErrorDescription);
+            var readBack = Call<Live.ReadCompletedEventArgs>(h => client.ReadCompleted += h, () => client.ReadAsync("OpcDemo", "regularDoubleTag", "tagIndex=02"));
+            var read = new SyncReadResponseItem();
+            read.Deserialize(readBack.Result);
+            Assert.Equal(7.5, read.Value.ToDouble());
+            Assert.Equal(7.5, _live.Server.Sql("SELECT value FROM {0} WHERE tag = '02'"));
 
-                        // As LiveDataManager polls: the items with the first request, then the checkpoints of each answer.
-                        Guid batchId = Guid.NewGuid(), clientId = Guid.NewGuid(), itemId = Guid.NewGuid();
-                        var items = new LiveDataRequestItemList { new LiveDataRequestItem { Id = itemId, DataSourceName = "OpcDemo", TemplateName = "regularDoubleTag",
-                            TemplateParameters = new SerializablePairList { new System.Collections.Generic.KeyValuePair<string, string>("tagIndex", "01") } } };
-                        byte[] checkPoints = null;
-                        double? value = null;
-                        for (int i = 0; i < 40 && value != 1.5; i++, Thread.Sleep(250))
-                        {
-                            var poll = Call<Live.GetLiveDataCompletedEventArgs>(h => client.GetLiveDataCompleted += h,
-                                () => client.GetLiveDataAsync(batchId, clientId, 60, checkPoints == null ? items.Serialize() : null, false, checkPoints));
-                            Assert.Equal((int)LiveDataMuxResponseStatus.Success, poll.Result);
-                            checkPoints = poll.checkPointsBytes;
-                            var response = new LiveDataResponseItemList();
-                            response.Deserialize(poll.responseItemBytes);
-                            foreach (var item in response.Where(item => item.Id == itemId && item.IsGood))
-                                value = item.Value.ToDouble();
-                        }
-                        Assert.Equal(1.5, value);
+            Assert.Equal((int)LiveDataMuxResponseStatus.Success, Call<Live.EndSessionCompletedEventArgs>(h => client.EndSessionCompleted += h, () => client.EndSessionAsync(batchId, clientId)).Result);
+        }
 
-                        // A data item's write, then the read that LiveDataManager sends after it.
-                        var written = Call<Live.WriteCompletedEventArgs>(h => client.WriteCompleted += h, () => client.WriteAsync("OpcDemo", "regularDoubleTag", "tagIndex=02", 7.5));
-                        var write = new SyncWriteResponseItem();
-                        write.Deserialize(written.Result);
-                        Assert.Null(write.ErrorDescription);
-                        var readBack = Call<Live.ReadCompletedEventArgs>(h => client.ReadCompleted += h, () => client.ReadAsync("OpcDemo", "regularDoubleTag", "tagIndex=02"));
-                        var read = new SyncReadResponseItem();
-                        read.Deserialize(readBack.Result);
-                        Assert.Equal(7.5, read.Value.ToDouble());
-                        Assert.Equal(7.5, server.Sql("SELECT value FROM {0} WHERE tag = '02'"));
+        // As 017's page: an item subscribed and polled, its button's write of 0, the new value in the next polls (on tag
+        // 04, which the other tests leave alone).
+        [Fact]
+        public void DemoProxySubscribesPollsAndWritesThroughTheLiveDataSoapService()
+        {
+            var client = new Demo.ServiceSoapClient(new BasicHttpBinding(), new EndpointAddress(_live.App.Url));
+            Guid batchId = Guid.NewGuid(), clientId = Guid.NewGuid(), itemId = Guid.NewGuid();
+            Func<byte[], byte[], Tuple<int, byte[], byte[]>> getLiveData = (items, checkPoints) =>
+            {
+                var poll = Call<Demo.GetLiveDataCompletedEventArgs>(h => client.GetLiveDataCompleted += h, () => client.GetLiveDataAsync(batchId, clientId, 60, items, false, checkPoints));
+                return Tuple.Create(poll.Result, poll.responseItemBytes, poll.checkPointsBytes);
+            };
+            var session = PollUntil(4.5, itemId, Items(itemId, "04"), null, getLiveData);
 
-                        Assert.Equal((int)LiveDataMuxResponseStatus.Success, Call<Live.EndSessionCompletedEventArgs>(h => client.EndSessionCompleted += h, () => client.EndSessionAsync(batchId, clientId)).Result);
-                    }
-                }
-                finally
-                {
-                    Directory.Delete(folder, true);
-                }
-            }
+            var written = Call<Demo.WriteCompletedEventArgs>(h => client.WriteCompleted += h, () => client.WriteAsync("OpcDemo", "regularDoubleTag", "tagIndex=04", 0.0));
+            var write = new SyncWriteResponseItem();
+            write.Deserialize(written.Result);
+            Assert.Null(write.ErrorDescription);
+            PollUntil(0, itemId, null, session, getLiveData);
         }
     }
 }

@@ -33,29 +33,44 @@ namespace MisaLio.Tests
         {
             Sql("CREATE TABLE {0} (tag varchar(16) PRIMARY KEY, value double precision); " +
                 "INSERT INTO {0} VALUES ('01', 1.5), ('02', 2.5), ('03', 3.5), ('04', 4.5)");
-            var bin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../052_Server/bin/Debug/net48");
             Folder = Path.Combine(Path.GetTempPath(), Table);
-            Directory.CreateDirectory(Folder);
+            _service = StartService("052_Server", "MisaLio.Server.LiveData.exe", Folder, Address,
+                "http://127.0.0.1:8701/LiveDataServer", Address, "live_data_demo", Table);
+        }
+
+        /// <summary>
+        /// Starts a service as the README does, from a copy of its build in the folder whose config has the
+        /// replacements (pairs of old and new text), and waits until it listens at the address.
+        /// </summary>
+        public static Process StartService(string project, string exe, string folder, string address, params string[] replacements)
+        {
+            var bin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../..", project, "bin/Debug/net48");
+            Directory.CreateDirectory(folder);
             foreach (var file in Directory.GetFiles(bin))
             {
-                File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
             }
-            var config = Path.Combine(Folder, "MisaLio.Server.LiveData.exe.config");
-            File.WriteAllText(config, File.ReadAllText(config)
-                .Replace("http://127.0.0.1:8701/LiveDataServer", Address).Replace("live_data_demo", Table));
-            var start = new ProcessStartInfo("mono-service", "--no-daemon -l:service.lock MisaLio.Server.LiveData.exe")
+            var config = Path.Combine(folder, exe + ".config");
+            var text = File.ReadAllText(config);
+            for (var i = 0; i < replacements.Length; i += 2)
             {
-                WorkingDirectory = Folder, UseShellExecute = false, RedirectStandardOutput = true
+                text = text.Replace(replacements[i], replacements[i + 1]);
+            }
+            File.WriteAllText(config, text);
+            var start = new ProcessStartInfo("mono-service", "--no-daemon -l:service.lock " + exe)
+            {
+                WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true
             };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            _service = Process.Start(start);
-            _service.OutputDataReceived += (sender, e) => { };
-            _service.BeginOutputReadLine();
-            var uri = new Uri(Address);
+            var service = Process.Start(start);
+            service.OutputDataReceived += (sender, e) => { };
+            service.BeginOutputReadLine();
+            var uri = new Uri(address);
             for (var i = 0; i < 300 && !Listening(uri.Port); i++)
             {
                 Thread.Sleep(100);
             }
+            return service;
         }
 
         private static bool Listening(int port)
