@@ -15,7 +15,6 @@ using Xunit;
 
 namespace MisaLio.Tests
 {
-    [Collection("Alarms.xml")] // with the tests that run an alarm server on the file
     public class AlarmServerTests
     {
         static readonly string ServerFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "030_MisaLioServer");

@@ -11,7 +11,6 @@ using State = MisaLio.Client.Alarm.AlarmStateHolder.AlarmState;
 
 namespace MisaLio.Tests
 {
-    [Collection("Alarms.xml")]
     public class AlarmViewerTests
     {
         static readonly Guid Tanks = new Guid("2410463A-00DF-4fa6-B18C-64B6E9AB6FBA"), TankLevel = new Guid("7E68F3B8-5977-4c54-983A-2872975035CA");

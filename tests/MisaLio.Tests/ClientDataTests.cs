@@ -49,14 +49,22 @@ namespace MisaLio.Tests
                     folder = _copy;
                 }
                 int port;
-                do port = StandIn.FreePort(SocketType.Stream); while (port > 55000); // the script listens on port + 10000 too
+                do port = StandIn.FreePort(SocketType.Stream); while (port > 55000 || !IsFree(port + 10000)); // the script listens on port + 10000 too
                 Url = "http://127.0.0.1:" + port + "/" + page;
                 _process = Process.Start(new ProcessStartInfo("setsid", "bash stubs/iis/start " + folder + " " + port) { WorkingDirectory = Root, UseShellExecute = false });
                 for (var until = DateTime.UtcNow.AddSeconds(90); ; Thread.Sleep(500))
                 {
                     try { using (new WebClient().OpenRead(Url + "?wsdl")) return; }
                     catch (WebException) when (DateTime.UtcNow < until) { }
+                    catch { Dispose(); throw; }
                 }
+            }
+
+            static bool IsFree(int port)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, port);
+                try { listener.Start(); listener.Stop(); return true; }
+                catch (SocketException) { return false; }
             }
 
             public void Dispose()
@@ -78,7 +86,8 @@ namespace MisaLio.Tests
 
             public LiveDataSoapService()
             {
-                App = new WebApp("053_MisaLioServer", "Service.asmx", "http://127.0.0.1:8701/LiveDataServer", Server.Address);
+                try { App = new WebApp("053_MisaLioServer", "Service.asmx", "http://127.0.0.1:8701/LiveDataServer", Server.Address); }
+                catch { Server.Dispose(); throw; }
             }
 
             public void Dispose()
@@ -166,7 +175,7 @@ namespace MisaLio.Tests
             Sql("DELETE FROM history_observations WHERE datapointid = @p0 AND ts >= @p1", Tag01, from.AddSeconds(-10).Ticks);
         }
 
-        // Polls as LiveDataManager and 017's page do (the items until an answer has checkpoints, then those checkpoints)
+        // Polls as LiveDataManager and 017's page do (the items with the first request, then the checkpoints of each answer)
         // until the item has the value; answers the last checkpoints.
         static byte[] PollUntil(double expected, Guid itemId, byte[] items, byte[] checkPoints, Func<byte[], byte[], Tuple<int, byte[], byte[]>> getLiveData)
         {
