@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using MisaLio.Common;
 using Xunit;
 
+// The servers, devices and web apps that the tests start share two cores: one test at a time keeps their timing.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MisaLio.Tests
 {
     public class CommonTests
