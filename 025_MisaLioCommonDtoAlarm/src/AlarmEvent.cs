@@ -14,17 +14,6 @@ namespace MisaLio.Common.Dto.Alarm
         Faulted = 0x03,
 
         Deleted = 0x04,
-
-        Unack = Active,
-        Ok = Inactive,
-        Up = Faulted,
-        Down = Deleted,
-        Acked = Ack,
-        Clear = Inactive,
-        Raise = Active,
-        Activated = Active,
-        Cleared = Inactive,
-        Fault = Faulted,
     }
 
     public class AlarmEvent : SerializableItem<AlarmEvent>

@@ -168,7 +168,7 @@ namespace MisaLio.Server.AlarmNotification
                         ackCodes.Remove(code);
                     continue;
                 }
-                if (e.EventType != AlarmEventType.Active && e.EventType != AlarmEventType.Fault)
+                if (e.EventType != AlarmEventType.Active && e.EventType != AlarmEventType.Faulted)
                     continue;
                 int ackCode = -1;
                 if (e.EventType == AlarmEventType.Active)
@@ -178,7 +178,7 @@ namespace MisaLio.Server.AlarmNotification
                 {
                     if ((rule.AlarmGroupId != Guid.Empty && rule.AlarmGroupId != e.GroupId) ||
                         (rule.AlarmId != Guid.Empty && rule.AlarmId != e.AlarmId) ||
-                        (e.EventType == AlarmEventType.Fault && !rule.NotifyFaulted))
+                        (e.EventType == AlarmEventType.Faulted && !rule.NotifyFaulted))
                         continue;
                     foreach (ContactNotification notification in rule.ContactNotifications)
                         foreach (ContactGroupItem item in notification.ContactGroup.ContactGroupItems)

@@ -99,7 +99,7 @@ namespace MisaLio.Server.AlarmNotification
         {
             // A fault carries no priority, message or ack code, so it stores -1, an empty string
             // and -1.
-            AlarmNotificationDetails = new AlarmNotificationDetails(AlarmEventType.Fault,
+            AlarmNotificationDetails = new AlarmNotificationDetails(AlarmEventType.Faulted,
                 alarmId, alarmEventId, -1, alarmTimestamp, string.Empty, -1);
             Contact = contact;
             NotificationType = notificationType;

@@ -426,9 +426,8 @@ namespace MisaLio.Expression
                             expression.Substring(curOpToken.Position, curOpToken.Length), curOpToken.ActualParameterTypes[1], curOpToken.ActualParameterTypes[0]),
                             expression, curOpToken.Position, curOpToken.Length);
                 }
-                else if ((storageLhsType != TypeCode.String || sorageRhsType != TypeCode.String)
-                    && ((storageLhsType != TypeCode.Double && storageLhsType != TypeCode.Int32 && storageLhsType != TypeCode.UInt32)
-                    || (sorageRhsType != TypeCode.Double && sorageRhsType != TypeCode.Int32 && sorageRhsType != TypeCode.UInt32)))
+                else if ((storageLhsType != TypeCode.Double && storageLhsType != TypeCode.Int32 && storageLhsType != TypeCode.UInt32)
+                    || (sorageRhsType != TypeCode.Double && sorageRhsType != TypeCode.Int32 && sorageRhsType != TypeCode.UInt32))
                     throw new ExpressionException(string.Format("Invalid boolean operand. Cannot apply operator \"{0}\" to operands of type \"{1}\" and \"{2}\" - both operands must cast to double",
                         expression.Substring(curOpToken.Position, curOpToken.Length), curOpToken.ActualParameterTypes[1], curOpToken.ActualParameterTypes[0]),
                         expression, curOpToken.Position, curOpToken.Length);

@@ -254,8 +254,6 @@ namespace MisaLio.Expression
                     return new TypedValue(EvaluateGreaterLessEqualDouble(op, leftOperand.DoubleValue, rightOperand.DoubleValue, opToken));
                 else if (ot1 == TypeCode.Boolean)
                     return new TypedValue(EvaluateEqualBoolean(op, leftOperand.BoolValue, rightOperand.BoolValue, opToken));
-                else if (ot1 == TypeCode.String)
-                    return new TypedValue(EvaluateEqualBoolean(op, leftOperand.StringValue == rightOperand.StringValue, true, opToken));
                 else
                     throw new ExpressionException(string.Format("Comparison operation not supported: {0} and {1}", leftOperand.TypeCode, rightOperand.TypeCode),
                         _expression, opToken.Position, opToken.Length);

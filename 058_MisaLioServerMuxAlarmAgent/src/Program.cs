@@ -222,16 +222,16 @@ namespace MisaLio.Server.MuxAlarmAgent
             switch (alarmEvent.EventType)
             {
                 // Acked and Faulted only add their own bit and leave the other bits as they were.
-                case AlarmEventType.Acked:
+                case AlarmEventType.Ack:
                     State = oldState | (int)AlarmStates.Acked;
                     break;
-                case AlarmEventType.Raise:
+                case AlarmEventType.Active:
                     State = (oldState | (int)AlarmStates.Active) & ~(int)AlarmStates.Faulted & ~(int)AlarmStates.Acked;
                     break;
                 case AlarmEventType.Faulted:
                     State = oldState | (int)AlarmStates.Faulted;
                     break;
-                case AlarmEventType.Clear:
+                case AlarmEventType.Inactive:
                     State = oldState & ~(int)AlarmStates.Active & ~(int)AlarmStates.Faulted;
                     break;
                 default:

@@ -68,7 +68,7 @@ namespace MisaLio.Server.WsAlarmAgent
 
             // Fault events carry no threshold index, so the stored one is kept; every other field
             // is overwritten, so the last event wins.
-            if (alarmEvent.EventType != AlarmEventType.Fault)
+            if (alarmEvent.EventType != AlarmEventType.Faulted)
                 ThresholdIndex = alarmEvent.ThresholdIndex;
 
             EventId   = alarmEvent.AlarmEventId;
@@ -89,7 +89,7 @@ namespace MisaLio.Server.WsAlarmAgent
                 case AlarmEventType.Ack:
                     State = state | (int)AlarmStates.Acked;
                     break;
-                case AlarmEventType.Fault:
+                case AlarmEventType.Faulted:
                     State = state | (int)AlarmStates.Faulted;
                     break;
             }
@@ -135,7 +135,7 @@ namespace MisaLio.Server.WsAlarmAgent
 
             // If a fault is the first event for an alarm, no threshold state exists yet, so the
             // fault is recorded nowhere.
-            if (alarmEvent.EventType == AlarmEventType.Fault)
+            if (alarmEvent.EventType == AlarmEventType.Faulted)
             {
                 // Fault events are not qualified with a threshold index,
                 // so all thresholds must be updated.

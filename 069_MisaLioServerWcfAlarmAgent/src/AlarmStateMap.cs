@@ -102,17 +102,17 @@ namespace MisaLio.Server.WcfAlarmAgent {
             int state = State;
             switch (alarmEvent.EventType) {
 
-                case AlarmEventType.Acked:
+                case AlarmEventType.Ack:
                     State = state | (int)AlarmStates.Acked;
                     break;
 
-                case AlarmEventType.Activated:
+                case AlarmEventType.Active:
                     // Activation sets Active and clears Faulted and Acked, so a reactivated alarm
                     // needs a fresh ack; State 6 becomes 1.
                     State = (state | (int) AlarmStates.Active) & ~(int) AlarmStates.Faulted & ~(int) AlarmStates.Acked;
                     break;
 
-                case AlarmEventType.Cleared:
+                case AlarmEventType.Inactive:
                     // Clearing keeps Acked; State 3 becomes 2. Event types not listed leave State
                     // unchanged.
                     State = state & ~(int)AlarmStates.Active & ~(int)AlarmStates.Faulted;

@@ -65,13 +65,21 @@ namespace MisaLio.Tests
             alarm.RaiseClearedEvent(DateTime.UtcNow, events);
             Assert.Equal(AlarmEventType.Faulted, events.Last().EventType);
 
-            // The dispatcher serves the group's events after the client's last id.
+            // More events than the ring of 2 thresholds x 4 slots holds; the dispatcher serves the group's events in
+            // scope after the client's last id, oldest first.
+            for (int i = 0; i < 3; i++)
+            {
+                evaluate(85);
+                evaluate(78);
+            }
             var dispatcher = new AlarmDispatcher();
             Set(dispatcher, "alarmGroups", new Dictionary<Guid, AlarmIndex> { { TanksGroup, new AlarmIndex { name = "Tanks", ByItemId = new Dictionary<Guid, AlarmEvaluator> { { TankLevelAlarm, alarm } } } } });
             long lastEventId = raised.AlarmEventId - 1;
             var updates = new AlarmEventList();
             updates.Deserialize(dispatcher.GetUpdates(TanksGroup + ";", ref lastEventId));
-            Assert.Equal(new[] { raised.AlarmEventId, cleared.AlarmEventId, events.Last().AlarmEventId }, updates.Select(e => e.AlarmEventId).OrderBy(id => id));
+            var ids = updates.Select(e => e.AlarmEventId).ToList();
+            Assert.Equal(ids.OrderBy(id => id), ids);
+            Assert.Equal(events.Last().AlarmEventId, ids.Last());
             Assert.Equal(events.Last().AlarmEventId, lastEventId);
         }
 

@@ -51,11 +51,9 @@ namespace MisaLio.Tests
         }
 
         [Fact]
-        public void StringsConcatenateAndCompare()
+        public void StringsConcatenate()
         {
             Assert.Equal("ab", Eval("\"a\" + \"b\"").StringValue);
-            Assert.True(Eval("\"a\" == \"a\"").BoolValue);
-            Assert.True(Eval("\"a\" != \"b\"").BoolValue);
         }
 
         [Fact]
@@ -63,6 +61,7 @@ namespace MisaLio.Tests
         {
             Assert.Throws<ExpressionException>(() => ExpressionParser.Parse("1 && True"));
             Assert.Throws<ExpressionException>(() => ExpressionParser.Parse("\"a\" - \"b\""));
+            Assert.Throws<ExpressionException>(() => ExpressionParser.Parse("\"a\" == \"b\""));
             Assert.Throws<ExpressionException>(() => ExpressionParser.Parse("(1 + 2"));
             Assert.Throws<ExpressionException>(() => ExpressionParser.Parse("x + 1", new Dictionary<string, TypeCode>()));
             Assert.Throws<ExpressionException>(() => Eval("1 / 0"));

@@ -82,12 +82,12 @@ namespace MisaLio.Server.Alarm
 					if (mBuffer[i] == null)
 						continue;
 					if (mBuffer[i].ThresholdIndex != evt.ThresholdIndex &&
-						evt.EventType != AlarmEventType.Up &&
-						evt.EventType != AlarmEventType.Down)
+						evt.EventType != AlarmEventType.Faulted &&
+						evt.EventType != AlarmEventType.Deleted)
 						continue;
 					switch (evt.EventType)
 					{
-						case AlarmEventType.Unack:
+						case AlarmEventType.Active:
 							mBuffer[i].InScope = false;
 							break;
 						case AlarmEventType.Ack:
@@ -95,18 +95,18 @@ namespace MisaLio.Server.Alarm
 								continue;
 							mBuffer[i].InScope = false;
 							break;
-						case AlarmEventType.Ok:
-							if (mBuffer[i].EventType != AlarmEventType.Ok &&
-								mBuffer[i].EventType != AlarmEventType.Up)
+						case AlarmEventType.Inactive:
+							if (mBuffer[i].EventType != AlarmEventType.Inactive &&
+								mBuffer[i].EventType != AlarmEventType.Faulted)
 								continue;
 							mBuffer[i].InScope = false;
 							break;
-						case AlarmEventType.Up:
-							if (mBuffer[i].EventType != AlarmEventType.Up)
+						case AlarmEventType.Faulted:
+							if (mBuffer[i].EventType != AlarmEventType.Faulted)
 								continue;
 							mBuffer[i].InScope = false;
 							break;
-						case AlarmEventType.Down:
+						case AlarmEventType.Deleted:
 							mBuffer[i].InScope = false;
 							break;
 						default:
@@ -139,8 +139,10 @@ namespace MisaLio.Server.Alarm
 			latestEventId = since;
 			lock (this)
 			{
-				foreach (AlarmEvent item in mBuffer)
+				// Oldest first: the ring starts at the slot that the next event overwrites.
+				for (int i = 0; i < mBuffer.Length; i++)
 				{
+					AlarmEvent item = mBuffer[(mEob + i) % mBuffer.Length];
 					if (item != null)
 					{
 						if (item.InScope && item.AlarmEventId > since)
