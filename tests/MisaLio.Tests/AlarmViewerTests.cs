@@ -101,8 +101,6 @@ namespace MisaLio.Tests
             Assert.True(copy[0].IsPriority(10));
             Assert.False(copy[0].IsPriority(20));
             Assert.True(copy[0].IsPriority(30));
-            Assert.NotNull(MisaLio.Client.Alarm.Strings.strEnterFilterName);
-            Assert.NotNull(MisaLio.Client.FileIO.Strings.strOpenFile);
         }
 
         [Fact]

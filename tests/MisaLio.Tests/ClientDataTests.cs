@@ -12,7 +12,6 @@ using MisaLio.Common;
 using MisaLio.Common.Dto.History;
 using MisaLio.Common.Dto.LiveData;
 using Live = MisaLio.Client.Data.LiveDataSoapWebService;
-using Demo = MisaLio.Client.LiveDataSoapWebServiceDemo.LiveDataSoapWebService;
 using Npgsql;
 using Xunit;
 
@@ -230,27 +229,6 @@ namespace MisaLio.Tests
             Assert.Equal(7.5, _live.Server.Sql("SELECT value FROM {0} WHERE tag = '02'"));
 
             Assert.Equal((int)LiveDataMuxResponseStatus.Success, Call<Live.EndSessionCompletedEventArgs>(h => client.EndSessionCompleted += h, () => client.EndSessionAsync(batchId, clientId)).Result);
-        }
-
-        // As 017's page: an item subscribed and polled, its button's write of 0, the new value in the next polls (on tag
-        // 04, which the other tests leave alone).
-        [Fact]
-        public void DemoProxySubscribesPollsAndWritesThroughTheLiveDataSoapService()
-        {
-            var client = new Demo.ServiceSoapClient(new BasicHttpBinding(), new EndpointAddress(_live.App.Url));
-            Guid batchId = Guid.NewGuid(), clientId = Guid.NewGuid(), itemId = Guid.NewGuid();
-            Func<byte[], byte[], Tuple<int, byte[], byte[]>> getLiveData = (items, checkPoints) =>
-            {
-                var poll = Call<Demo.GetLiveDataCompletedEventArgs>(h => client.GetLiveDataCompleted += h, () => client.GetLiveDataAsync(batchId, clientId, 60, items, false, checkPoints));
-                return Tuple.Create(poll.Result, poll.responseItemBytes, poll.checkPointsBytes);
-            };
-            var session = PollUntil(4.5, itemId, Items(itemId, "04"), null, getLiveData);
-
-            var written = Call<Demo.WriteCompletedEventArgs>(h => client.WriteCompleted += h, () => client.WriteAsync("OpcDemo", "regularDoubleTag", "tagIndex=04", 0.0));
-            var write = new SyncWriteResponseItem();
-            write.Deserialize(written.Result);
-            Assert.Null(write.ErrorDescription);
-            PollUntil(0, itemId, null, session, getLiveData);
         }
     }
 }

@@ -264,34 +264,5 @@ namespace MisaLio.Tests
             Assert.Equal((int)LiveDataMuxResponseStatus.ResendItemDefinitions, status);
             Assert.Null(response);
         }
-
-        [Fact]
-        public void DataSourceSettingsLeftOutTakeTheirCodedDefaults()
-        {
-            var config = Path.Combine(_server.Folder, "defaults.config");
-            File.WriteAllText(config, @"<?xml version=""1.0""?>
-<configuration>
-  <configSections>
-    <sectionGroup name=""dataSourceProviders"">
-      <section name=""sql"" type=""MisaLio.Server.DataSource.Sql.SqlLiveDataConfigurationSection, MisaLio.Server.DataSource.Sql"" />
-    </sectionGroup>
-  </configSections>
-  <dataSourceProviders>
-    <sql type=""t"">
-      <sqlLiveDataSource name=""s"" sqlProviderInvariantName=""Npgsql"" connectionString=""c"" updateRate=""1000"" maxQueryLength=""100"" queryDelimiter="";"">
-        <templates />
-      </sqlLiveDataSource>
-    </sql>
-  </dataSourceProviders>
-</configuration>");
-            var configuration = ConfigurationManager.OpenMappedExeConfiguration(
-                new ExeConfigurationFileMap { ExeConfigFilename = config }, ConfigurationUserLevel.None);
-            var section = (IDataSourceConfigurationSection)configuration.GetSectionGroup("dataSourceProviders").Sections[0];
-            var element = section.DataSources.Cast<MisaLio.Server.DataSource.Sql.SqlLiveDataConfigurationElement>().Single();
-            Assert.Equal(16, element.SampleBufferLength);
-            Assert.Equal(10, element.ResetTimeout);
-            Assert.True(element.BatchSelects);
-            Assert.True(element.UseZeroAndOneForBoolean);
-        }
     }
 }

@@ -200,7 +200,7 @@ namespace MisaLio.Tests
         {
             // Rows as the recorder writes them, in 2002 (ms since 1970: 1009843200000) so that they meet no recorded row.
             var from = new DateTime(2002, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            Sql("CREATE TABLE IF NOT EXISTS history_observations (ts bigint, value double precision, minvalue double precision, maxvalue double precision, lastvalue double precision, datapointid varchar(36), samplingrate integer)");
+            Sql("CREATE TABLE IF NOT EXISTS history_observations (ts bigint NOT NULL, value double precision, minvalue double precision, maxvalue double precision, lastvalue double precision, datapointid uuid NOT NULL, samplingrate integer NOT NULL)");
             Sql("DELETE FROM history_observations WHERE datapointid = '735ebe38-7133-4c42-8b70-44c154dd8e0d' AND ts < @p0", from.AddYears(1).Ticks);
             Sql("INSERT INTO history_observations VALUES (@p0, 1.5, 1.5, 1.5, 1.5, '735ebe38-7133-4c42-8b70-44c154dd8e0d', 0), (@p1, 2.0, 1.5, 2.5, 2.5, '735ebe38-7133-4c42-8b70-44c154dd8e0d', 10)",
                 from.AddSeconds(1).Ticks, from.Ticks);
