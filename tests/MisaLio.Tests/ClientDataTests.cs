@@ -175,9 +175,10 @@ namespace MisaLio.Tests
         }
 
         // Polls as LiveDataManager and 017's page do (the items with the first request, then the checkpoints of each answer)
-        // until the item has the value; answers the last checkpoints.
-        static byte[] PollUntil(double expected, Guid itemId, byte[] items, byte[] checkPoints, Func<byte[], byte[], Tuple<int, byte[], byte[]>> getLiveData)
+        // until the item has the value.
+        static void PollUntil(double expected, Guid itemId, byte[] items, Func<byte[], byte[], Tuple<int, byte[], byte[]>> getLiveData)
         {
+            byte[] checkPoints = null;
             double? value = null;
             for (int i = 0; i < 40 && value != expected; i++, Thread.Sleep(250))
             {
@@ -190,7 +191,6 @@ namespace MisaLio.Tests
                     value = item.Value.ToDouble();
             }
             Assert.Equal(expected, value);
-            return checkPoints;
         }
 
         static byte[] Items(Guid itemId, string tagIndex)
@@ -211,7 +211,7 @@ namespace MisaLio.Tests
             Assert.Contains(sources, source => source.Name == "OpcDemo");
 
             Guid batchId = Guid.NewGuid(), clientId = Guid.NewGuid(), itemId = Guid.NewGuid();
-            PollUntil(1.5, itemId, Items(itemId, "01"), null, (items, checkPoints) =>
+            PollUntil(1.5, itemId, Items(itemId, "01"), (items, checkPoints) =>
             {
                 var poll = Call<Live.GetLiveDataCompletedEventArgs>(h => client.GetLiveDataCompleted += h, () => client.GetLiveDataAsync(batchId, clientId, 60, items, false, checkPoints));
                 return Tuple.Create(poll.Result, poll.responseItemBytes, poll.checkPointsBytes);
