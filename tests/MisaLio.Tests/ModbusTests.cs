@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Net.Sockets;
 using MisaLio.Common;
 using MisaLio.Server.DataSource;
@@ -77,11 +78,19 @@ namespace MisaLio.Tests
             try
             {
                 var source = Open();
-                Assert.True(source.Subscribe(Guid.NewGuid(), Guid.NewGuid(), "AnalogInputRegister[5]", TypeCode.UInt16));
-                Assert.True(source.Subscribe(Guid.NewGuid(), Guid.NewGuid(), "AnalogInputRegister[6]", TypeCode.UInt16));
+                Guid item5 = Guid.NewGuid(), item6 = Guid.NewGuid();
+                Assert.True(source.Subscribe(Guid.NewGuid(), item5, "AnalogInputRegister[5]", TypeCode.UInt16));
+                Assert.True(source.Subscribe(Guid.NewGuid(), item6, "AnalogInputRegister[6]", TypeCode.UInt16));
                 Assert.Equal(2, source.TotalSubscriptionItems);
-                Next(ItemStatusCode.CommunicationErrorNoLastKnownValue);
-                Assert.Equal(11u, Next(ItemStatusCode.Good).Value.UInt32Value + Next(ItemStatusCode.Good).Value.UInt32Value);
+                // the first poll reply may come before or after an item's first event, and an item may send Good twice
+                var values = new Dictionary<Guid, uint>();
+                while (values.Count < 2)
+                {
+                    var e = Next(ItemStatusCode.Good);
+                    values[e.ItemId] = e.Value.UInt32Value;
+                }
+                Assert.Equal(5u, values[item5]);
+                Assert.Equal(6u, values[item6]);
                 device.Dispose();
                 Assert.Null(Next(ItemStatusCode.LastKnownData).Value);
                 device = new StandIn("ModbusDevice", _port);
@@ -99,7 +108,11 @@ namespace MisaLio.Tests
             var source = Open();
             Assert.False(source.Subscribe(Guid.NewGuid(), Guid.NewGuid(), "Register[5]", TypeCode.UInt16));
             source.Subscribe(Guid.NewGuid(), Guid.NewGuid(), "AnalogInputRegister[5]", TypeCode.UInt16);
-            Assert.Null(Next(ItemStatusCode.CommunicationErrorNoLastKnownValue).Value);
+            // the first event is the new item's or, when the connection fails first, the reset's
+            ItemChangedEventArgs first;
+            Assert.True(_events.TryTake(out first, 10000));
+            Assert.Null(first.Value);
+            Assert.NotEqual(ItemStatusCode.Good, first.ItemStatus);
             Assert.Contains("Timed out", source.Read("AnalogInputRegister[5]", TypeCode.UInt16).ErrorDescription);
         }
     }
