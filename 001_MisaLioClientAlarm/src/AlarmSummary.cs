@@ -741,8 +741,15 @@ namespace MisaLio.Client.Alarm
 					tActiveItems, tAckedItems, tFaultedItems, tHiddenItems));
 			}
 
-			//Refresh source box.
+			//Refresh source box, keeping the current sort (by default by time).
+			PagedCollectionView oldView = _dataGrid.ItemsSource as PagedCollectionView;
 			_dataGrid.ItemsSource = new PagedCollectionView(alarmList);			
+			if (oldView != null && oldView.SortDescriptions.Count > 0)
+				foreach (SortDescription sortDescription in oldView.SortDescriptions)
+					((PagedCollectionView)_dataGrid.ItemsSource).SortDescriptions.Add(sortDescription);
+			else
+				((PagedCollectionView)_dataGrid.ItemsSource).SortDescriptions.Add(
+					new SortDescription { PropertyName = "ActiveTime", Direction = ListSortDirection.Descending });
 
 			// Set primary filter status text.
 			if (currentAlarmFilter_ == null)
@@ -777,10 +784,10 @@ namespace MisaLio.Client.Alarm
 				{
 					if (e.Result == 0)
 					{
-						oldCheckPointBytes = e.checkPointsBytes;
 						try
 						{
 							eventCollection.Deserialize(e.responseEventBytes);
+							oldCheckPointBytes = e.checkPointsBytes;
 							
 							//Notify anybody who cares.						
 							if (DataReceived != null && dispatcher_ != null)
@@ -1132,8 +1139,8 @@ namespace MisaLio.Client.Alarm
                     {
                         if (item.Background == 0 && item.Foreground == 0)
                         {
-                            item.Background = 0xFFFFFF;
-                            item.Foreground = 0;
+                            item.Background = unchecked((int)0xFFFFFFFF);
+                            item.Foreground = unchecked((int)0xFF000000);
                         }
 
                         if (string.IsNullOrEmpty(item.Name))
