@@ -32,7 +32,7 @@ namespace MisaLio.Client.Controls.Input
         /// Name of an optional keypad element
         /// </summary>
         public static readonly DependencyProperty KeypadProperty =
-            DependencyProperty.Register("Keypad", typeof(String), typeof(DisplayBase), null);
+            DependencyProperty.Register("Keypad", typeof(String), typeof(TypedDisplayBase<T>), null);
         /// <summary>
         /// Identifies the Value dependency property
         /// </summary>
