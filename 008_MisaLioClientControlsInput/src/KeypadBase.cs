@@ -482,6 +482,8 @@ namespace MisaLio.Client.Controls.Input
             base.OnApplyTemplate();
             this.IsEnabled = true;
             #region Подписка на кнопки мыши
+            this.KeyDown -= new KeyEventHandler(OnKeyPressed);
+            this.KeyUp -= new KeyEventHandler(OnKeyReleased);
             this.KeyDown += new KeyEventHandler(OnKeyPressed);
             this.KeyUp += new KeyEventHandler(OnKeyReleased);
 
@@ -492,6 +494,7 @@ namespace MisaLio.Client.Controls.Input
                 btn = GetTemplateChild(keyText_Key.ToString()) as Button;
                 if (btn!=null)
                 {
+                    btn.Click -= OnClick;
                     btn.Click += OnClick;
                     keyText = _keyToTextMap[keyText_Key];
                     UpdateSticker(btn, keyText);
@@ -499,7 +502,10 @@ namespace MisaLio.Client.Controls.Input
             }
             var languageButton = GetTemplateChild("Language") as Button;
             if(languageButton!=null)
+            {
+                languageButton.Click -= OnLanguageClick;
                 languageButton.Click += OnLanguageClick;
+            }
 
             UpdateShiftButtons();
             UpdateLanguageButton();
