@@ -116,7 +116,18 @@ namespace MisaLio.Client.Controls.Plumbing.Pipes
 
 
         public static readonly DependencyProperty OpenColorProperty =
-            DependencyProperty.Register("OpenColor", typeof(Color), typeof(ValveBase), null);
+            DependencyProperty.Register("OpenColor", typeof(Color), typeof(ValveBase), new PropertyMetadata(OnOpenColorPropertyChanged));
+
+        // Handle when the OpenColor dependency property changes
+        private static void OnOpenColorPropertyChanged(DependencyObject d,
+            DependencyPropertyChangedEventArgs e)
+        {
+            ValveBase control = d as ValveBase;
+            if (control != null)
+            {
+                control.ApplyOpenColor(control.OpenColor);
+            }
+        }
 
         private void ApplyOpenColor(Color value)
         {
@@ -138,7 +149,18 @@ namespace MisaLio.Client.Controls.Plumbing.Pipes
         }
 
         public static readonly DependencyProperty ClosedColorProperty =
-            DependencyProperty.Register("ClosedColor", typeof(Color), typeof(ValveBase), null);
+            DependencyProperty.Register("ClosedColor", typeof(Color), typeof(ValveBase), new PropertyMetadata(OnClosedColorPropertyChanged));
+
+        // Handle when the ClosedColor dependency property changes
+        private static void OnClosedColorPropertyChanged(DependencyObject d,
+            DependencyPropertyChangedEventArgs e)
+        {
+            ValveBase control = d as ValveBase;
+            if (control != null)
+            {
+                control.ApplyClosedColor(control.ClosedColor);
+            }
+        }
 
         private void ApplyClosedColor(Color value)
         {
