@@ -67,7 +67,8 @@ namespace MisaLio.Client.Controls.Plumbing.Tanks
         #region Tank Format Property
 
         public static readonly DependencyProperty FormatProperty =
-            DependencyProperty.Register("Format", typeof(string), typeof(TankBase), null);
+            DependencyProperty.Register("Format", typeof(string), typeof(TankBase), 
+            new PropertyMetadata(OnFormatPropertyChanged));
 
         public string Format
         {
