@@ -99,6 +99,9 @@ namespace MisaLio.Common
                 {
                     if (state == ParseState.Key)
                     {
+                        name.Append(serializedContent, i,
+                            serializedContent.Length - i);
+
                         if (name.Length > 0)
                         {
                             throw new ArgumentException("Parameter name must be "
