@@ -48,11 +48,18 @@ namespace MisaLio.Client.Data
 
         internal void SetValue(T value)
         {
-            if (!IsDirty || ReadAlways) // Don't overwrite if local write is pending
+            bool changed = false;
+            lock (this)
             {
-                _value = value;
-                NotifyPropetyChanged("Value");
+                if (!IsDirty || ReadAlways) // Don't overwrite if local write is pending
+                {
+                    _value = value;
+                    changed = true;
+                }
             }
+
+            if (changed)
+                NotifyPropetyChanged("Value");
         }
     }
 
