@@ -131,6 +131,11 @@ namespace MisaLio.Client.Data {
 		private void _liveDataSoapClient_WriteCompleted(object sender, MisaLio.Client.Data.LiveDataSoapWebService.WriteCompletedEventArgs e) {
 			DataItem dataItem = e.UserState as DataItem;
 			MisaLio.Common.Dto.LiveData.SyncWriteResponseItem w = new MisaLio.Common.Dto.LiveData.SyncWriteResponseItem();
+			if (e.Error != null) {
+				if (_onErrorOccurred != null && _dispatcher != null)
+					this._dispatcher.BeginInvoke(this._onErrorOccurred, this, new LiveDataManagerErrorEventArgs(String.Format(@"Data item write operation failed. Data item: {0}. Error: {1}", dataItem != null ? dataItem.Id : "unknown", e.Error.Message)));
+				return;
+			}
 			w.Deserialize(e.Result);
 			if (!String.IsNullOrEmpty(w.ErrorDescription)) {
 				if (_onErrorOccurred != null && _dispatcher != null)
@@ -151,6 +156,14 @@ namespace MisaLio.Client.Data {
 		private void _liveDataSoapClient_ReadCompleted(object sender, MisaLio.Client.Data.LiveDataSoapWebService.ReadCompletedEventArgs e) {
 			DataItem dataItem = e.UserState as DataItem;
 			MisaLio.Common.Dto.LiveData.SyncReadResponseItem w = new MisaLio.Common.Dto.LiveData.SyncReadResponseItem();
+			if (e.Error != null) {
+				SetItemDefaultValue(dataItem);
+				dataItem.SetDataSourceErrorDescription(e.Error.Message);
+				dataItem.SetStatusCode(MisaLio.Common.ItemStatusCode.Invalid);
+				if (_onErrorOccurred != null && _dispatcher != null)
+					this._dispatcher.BeginInvoke(this._onErrorOccurred, this, new LiveDataManagerErrorEventArgs(String.Format(@"Data item read operation failed. Data item: {0}. Error: {1}", dataItem != null ? dataItem.Id : "unknown", e.Error.Message)));
+				return;
+			}
 			w.Deserialize(e.Result);
 			if (!String.IsNullOrEmpty(w.ErrorDescription)) {
 				SetItemDefaultValue(dataItem);
@@ -186,15 +199,19 @@ namespace MisaLio.Client.Data {
 					if (_onErrorOccurred != null && _dispatcher != null) {
 						string s = (e.Error != null) ? e.Error.Message : "No error description available";
 						this._dispatcher.BeginInvoke(this._onErrorOccurred, this, new LiveDataManagerErrorEventArgs("LiveData Web Service is not available. " + s));
-						_checkPointBytes = null;
 					}
+					_checkPointBytes = null;
 				} else {
 					lock (_responseItems) {
 						try {
 							_responseItems.Deserialize(e.responseItemBytes);
 							if (e.Result == MisaLio.Common.Dto.LiveData.LiveDataWebServiceResultCode.Ok) {
-								ProcessFailedPartitions();
-								_checkPointBytes = null;	// forces a new subscription to be created
+								_checkPointBytes = e.checkPointsBytes;
+								try {
+									ProcessFailedPartitions();
+								} finally {
+									_checkPointBytes = null;	// forces a new subscription to be created
+								}
 							}
 							else if (e.Result == MisaLio.Common.Dto.LiveData.LiveDataWebServiceResultCode.Processing) {
 								_checkPointBytes = e.checkPointsBytes;
@@ -209,7 +226,13 @@ namespace MisaLio.Client.Data {
 									this._dispatcher.BeginInvoke(this._onUpdated, this, new LiveDataManagerUpdatedEventArgs(responses));
 								}
 							} else {
-								ProcessFailedPartitions();
+								byte[] previousCheckPointBytes = _checkPointBytes;
+								_checkPointBytes = e.checkPointsBytes;
+								try {
+									ProcessFailedPartitions();
+								} finally {
+									_checkPointBytes = previousCheckPointBytes;
+								}
 								if (_onErrorOccurred != null && _dispatcher != null) {
 									LiveDataManagerErrorEventArgs ea;
 									if (e.Result == MisaLio.Common.Dto.LiveData.LiveDataWebServiceResultCode.LiveDataServerError)
@@ -319,7 +342,15 @@ namespace MisaLio.Client.Data {
 						}
 						dataItem.SetStatusCode(responseItem.ItemStatus);
 						if (responseItem.IsGood) {
-							UpdateItemValue(dataItem, responseItem.Value);
+							try {
+								UpdateItemValue(dataItem, responseItem.Value);
+							} catch (Exception ex) {
+								SetItemDefaultValue(dataItem);
+								dataItem.SetDataSourceErrorDescription(ex.Message);
+								dataItem.SetStatusCode(MisaLio.Common.ItemStatusCode.InvalidValue);
+								if (_onErrorOccurred != null && _dispatcher != null)
+									this._dispatcher.BeginInvoke(this._onErrorOccurred, this, new LiveDataManagerErrorEventArgs(String.Format(@"Data item update failed. Data item: {0}. Error: {1}", dataItem.Id, ex.Message)));
+							}
 						} else {
 							SetItemDefaultValue(dataItem);
 						}
@@ -409,7 +440,9 @@ namespace MisaLio.Client.Data {
 								value.TypeCode.ToString(), dataItem.GetType().ToString()));
 						}
 					}
-				} catch (OverflowException) {
+				} catch (OverflowException ex) {
+					throw new System.InvalidCastException(String.Format("Received value of type {0} is out of range for {1}, data item {2}",
+						value.TypeCode.ToString(), dataItem.GetType().ToString(), dataItem.Id), ex);
 				} catch (Exception ex) {
 					throw new System.InvalidCastException(String.Format("Cannot convert receved value of type {0} to {1}, data item {2} (dataSource={3}, template={4}, parameters={5}",
 						value.TypeCode.ToString(), dataItem.GetType().ToString(), dataItem.Id, dataItem.DataSource, dataItem.TemplateName, dataItem.Parameters), ex);
@@ -510,9 +543,12 @@ namespace MisaLio.Client.Data {
 		/// Stops the communication process
 		/// </summary>
 		public void Stop() {
-			_liveDataSoapClient.WriteCompleted -= new EventHandler<MisaLio.Client.Data.LiveDataSoapWebService.WriteCompletedEventArgs>(_liveDataSoapClient_WriteCompleted);
-			_liveDataSoapClient.ReadCompleted -= new EventHandler<MisaLio.Client.Data.LiveDataSoapWebService.ReadCompletedEventArgs>(_liveDataSoapClient_ReadCompleted);
-			_liveDataSoapClient.GetLiveDataCompleted -= new EventHandler<MisaLio.Client.Data.LiveDataSoapWebService.GetLiveDataCompletedEventArgs>(_liveDataSoapClient_GetLiveDataCompleted);
+			if (_liveDataSoapClient != null) {
+				_liveDataSoapClient.WriteCompleted -= new EventHandler<MisaLio.Client.Data.LiveDataSoapWebService.WriteCompletedEventArgs>(_liveDataSoapClient_WriteCompleted);
+				_liveDataSoapClient.ReadCompleted -= new EventHandler<MisaLio.Client.Data.LiveDataSoapWebService.ReadCompletedEventArgs>(_liveDataSoapClient_ReadCompleted);
+				_liveDataSoapClient.GetLiveDataCompleted -= new EventHandler<MisaLio.Client.Data.LiveDataSoapWebService.GetLiveDataCompletedEventArgs>(_liveDataSoapClient_GetLiveDataCompleted);
+				_liveDataSoapClient.CloseAsync();
+			}
 			System.Threading.Monitor.Enter(_dataItems);
 			try {
 				TimerStopInternal();
