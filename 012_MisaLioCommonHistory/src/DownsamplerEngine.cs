@@ -95,6 +95,7 @@ namespace MisaLio.Common.History
         public List<DataObservation> Stop(Guid dpId, DataObservation rawFaultObservation)
         {
             List<DataObservation> observationsToLog = new List<DataObservation>();
+            lock (_dataPointStateMap)
             if (_dataPointStateMap.ContainsKey(dpId))
             {
                 DataPointState state = _dataPointStateMap[dpId];
@@ -269,6 +270,7 @@ namespace MisaLio.Common.History
                 if (nextRawObservation.Status == ObservationStatusCode.Ok)
                 {
                     AverageTime -= new TimeSpan(nextRawObservation.Timestamp.Ticks - LastRawTimestamp.Ticks).TotalSeconds;
+                    LastRawStatus = ObservationStatusCode.Ok;
                     LastRawValue = nextRawObservation.Value;
                     if (LastRawValue < Min)
                         Min = LastRawValue;
