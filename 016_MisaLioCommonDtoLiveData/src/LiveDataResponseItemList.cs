@@ -36,9 +36,10 @@ namespace MisaLio.Common.Dto.LiveData
 
             foreach (LiveDataResponseItem item in this)
             {
-                if (!dataSources.ContainsKey(item.DataSourceName))
-                    dataSources.Add(item.DataSourceName, new List<LiveDataResponseItem>());
-                dataSources[item.DataSourceName].Add(item);
+                string key = item.DataSourceName ?? string.Empty;
+                if (!dataSources.ContainsKey(key))
+                    dataSources.Add(key, new List<LiveDataResponseItem>());
+                dataSources[key].Add(item);
             }
 
             writer.Write(dataSources.Count);
