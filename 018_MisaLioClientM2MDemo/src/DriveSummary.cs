@@ -298,8 +298,12 @@ namespace MisaLio.Client.M2MDemo
             _textError = GetTemplateChild("TextError") as TextBlock;
 
             ApplyStatus(Status);
-            ApplyTotalSpace(0);
-            ApplyAvailableSpace(0);
+            ApplyLetter(Letter);
+            ApplyType(Type);
+            ApplyFormat(Format);
+            ApplyVolumeLabel(VolumeLabel);
+            ApplyTotalSpace(TotalSpace);
+            ApplyAvailableSpace(AvailableSpace);
         }
 
         private StackPanel _panelNormal;
