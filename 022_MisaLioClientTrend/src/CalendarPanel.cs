@@ -61,6 +61,7 @@ namespace MisaLio.Client.Trend
             }
             set
             {
+                DateFrom.SelectedDate = value.Date;
                 DateFrom.DisplayDate = value.Date;
                 TimeFrom.Text = value.ToLongTimeString();
             }
@@ -74,6 +75,7 @@ namespace MisaLio.Client.Trend
             }
             set
             {
+                DateTo.SelectedDate = value.Date;
                 DateTo.DisplayDate = value.Date;
                 TimeTo.Text = value.ToLongTimeString();
             }
