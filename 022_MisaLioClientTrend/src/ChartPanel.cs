@@ -56,13 +56,13 @@ namespace MisaLio.Client.Trend
                 {
                     if (chart.LeftUseFixedMaxMin)
                     {
-                        Double.TryParse(LeftMinValue.Text, NumberStyles.Any, CultureInfo.InvariantCulture, out left_min);
-                        Double.TryParse(LeftMaxValue.Text, NumberStyles.Any, CultureInfo.InvariantCulture, out left_max);
+                        left_min = Double.Parse(LeftMinValue.Text, NumberStyles.Any, CultureInfo.InvariantCulture);
+                        left_max = Double.Parse(LeftMaxValue.Text, NumberStyles.Any, CultureInfo.InvariantCulture);
                     }
                     if (chart.RightUseFixedMaxMin)
                     {
-                        Double.TryParse(RightMinValue.Text, NumberStyles.Any, CultureInfo.InvariantCulture, out right_min);
-                        Double.TryParse(RightMaxValue.Text, NumberStyles.Any, CultureInfo.InvariantCulture, out right_max);
+                        right_min = Double.Parse(RightMinValue.Text, NumberStyles.Any, CultureInfo.InvariantCulture);
+                        right_max = Double.Parse(RightMaxValue.Text, NumberStyles.Any, CultureInfo.InvariantCulture);
                     }
                     if (chart.LeftUseFixedMaxMin)
                     {
@@ -114,8 +114,8 @@ namespace MisaLio.Client.Trend
             TrendChart chart = DataContext as TrendChart;
             if (chart != null)
             {
-                LeftMinValue.Text = chart.LeftMinValue.ToString();
-                LeftMaxValue.Text = chart.LeftMaxValue.ToString();
+                LeftMinValue.Text = chart.LeftMinValue.ToString(CultureInfo.InvariantCulture);
+                LeftMaxValue.Text = chart.LeftMaxValue.ToString(CultureInfo.InvariantCulture);
             }
         }
 
@@ -130,8 +130,8 @@ namespace MisaLio.Client.Trend
             TrendChart chart = DataContext as TrendChart;
             if (chart != null)
             {
-                RightMinValue.Text = chart.RightMinValue.ToString();
-                RightMaxValue.Text = chart.RightMaxValue.ToString();
+                RightMinValue.Text = chart.RightMinValue.ToString(CultureInfo.InvariantCulture);
+                RightMaxValue.Text = chart.RightMaxValue.ToString(CultureInfo.InvariantCulture);
             }
         }
 
