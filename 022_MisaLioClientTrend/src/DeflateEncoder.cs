@@ -157,6 +157,11 @@ internal sealed class DeflateEncoder
             writer.WriteBlockHeader(false, true);
         }
 
+        public override void Close()
+        {
+            ((IDisposable)this).Dispose();
+        }
+
         void IDisposable.Dispose()
         {
             if (isOpen)
@@ -613,6 +618,7 @@ internal sealed class DeflateEncoder
             else
             {
                 block = EmitLiterals(window.Data, start, count);
+                hashedUpTo = start;
             }
             return block;
         }
@@ -622,7 +628,7 @@ internal sealed class DeflateEncoder
             Block block = new Block();
             for (int i = 0; i < count; i++)
             {
-                block.AddLiteral(data[i]);
+                block.AddLiteral(data[start + i]);
             }
             return block;
         }
