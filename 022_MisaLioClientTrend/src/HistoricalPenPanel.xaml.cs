@@ -276,6 +276,10 @@ namespace MisaLio.Client.Trend
         {
             HistoricalPen historicalPen = this.DataContext as HistoricalPen;
             DataPointHierarchyItem item = e.NewValue as DataPointHierarchyItem;
+            if (item == null || historicalPen == null)
+            {
+                return;
+            }
             if (item.IsDataPoint)
             {
                 historicalPen.Id = item.Id.ToString();
