@@ -115,7 +115,11 @@ namespace MisaLio.Client.Trend
                 InitializeWs(remoteAddress);
 
                 // Hook up remote data source events
-                liveDataService.GetLiveDataCompleted += HandleLiveDataResponse;
+                if (liveDataService != null)
+                {
+                    liveDataService.GetLiveDataCompleted -= HandleLiveDataResponse;
+                    liveDataService.GetLiveDataCompleted += HandleLiveDataResponse;
+                }
 
                 requestInProcess = false;
 
@@ -433,7 +437,7 @@ namespace MisaLio.Client.Trend
                 catch (InvalidCastException)
                 {
                     this.errorMessage = Strings.strDataPointMustBeNumeric;
-                    break;
+                    continue;
                 }
 
 
@@ -565,9 +569,6 @@ namespace MisaLio.Client.Trend
                     {
                         case 0:
                         {
-                            // Store check point data
-                            this.checkPointsBytes = e.checkPointsBytes;
-
                             // Handle retrieved new values
                             if (e.responseItemBytes != null)
                             {
@@ -586,6 +587,9 @@ namespace MisaLio.Client.Trend
                                 // We don't have to do anything, no change
                                 this.errorMessage = Strings.strLiveDataServerReturnedOk;
                             }
+
+                            // Store check point data once the values are in
+                            this.checkPointsBytes = e.checkPointsBytes;
                             break;
                         }
 
