@@ -154,9 +154,15 @@ namespace MisaLio.Client.Trend
                 }
 
                 // Add data source definitions to the combo box.
+                ComboDataSource.Items.Clear();
                 foreach (DataSourceDefinition definition in dataSourceDefinitions)
                 {
                     ComboDataSource.Items.Add(definition);
+                }
+                LivePen currentPen = base.DataContext as LivePen;
+                if (currentPen != null)
+                {
+                    SelectDefinition (currentPen);
                 }
             }
             else
