@@ -30,6 +30,7 @@ namespace MisaLio.Client.Trend
         private List<Line> linePointPath = new List<Line>();
         private List<ObservationRecord> vertexData;
         private bool disposed;
+        private bool zoomed;
         public List<Line> Segments { get { return linePointPath; } }
 
         public List<Ellipse> Markers { get { return circlePath; } }
@@ -52,6 +53,7 @@ namespace MisaLio.Client.Trend
             Polyline poly = new Polyline();
             poly.Stroke = pen.Brush;
             poly.StrokeThickness = isZoomed ? (pen.Thickness * 1.3) : 1;
+            this.zoomed = isZoomed;
             poly.Height = height;
             poly.Width = width;
             poly.StrokeLineJoin = PenLineJoin.Round;
@@ -117,7 +119,7 @@ namespace MisaLio.Client.Trend
                 }
             }
             else if (e.PropertyName.Equals("Thickness"))
-                this.linePath.StrokeThickness = (double)pen.Thickness;
+                this.linePath.StrokeThickness = zoomed ? ((double)pen.Thickness * 1.3) : 1;
 
             //need call update method here.
             (linePath.Parent as Canvas).UpdateLayout();
