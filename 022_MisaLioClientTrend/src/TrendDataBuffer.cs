@@ -119,7 +119,7 @@ namespace MisaLio.Client.Trend
                     {
                         // If the SourceSamplingRate is not set, we have no history data and we shouldn't check this
                         if ((SourceSamplingRate != (SamplingRate)(-1)) && (SourceSamplingRate != m_LiveTrendDataTable.TargetSamplingRate))
-                            return new List<DataObservation>();                             // Return an empty list
+                            return mergedResults;                                           // Return only the history points
                         mergedResults.AddRange(m_LiveTrendDataTable.DataObservations);
                     }
 

@@ -28,7 +28,7 @@ namespace MisaLio.Tests
             Assert.Equal(new[] { old, recent }, buffer.GetMergedResults());
 
             buffer.StoreResults(Result(TrendingDataSource.Live, SamplingRate.OneMin, recent));
-            Assert.Empty(buffer.GetMergedResults());
+            Assert.Equal(new[] { old }, buffer.GetMergedResults());
 
             // Without history the live rate is not checked.
             buffer.StoreResults(Result(TrendingDataSource.Historical, SamplingRate.TenSec));
