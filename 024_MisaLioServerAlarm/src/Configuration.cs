@@ -92,7 +92,7 @@ namespace MisaLio.Server.Alarm
                 {
                     foreach (AlarmDefinition alarmDef in group.AlarmDefinitions)
                     {
-                        if (alarmDef.ThresholdDefinitions.Length == 0)
+                        if (alarmDef.ThresholdDefinitions == null || alarmDef.ThresholdDefinitions.Length == 0)
                         {
                             throw new ArgumentException(
                                 String.Format("Alarm {0} has no thresholds. Please add at least one.",
@@ -345,7 +345,7 @@ namespace MisaLio.Server.Alarm
         {
             if (String.IsNullOrEmpty(this.PriorityLevel))
             {
-                throw new ArgumentOutOfRangeException(String.Format("Attribute priorityLevel is not set for threshold {0} - {1} of alarm {2}",
+                throw new ArgumentOutOfRangeException(null, String.Format("Attribute priorityLevel is not set for threshold {0} - {1} of alarm {2}",
                     this.LowerBound, this.UpperBound, alarmDef.Id));
             }
 
@@ -355,7 +355,7 @@ namespace MisaLio.Server.Alarm
             }
             catch (Exception)
             {
-                throw new ArgumentOutOfRangeException(String.Format("Cannot map priority called '{0}', please check your priorityLevels configuration section",
+                throw new ArgumentOutOfRangeException(null, String.Format("Cannot map priority called '{0}', please check your priorityLevels configuration section",
                     this.PriorityLevel));
             }
         }
