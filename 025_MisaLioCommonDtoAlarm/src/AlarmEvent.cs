@@ -72,6 +72,7 @@ namespace MisaLio.Common.Dto.Alarm
             AckedBy = ae.AckedBy;
             AckedAlarmEventId = ae.AckedAlarmEventId;
             Delay = ae.Delay;
+            InScope = ae.InScope;
         }
 
         public override void Deserialize(BinaryReader r)
