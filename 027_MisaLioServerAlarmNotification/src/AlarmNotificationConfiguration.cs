@@ -66,6 +66,17 @@ namespace MisaLio.Server.AlarmNotification {
                 XmlSerializer xml = new XmlSerializer(typeof(AlarmNotificationConfiguration));
                 config = (AlarmNotificationConfiguration)xml.Deserialize(sr);
 
+                if (config.AlarmGroupSubscriptions == null)
+                    config.AlarmGroupSubscriptions = new AlarmGroupSubscription[0];
+                if (config.Schedules == null)
+                    config.Schedules = new Schedule[0];
+                if (config.Contacts == null)
+                    config.Contacts = new Contact[0];
+                if (config.ContactGroups == null)
+                    config.ContactGroups = new ContactGroup[0];
+                if (config.Rules == null)
+                    config.Rules = new Rule[0];
+
                 // resolve AlarmGroupIds;
                 config._alarmGroupSubscriptionIds = string.Empty;
                 Dictionary<Guid, bool> alarmGroupDictionary = new Dictionary<Guid, bool>();
@@ -94,7 +105,9 @@ namespace MisaLio.Server.AlarmNotification {
                     c.ResolveShedule(config.Schedules);
                     if (!string.IsNullOrEmpty(c.Email)) {
                         Regex r = new Regex("\\w+([-+.]\\w+)*@\\w+([-.]\\w+)*\\.\\w+([-.]\\w+)*");
-                        if (!r.IsMatch(c.Email))
+                        bool valid = r.IsMatch(c.Email);
+                        try { new System.Net.Mail.MailAddress(c.Email); } catch (FormatException) { valid = false; }
+                        if (!valid)
                             throw new ArgumentException(
                                 "Invalid email address " + c.Email);
                     }
@@ -112,6 +125,8 @@ namespace MisaLio.Server.AlarmNotification {
 
                 // resolve contactGroups
                 foreach (ContactGroup cg in config.ContactGroups) {
+                    if (cg.ContactGroupItems == null)
+                        cg.ContactGroupItems = new ContactGroupItem[0];
                     Dictionary<string, bool> cgDictionary = new Dictionary<string, bool>();
                     foreach (ContactGroupItem cgi in cg.ContactGroupItems) {
                         cgi.ResolveContact(config.Contacts);
@@ -129,6 +144,8 @@ namespace MisaLio.Server.AlarmNotification {
                 // verify rules
                 foreach (Rule r in config.Rules) {
                     r.ResolveIds();
+                    if (r.ContactNotifications == null)
+                        r.ContactNotifications = new ContactNotification[0];
                     Dictionary<string, bool> nDictionary = new Dictionary<string, bool>();
                     foreach (ContactNotification n in r.ContactNotifications) {
                         n.ResolveContactGroup(config.ContactGroups);
@@ -363,7 +380,7 @@ namespace MisaLio.Server.AlarmNotification {
                     "Cannot resolve time zone {0} for schedule {1}", this.TimeZoneId, this.Name));
             }
 
-            if (this.DaySchedules.Length != 7)
+            if (this.DaySchedules == null || this.DaySchedules.Length != 7)
                 throw new ArgumentException(string.Format(
                     "Schedule {0} does not have 7 day schedules", this.Name));
 
