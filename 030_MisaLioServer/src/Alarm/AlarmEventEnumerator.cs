@@ -77,7 +77,7 @@ namespace MisaLio.Server.Alarm
                 currentIndex++;
             }
 
-            return currentIndex == startIndex;
+            return currentIndex != startIndex;
         }
 
         public void Reset()
@@ -87,15 +87,15 @@ namespace MisaLio.Server.Alarm
                 throw new InvalidOperationException(StringDecoder.LookupString(0x6C20));
             }
 
-            // The first position is the slot after startIndex, with wrapping: with 4 events,
-            // startIndex 3 gives 0 and startIndex 1 gives 2.
+            // The cursor rests on startIndex, so the first MoveNext lands on the slot after it,
+            // with wrapping: with 4 events, startIndex 3 gives 0 and startIndex 1 gives 2.
             if (startIndex == events.Length - 1)
             {
-                currentIndex = 0;
+                currentIndex = startIndex;
                 return;
             }
 
-            currentIndex = startIndex + 1;
+            currentIndex = startIndex;
         }
     }
 }
