@@ -78,7 +78,10 @@ namespace MisaLio.Server.Alarm
                     {
                         // Closing waits at most one second. The field is cleared so that a
                         // repeated stop skips this step.
-                        serviceHost.Close(new TimeSpan(0, 0, 1));
+                        if (serviceHost.State == CommunicationState.Faulted)
+                            serviceHost.Abort();
+                        else
+                            serviceHost.Close(new TimeSpan(0, 0, 1));
                         serviceHost = null;
                     }
 
