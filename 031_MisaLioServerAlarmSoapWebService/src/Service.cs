@@ -231,6 +231,7 @@ namespace MisaLio.Server.AlarmSoapWebService
                     {
                         cnt += this.PurgeSubscriptionGroups(a, authorization);
                     }
+                    list.RemoveAll(delegate(AreaDefinitionItem item) { return item.AlarmGroups.Count == 0 && item.Areas.Count == 0; });
                     if (cnt > 0)
                     {
                         TraceUtil.Info("GetAlarmTopology removed {0} GroupDefinitions to which caller has no access", cnt);
