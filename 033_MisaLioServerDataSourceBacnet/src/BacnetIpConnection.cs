@@ -433,6 +433,8 @@ namespace MisaLio.Server.DataSource.Bacnet
                 }
                 catch (Exception exc)
                 {
+                    if (_socket != null)
+                        _socket.Close();
                     _socket = null;
                     TraceUtil.Error(string.Format("Connection.Open: cannot open UDP connection on port {0}. Check that no other application is listening on this port. {1}", port, exc.Message));
                     return;
