@@ -201,7 +201,8 @@ namespace MisaLio.Server.DataSource.Bacnet
                 length += 1;
             if (Type == PduTypes.ConfirmedRequest ||
                 Type == PduTypes.SimpleAck ||
-                Type == PduTypes.ComplexAck)
+                Type == PduTypes.ComplexAck ||
+                Type == PduTypes.Error)
             {
                 length += 1;
             }
@@ -236,7 +237,8 @@ namespace MisaLio.Server.DataSource.Bacnet
 
             if (Type == PduTypes.ConfirmedRequest ||
                 Type == PduTypes.SimpleAck ||
-                Type == PduTypes.ComplexAck)
+                Type == PduTypes.ComplexAck ||
+                Type == PduTypes.Error)
             {
                 if (Type == PduTypes.ConfirmedRequest)
                 {
@@ -383,6 +385,8 @@ namespace MisaLio.Server.DataSource.Bacnet
                                 else
                                 {
                                     TraceUtil.Warning("line no 624, Tag LengthValueType = {0}, TagValue = {1}", tag.LengthValueType, tag.TagValue);
+                                    if (tag.LengthValueType < 5)
+                                        counter += tag.LengthValueType;
                                 }
                             }
                             break;
@@ -403,11 +407,15 @@ namespace MisaLio.Server.DataSource.Bacnet
                                 else
                                 {
                                     TraceUtil.Warning("line no 653, Invalid context tag value in APDU packet: {0}", tag.TagValue);
+                                    if (tag.LengthValueType < 5)
+                                        counter += tag.LengthValueType;
                                 }
                             }
                             break;
                         default:
                             TraceUtil.Warning("line no 661, Unhandled context tag value {0} in serviceChoice: {1}", tag.TagValue, serviceChoice);
+                            if (tag.LengthValueType < 5)
+                                counter += tag.LengthValueType;
                             break;
                     }
                 }
