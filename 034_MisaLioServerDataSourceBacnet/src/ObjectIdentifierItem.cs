@@ -25,6 +25,10 @@ namespace MisaLio.Server.DataSource.Bacnet
         {
             try
             {
+                if (!Enum.IsDefined(typeof(ApduObjectTypes), (ApduObjectTypes)value))
+                {
+                    return ApduObjectTypes.Unknown;
+                }
                 return (ApduObjectTypes)value;
             }
             catch (Exception)
@@ -80,7 +84,8 @@ namespace MisaLio.Server.DataSource.Bacnet
         {
             if (offset + 4 <= totalLength)
             {
-                this.ApduType = ResolveApduObjectType((byte)((dataBytes[offset] << 2) + (dataBytes[offset + 1] >> 6)));
+                int apduTypeValue = (dataBytes[offset] << 2) + (dataBytes[offset + 1] >> 6);
+                this.ApduType = apduTypeValue > 255 ? ApduObjectTypes.Unknown : ResolveApduObjectType((byte)apduTypeValue);
                 this.Instance = (((uint)(dataBytes[offset+1] & 63)) << 16) + (((uint)dataBytes[offset + 2]) << 8) + ((uint)dataBytes[offset + 3]);
                 return 4;
             }
