@@ -22,7 +22,8 @@ namespace MisaLio.Server.DataSource.Bacnet
         {
             try
             {
-                return (ApduProperties)propertyValue;
+                ApduProperties property = (ApduProperties)propertyValue;
+                return Enum.IsDefined(typeof(ApduProperties), property) ? property : ApduProperties.Unknown;
             }
             catch (Exception)
             {
