@@ -184,8 +184,8 @@ internal sealed class Deflate
 			encoder.WriteEndOfBlock(false, true);
 		}
 		/// <summary>
-		/// The compressed stream is completed only here, so the object must be disposed through
-		/// IDisposable, for example by a using block; Close alone does not run Finish. The isOpen
+		/// The compressed stream is completed only here; Close and the public Dispose inherited from
+		/// Stream reach it through Dispose(bool), as a using block does. The isOpen
 		/// guard makes a second dispose skip Finish. The base stream is closed unless leaveOpen was
 		/// set.
 		/// </summary>
@@ -204,6 +204,16 @@ internal sealed class Deflate
 				isOpen = false;
 			}
 			base.Close();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && isOpen)
+			{
+				((System.IDisposable)this).Dispose();
+				return;
+			}
+			base.Dispose(disposing);
 		}
 	}
 	/// <summary>
@@ -649,6 +659,7 @@ internal sealed class Deflate
 			else
 			{
 				block = EncodeLiterals(window.Buffer, start, count);
+				hashedUpTo = start;
 			}
 			return block;
 		}
@@ -657,7 +668,7 @@ internal sealed class Deflate
 			TokenBlock block = new TokenBlock();
 			for (int i = 0; i < count; i++)
 			{
-				block.AddLiteral(data[i]);
+				block.AddLiteral(data[start + i]);
 			}
 			return block;
 		}
