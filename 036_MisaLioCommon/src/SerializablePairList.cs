@@ -111,6 +111,7 @@ namespace MisaLio.Common
 					// all as the value
 					if (state != ParseState.Value)
 					{
+						name.Append(serializedContent, currentStartIndex, serializedContent.Length - currentStartIndex);
 						if (name.Length > 0)
 						{
 							throw new ArgumentException("Parameter name must be followed by '=' and a value. " + 
