@@ -51,7 +51,7 @@ namespace MisaLio.Server.DataSource {
 
              _name = new ConfigurationProperty("name", typeof(string), null, 
                     ConfigurationPropertyOptions.IsRequired);
-            _sampleBufferLength = new ConfigurationProperty("sampleBufferLength", typeof(int), null, 
+            _sampleBufferLength = new ConfigurationProperty("sampleBufferLength", typeof(int), 16, 
                     ConfigurationPropertyOptions.None);
             _analogDeadband = new ConfigurationProperty("analogDeadband", typeof(double), null, 
                     ConfigurationPropertyOptions.None);
