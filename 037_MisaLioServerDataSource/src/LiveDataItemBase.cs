@@ -66,6 +66,7 @@ namespace MisaLio.Server.DataSource {
 		public virtual void AddSubscription(Guid batchId, Guid itemId) {
             TraceUtil.Verbose("AddSubscription: adding batch {0}, item {1}",
                new object[] { batchId, itemId});
+			lock (Subscriptions) {
 			if (IsSubscriptionExists (batchId, itemId)) {
 			   TraceUtil.Error("AddSubscription: cannot add duplicate to batch {0}, item {1}",
 			               new object[] { batchId,itemId });
@@ -77,6 +78,7 @@ namespace MisaLio.Server.DataSource {
             lock (Subscriptions) {
                 Subscriptions.Add(new LiveDataItemSubscription (batchId, itemId));
             }
+			}
             TraceUtil.Verbose("AddSubscription: batch {0}, item {1} added",
                               new object[] { batchId, itemId });
 		}		
