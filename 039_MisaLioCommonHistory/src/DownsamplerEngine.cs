@@ -52,6 +52,7 @@ namespace MisaLio.Common.History
         public List<DataObservation> Stop(Guid dpId, DataObservation rawFaultObservation)
         {
             var observations = new List<DataObservation>();
+            lock (_dataPointStateMap)
             if (_dataPointStateMap.ContainsKey(dpId))
             {
                 var dpState = _dataPointStateMap[dpId];
