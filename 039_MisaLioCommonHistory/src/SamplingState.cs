@@ -117,6 +117,7 @@ namespace MisaLio.Common.History
                 {
                     AverageTime -= new TimeSpan(nextRawObservation.Timestamp.Ticks - LastRawTimestamp.Ticks).TotalSeconds;
                     LastRawValue = nextRawObservation.Value;
+                    LastRawStatus = ObservationStatusCode.Ok;
 
                     if (LastRawValue < Min)
                         Min = LastRawValue;
