@@ -23,7 +23,7 @@ namespace MisaLio.Expression
             {
                 case TokenClasses.StringConstant:
                     // we got a string constant, need to unquote it and unescape escaped quotes
-                    var sb = new StringBuilder(tokenValue.Trim('\"'));
+                    var sb = new StringBuilder(tokenValue.Substring(1, tokenValue.Length - 2));
                     // replace escaped quote marks
                     sb = sb.Replace("\\\"", "\"");
                     oneToken = new StringConstantToken(tokenDefinition as StringTokenDefinition, 
@@ -199,10 +199,14 @@ namespace MisaLio.Expression
             List<Token> tokens = new List<Token>();
             Regex allTokensParse = new Regex(regexTokensMask.ToString(), RegexOptions.CultureInvariant);
             MatchCollection matches = allTokensParse.Matches(expression);
+            int lastEnd = 0;
             // find starting indexes of each token
             for (int i = 0; i < matches.Count; i++)
             {
                 Match match = matches[i];
+                if (match.Index > lastEnd && expression.Substring(lastEnd, match.Index - lastEnd).Trim().Length > 0)
+                    throw new ExpressionException("Unexpected characters in expression", expression, lastEnd, match.Index - lastEnd);
+                lastEnd = match.Index + match.Length;
                 if (match.Length > 0)
                 {
                     for (int j = 1; j < match.Groups.Count; j++)
@@ -218,6 +222,9 @@ namespace MisaLio.Expression
                     }
                 }
             }
+
+            if (lastEnd < expression.Length && expression.Substring(lastEnd).Trim().Length > 0)
+                throw new ExpressionException("Unexpected characters in expression", expression, lastEnd, expression.Length - lastEnd);
 
             // so we have tokens now, need to convert to postfix
             // shamelessly copying and randomly enhancing the Dijkstra's algorithm, see Wikipedia 
@@ -282,8 +289,8 @@ namespace MisaLio.Expression
                 {
                     // if operation stack is empty - no special treatment, just push it on the stack
                     // otherwise - need to create the correct order of operations, pop everything that has a higher
-                    // precedence from the stack 
-                    while (operationStack.Count > 0)
+                    // precedence from the stack; a prefix operator pops nothing, its operand is still to come
+                    while (operationStack.Count > 0 && !(token.Definition is UnaryOperatorTokenDefinition))
                     {
                         var topOfTheStackOp = operationStack.Peek();
                         if (topOfTheStackOp == null)
@@ -316,6 +323,8 @@ namespace MisaLio.Expression
             var newList = new List<Token>();
             newList.InsertRange(0, (outputPostfix.ToArray()));
             var returnType = ValidateToken(newList, 0, variableTypes, expression);
+            if (newList.Count > 0)
+                throw new ExpressionException("Unexpected operand, missing operator", expression, newList[0].Position, newList[0].Length);
             return new ParsedExpression(expression, outputPostfix, returnType, dependencyVariables);
         }
 
@@ -364,7 +373,13 @@ namespace MisaLio.Expression
                 OperatorTokenDefinition opDef = curToken.Definition as OperatorTokenDefinition;
                 if (opDef is UnaryOperatorTokenDefinition)
                 {
-                    return ValidateToken(postfixList, tokenPosition + 1, variableTypes, expression);
+                    TypeCode operandType = ValidateToken(postfixList, tokenPosition + 1, variableTypes, expression);
+                    if (operandType != TypeCode.Boolean)
+                        throw new ExpressionException(string.Format("Invalid boolean operand. Cannot apply operator \"{0}\" to operand of type \"{1}\"",
+                            expression.Substring(curToken.Position, curToken.Length), operandType),
+                            expression, curToken.Position, curToken.Length);
+                    postfixList.RemoveAt(tokenPosition);
+                    return TypeCode.Boolean;
                 }
                 else if (opDef is BinaryOperatorTokenDefinition)
                 {
