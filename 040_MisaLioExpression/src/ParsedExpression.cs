@@ -297,9 +297,9 @@ namespace MisaLio.Expression
             else if (ot1 == TypeCode.UInt32 && ot2 == TypeCode.UInt32)
                 return new TypedValue(leftOperand.UInt32Value & rightOperand.UInt32Value);
             else if (ot1 == TypeCode.Int32 && ot2 == TypeCode.UInt32)
-                return new TypedValue(Convert.ToInt32(leftOperand.Int32Value & rightOperand.UInt32Value));
+                return new TypedValue(unchecked((int)((uint)leftOperand.Int32Value & rightOperand.UInt32Value)));
             else if (ot1 == TypeCode.UInt32 && ot2 == TypeCode.Int32)
-                return new TypedValue(Convert.ToInt32(leftOperand.UInt32Value & rightOperand.Int32Value));
+                return new TypedValue(unchecked((int)(leftOperand.UInt32Value & (uint)rightOperand.Int32Value)));
             else
                 throw new ExpressionException(string.Format("Cannot cast to Int32/UInt32: {0} & {1}", leftOperand.TypeCode, rightOperand.TypeCode),
                     _expression, opToken.Position, opToken.Length);
@@ -313,9 +313,9 @@ namespace MisaLio.Expression
             else if (ot1 == TypeCode.UInt32 && ot2 == TypeCode.UInt32)
                 return new TypedValue(leftOperand.UInt32Value | rightOperand.UInt32Value);
             else if (ot1 == TypeCode.Int32 && ot2 == TypeCode.UInt32)
-                return new TypedValue(Convert.ToInt32((uint)leftOperand.Int32Value | rightOperand.UInt32Value));
+                return new TypedValue(unchecked((int)((uint)leftOperand.Int32Value | rightOperand.UInt32Value)));
             else if (ot1 == TypeCode.UInt32 && ot2 == TypeCode.Int32)
-                return new TypedValue(Convert.ToInt32(leftOperand.UInt32Value | (uint)rightOperand.Int32Value));
+                return new TypedValue(unchecked((int)(leftOperand.UInt32Value | (uint)rightOperand.Int32Value)));
             else
                 throw new ExpressionException(string.Format("Cannot cast to Int32/UInt32: {0} | {1}", leftOperand.TypeCode, rightOperand.TypeCode),
                     _expression, opToken.Position, opToken.Length);
@@ -337,9 +337,9 @@ namespace MisaLio.Expression
                 if (ot1 == ot2)
                 {
                     if (ot1 == TypeCode.Int32)
-                        return new TypedValue(Convert.ToInt32(leftOperand.Int32Value + rightOperand.Int32Value));
+                        return new TypedValue(Convert.ToInt32(checked(leftOperand.Int32Value + rightOperand.Int32Value)));
                     else if (ot1 == TypeCode.UInt32)
-                        return new TypedValue(Convert.ToInt32(Convert.ToInt32(leftOperand.UInt32Value) + Convert.ToInt32(rightOperand.UInt32Value)));
+                        return new TypedValue(Convert.ToInt32(checked(Convert.ToInt32(leftOperand.UInt32Value) + Convert.ToInt32(rightOperand.UInt32Value))));
                     else if (ot1 == TypeCode.Double)
                         return new TypedValue(leftOperand.DoubleValue + rightOperand.DoubleValue);
                     else if (ot1 == TypeCode.String)
@@ -357,9 +357,9 @@ namespace MisaLio.Expression
                 else if (ot1 == TypeCode.Double && ot2 == TypeCode.UInt32)
                     return new TypedValue(leftOperand.DoubleValue + rightOperand.UInt32Value);
                 else if (ot1 == TypeCode.Int32 && ot2 == TypeCode.UInt32)
-                    return new TypedValue(Convert.ToInt32(leftOperand.Int32Value + Convert.ToInt32(rightOperand.UInt32Value)));
+                    return new TypedValue(Convert.ToInt32(checked(leftOperand.Int32Value + Convert.ToInt32(rightOperand.UInt32Value))));
                 else if (ot1 == TypeCode.UInt32 && ot2 == TypeCode.Int32)
-                    return new TypedValue(Convert.ToInt32(Convert.ToInt32(leftOperand.UInt32Value) + rightOperand.Int32Value));
+                    return new TypedValue(Convert.ToInt32(checked(Convert.ToInt32(leftOperand.UInt32Value) + rightOperand.Int32Value)));
                 else
                     throw new ExpressionException(string.Format("Unable to cast operands: {0} + {1}", leftOperand.TypeCode, rightOperand.TypeCode),
                         _expression, opToken.Position, opToken.Length);
@@ -380,9 +380,9 @@ namespace MisaLio.Expression
                 if (ot1 == ot2)
                 {
                     if (ot1 == TypeCode.Int32)
-                        return new TypedValue(Convert.ToInt32(leftOperand.Int32Value - rightOperand.Int32Value));
+                        return new TypedValue(Convert.ToInt32(checked(leftOperand.Int32Value - rightOperand.Int32Value)));
                     else if (ot1 == TypeCode.UInt32)
-                        return new TypedValue(Convert.ToInt32(Convert.ToInt32(leftOperand.UInt32Value) - Convert.ToInt32(rightOperand.UInt32Value)));
+                        return new TypedValue(Convert.ToInt32(checked(Convert.ToInt32(leftOperand.UInt32Value) - Convert.ToInt32(rightOperand.UInt32Value))));
                     else if (ot1 == TypeCode.Double)
                         return new TypedValue(leftOperand.DoubleValue - rightOperand.DoubleValue);
                     else
@@ -398,9 +398,9 @@ namespace MisaLio.Expression
                 else if (ot1 == TypeCode.Double && ot2 == TypeCode.UInt32)
                     return new TypedValue(leftOperand.DoubleValue - rightOperand.UInt32Value);
                 else if (ot1 == TypeCode.Int32 && ot2 == TypeCode.UInt32)
-                    return new TypedValue(Convert.ToInt32(leftOperand.Int32Value - Convert.ToInt32(rightOperand.UInt32Value)));
+                    return new TypedValue(Convert.ToInt32(checked(leftOperand.Int32Value - Convert.ToInt32(rightOperand.UInt32Value))));
                 else if (ot1 == TypeCode.UInt32 && ot2 == TypeCode.Int32)
-                    return new TypedValue(Convert.ToInt32(Convert.ToInt32(leftOperand.UInt32Value) - rightOperand.Int32Value));
+                    return new TypedValue(Convert.ToInt32(checked(Convert.ToInt32(leftOperand.UInt32Value) - rightOperand.Int32Value)));
                 else
                     throw new ExpressionException(string.Format("Unable to cast operands: {0} - {1}", leftOperand.TypeCode, rightOperand.TypeCode),
                         _expression, opToken.Position, opToken.Length);
@@ -421,9 +421,9 @@ namespace MisaLio.Expression
                 if (ot1 == ot2)
                 {
                     if (ot1 == TypeCode.Int32)
-                        return new TypedValue(Convert.ToInt32(leftOperand.Int32Value * rightOperand.Int32Value));
+                        return new TypedValue(Convert.ToInt32(checked(leftOperand.Int32Value * rightOperand.Int32Value)));
                     else if (ot1 == TypeCode.UInt32)
-                        return new TypedValue(Convert.ToInt32(leftOperand.UInt32Value * rightOperand.UInt32Value));
+                        return new TypedValue(Convert.ToInt32(checked(leftOperand.UInt32Value * rightOperand.UInt32Value)));
                     else if (ot1 == TypeCode.Double)
                         return new TypedValue(leftOperand.DoubleValue * rightOperand.DoubleValue);
                     else
@@ -439,9 +439,9 @@ namespace MisaLio.Expression
                 else if (ot1 == TypeCode.Double && ot2 == TypeCode.UInt32)
                     return new TypedValue(leftOperand.DoubleValue * rightOperand.UInt32Value);
                 else if (ot1 == TypeCode.Int32 && ot2 == TypeCode.UInt32)
-                    return new TypedValue(Convert.ToInt32(leftOperand.Int32Value * Convert.ToInt32(rightOperand.UInt32Value)));
+                    return new TypedValue(Convert.ToInt32(checked(leftOperand.Int32Value * Convert.ToInt32(rightOperand.UInt32Value))));
                 else if (ot1 == TypeCode.UInt32 && ot2 == TypeCode.Int32)
-                    return new TypedValue(Convert.ToInt32(Convert.ToInt32(leftOperand.UInt32Value) * rightOperand.Int32Value));
+                    return new TypedValue(Convert.ToInt32(checked(Convert.ToInt32(leftOperand.UInt32Value) * rightOperand.Int32Value)));
                 else
                     throw new ExpressionException(string.Format("Unable to cast operands: {0} * {1}", leftOperand.TypeCode, rightOperand.TypeCode),
                         _expression, opToken.Position, opToken.Length);
