@@ -21,7 +21,7 @@ namespace MisaLio.Expression
    public class UninitializedVariableException : ArgumentNullException
    {
       public UninitializedVariableException(String message)
-         : base(message)
+         : base(null, message)
       {
       }
    }
