@@ -30,7 +30,7 @@ namespace MisaLio.Server.Expression {
                         value += ResourceStrings.LookupString(33315) + parts[j];
                     }
                 }
-                if (value.StartsWith(ResourceStrings.LookupString(33325)) && value.EndsWith(ResourceStrings.LookupString(33325))) {
+                if (value.Length > 1 && value.StartsWith(ResourceStrings.LookupString(33325)) && value.EndsWith(ResourceStrings.LookupString(33325))) {
                     value = value.Substring(1, value.Length - 2);
                 }
                 string name = parts[0];
