@@ -39,6 +39,8 @@ namespace MisaLio.Server.History
 
         public LiveDataItemDefinition FindLiveDataItemDefinition (string name)
         {
+            if (this.LiveDataItemDefinitions == null)
+                return null;
             foreach (LiveDataItemDefinition def in this.LiveDataItemDefinitions)
             {
                 if (string.CompareOrdinal (def.Name, name) == 0)
