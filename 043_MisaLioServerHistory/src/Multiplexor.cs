@@ -207,7 +207,7 @@ namespace MisaLio.Server.History
                 catch (Exception)
                 {
                     TraceUtil.Error(Strings.InvalidDataPointIdInConfiguration, l_DataPointConfigurationElement.Id, aipar_AreaConfigurationElement.Id, aipar_PartitionName);
-                    throw;
+                    continue;
                 }
 
                 if (this.dataPointIdPartitionMap.ContainsKey(l_DataPointId)) continue;
@@ -251,9 +251,11 @@ namespace MisaLio.Server.History
                 return HistoryReaderResponseStatus.Error;
             }
 
-            HistoryReaderResponseStatus l_Result = this.I_GetObservations(l_PrimaryTarget, aipar_DataPointIds, aipar_FromUtc, aipar_ToUtc, aipar_SamplingRate, aopar_Observations);
+            DataObservationList l_PrimaryObservations = new DataObservationList();
+            HistoryReaderResponseStatus l_Result = this.I_GetObservations(l_PrimaryTarget, aipar_DataPointIds, aipar_FromUtc, aipar_ToUtc, aipar_SamplingRate, l_PrimaryObservations);
             if (l_Result == HistoryReaderResponseStatus.Ok)
             {
+                aopar_Observations.AddRange(l_PrimaryObservations);
                 return l_Result;
             }
 
