@@ -89,7 +89,7 @@ namespace MisaLio.Server.LiveData
                     Monitor.Enter(variablesLocker, ref lockInfo);
                     foreach (LiveDataResponseItem item in responseItems)
                     {
-                        if (currentGroupTimestamp == DateTime.MinValue || currentGroupTimestamp > item.Timestamp || ((item.Timestamp.Ticks - currentGroupTimestamp.Ticks) * (1000 * 10)) > 250 || variableGroup.ContainsKey(item.Id))
+                        if (currentGroupTimestamp == DateTime.MinValue || currentGroupTimestamp > item.Timestamp || ((item.Timestamp.Ticks - currentGroupTimestamp.Ticks) / (1000 * 10)) > 250 || variableGroup.ContainsKey(item.Id))
                         {
                             /* new group of items ... update group timestamp, process the items in the group, and start a new group */
                             /* Group items by timestamps so that we can apply formulas just once for all leaf items */
@@ -159,12 +159,13 @@ namespace MisaLio.Server.LiveData
                             {
                                 continue;
                             }
-                            variable2.Status = ItemStatusCode.Good;
+                            variable2.Status = ItemStatusCode.Faulted;
                             foreach (Guid guid in variable2.MuxItemIds)
                             {
                                 if (!itemGroup.ContainsKey(guid))
                                 {
-                                    MuxItem muxItem = _muxItems[guid];
+                                    MuxItem muxItem;
+                                    _muxItems.TryGetValue(guid, out muxItem);
                                     if (muxItem != null)
                                     {
                                         itemGroup.Add(guid, muxItem);
@@ -241,7 +242,8 @@ namespace MisaLio.Server.LiveData
                     {
                         if (!resultItems.ContainsKey(muxItemId)) 
                         {
-                            MuxItem muxItem = _muxItems[muxItemId];
+                            MuxItem muxItem;
+                            _muxItems.TryGetValue(muxItemId, out muxItem);
                             if (muxItem != null)
                             {
                                 resultItems.Add(muxItemId, muxItem);
@@ -261,7 +263,8 @@ namespace MisaLio.Server.LiveData
                         }
                         if (!uncertainMuxItems.ContainsKey(muxItemId))
                         {
-                            MuxItem muxItem = _muxItems[muxItemId];
+                            MuxItem muxItem;
+                            _muxItems.TryGetValue(muxItemId, out muxItem);
                             if (muxItem != null)
                             {
                                 uncertainMuxItems.Add(muxItemId, muxItem);
