@@ -363,6 +363,7 @@ namespace MisaLio.Server.LiveDataRestWebService
 			catch (Exception e)
 			{
 				TraceUtil.Error ("Exception serializing DataSourceDefinitionResult object: {0}", e.Message);
+				HttpContext.Current.Response.StatusCode = (int) HttpStatusCode.InternalServerError;
 			}
 		}
     }
