@@ -197,8 +197,8 @@ internal sealed class Deflater
 		}
 
 		/// <summary>
-		/// Runs only when called through IDisposable, as a using block does. Calling Close, or the
-		/// public Dispose inherited from Stream, goes to the base class and skips Finish. Once
+		/// Runs when called through IDisposable, as a using block does. Calling Close, or the
+		/// public Dispose inherited from Stream, reaches it through Dispose(bool). Once
 		/// isOpen is cleared, a later call only closes the base class again.
 		/// </summary>
 		void IDisposable.Dispose()
@@ -216,6 +216,16 @@ internal sealed class Deflater
 				isOpen = false;
 			}
 			base.Close();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && isOpen)
+			{
+				((IDisposable)this).Dispose();
+				return;
+			}
+			base.Dispose(disposing);
 		}
 	}
 
@@ -703,6 +713,7 @@ internal sealed class Deflater
 			else
 			{
 				data = TokenizeLiterals(window.Buffer, start, count);
+				hashedUpTo = start;
 			}
 			return data;
 		}
@@ -716,7 +727,7 @@ internal sealed class Deflater
 			DeflateBlockData data = new DeflateBlockData();
 			for (int i = 0; i < count; i++)
 			{
-				data.AddLiteral(buffer[i]);
+				data.AddLiteral(buffer[start + i]);
 			}
 			return data;
 		}
