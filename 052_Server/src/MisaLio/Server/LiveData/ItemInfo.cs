@@ -138,9 +138,9 @@ namespace MisaLio.Server.LiveData
             {
                 if (includeHistory)
                 {
-                    // Starts just after _end and stops on reaching it; with capacity 4 and _end at
-                    // 1 it visits slots 2, 3 and 0, oldest to newest.
-                    for (int x = _end == _changes.Length - 1 ? 0 : _end + 1; x != _end; )
+                    // Starts at _end and visits every slot once; with capacity 4 and _end at
+                    // 1 it visits slots 1, 2, 3 and 0, oldest to newest.
+                    for (int x = _end, n = 0; n < _changes.Length; n++)
                     {
                         CollectSample(x, list, changesSinceSequence, includeUnchanged, ref largestSequence);
 
