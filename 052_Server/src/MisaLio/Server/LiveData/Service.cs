@@ -39,13 +39,13 @@ namespace MisaLio.Server.LiveData
 
         public Service()
         {
-            // Tracing starts first so that failures later in construction and in OnStart can be
-            // logged.
+            InitializeComponent();
+
+            // Tracing starts before the dispatcher is created so that failures later in
+            // construction and in OnStart can be logged.
             TraceUtil.Initialize(ServiceName, "MisaLioLiveDataServiceLog.txt");
 
             _liveDataDispatcher = new LiveDataDispatcher();
-
-            InitializeComponent();
         }
 
         #endregion
@@ -100,7 +100,16 @@ namespace MisaLio.Server.LiveData
                     if (_serviceHost != null)
                     {
                         // Waits at most one second for the host to close.
-                        _serviceHost.Close(new TimeSpan(0, 0, 1));
+                        try
+                        {
+                            _serviceHost.Close(new TimeSpan(0, 0, 1));
+                        }
+
+                        catch (Exception e)
+                        {
+                            TraceUtil.Error($"Could not close live data service host - {e.ToString()}");
+                            _serviceHost.Abort();
+                        }
 
                         // Cleared so that a later OnStop does not close the same host twice.
                         _serviceHost = null;
