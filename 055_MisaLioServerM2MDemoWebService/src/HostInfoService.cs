@@ -43,12 +43,14 @@ namespace MisaLio.Server.M2MDemoWebService
         DateTime utcNow = DateTime.UtcNow;
         DbProviderFactory factory =
           DbProviderFactories.GetFactory(ConfigurationManager.AppSettings["dbProvider"]);
-        DbConnection dbcon = factory.CreateConnection();
+        using (DbConnection dbcon = factory.CreateConnection())
+        {
         dbcon.ConnectionString =
           ConfigurationManager.ConnectionStrings["M2MDemoDatabase"].ConnectionString;
 
         dbcon.Open();
-        DbCommand dbcmd = dbcon.CreateCommand();
+        using (DbCommand dbcmd = dbcon.CreateCommand())
+        {
 
         dbcmd.CommandText = ConfigurationManager.AppSettings["beginTxnCmd"];
         dbcmd.CommandText += string.Format(
@@ -58,12 +60,15 @@ namespace MisaLio.Server.M2MDemoWebService
         dbcmd.CommandText += ConfigurationManager.AppSettings["endTxnCmd"];
 
         dbcmd.ExecuteNonQuery();
+        }
 
         dbcon.Close();
+        }
       }
       catch (Exception ex)
       {
         Trace.WriteLine("HostInfoService:" + ex.Message);
+        throw;
       }
     }
 
