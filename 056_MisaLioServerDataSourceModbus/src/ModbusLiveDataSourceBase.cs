@@ -1331,6 +1331,8 @@ namespace MisaLio.Server.DataSource.Modbus
             // Double and Single items take the deadband path only when AnalogDeadband is non-zero.
             // All other items, and these items when the deadband is zero, use the equality check
             // below.
+            lock (dataItem)
+            {
             switch (dataItem.ItemTypeCode)
             {
                 case TypeCode.Double:
@@ -1407,6 +1409,7 @@ namespace MisaLio.Server.DataSource.Modbus
             dataItem.ItemStatusCode = MisaLio.Common.ItemStatusCode.Good;
 
             changed.Add(dataItem);
+            }
         }
 
 
