@@ -46,7 +46,9 @@ namespace MisaLio.Server.DataSource.Modbus
   {
    try
    {
-    return (ModbusRegisterTypes)value;
+    ModbusRegisterTypes result=(ModbusRegisterTypes)value;
+    if (Enum.IsDefined(typeof(ModbusRegisterTypes), result))
+     return result;
    }
    catch (Exception)
    {
