@@ -22,7 +22,7 @@ namespace MisaLio.Server.DataSource.Modbus {
 
 			if (ModbusLiveDataSourceBase.IsExceptionModbusFunctionCode(_functionCode)) {
 				if (_functionCode != ModbusLiveDataSourceBase.ByteToModbusFunctionCode((byte)(((byte)requestFunctionCode) + 0x80))) {
-					TraceUtil.Error("ResponseBase.CheckFunctionAndExceptionCode. Response function code (0x{1:X2}) does not match to request function code (0x{0:X2})!", requestFunctionCode, _functionCode);
+					TraceUtil.Error("ResponseBase.CheckFunctionAndExceptionCode. Response function code (0x{1:X2}) does not match to request function code (0x{0:X2})!", (byte)requestFunctionCode, (byte)_functionCode);
 					_exceptionCode = 0xA2;
 					return false;
 				}
@@ -36,7 +36,7 @@ namespace MisaLio.Server.DataSource.Modbus {
 				return false;
 			} else {
 				if (_functionCode != requestFunctionCode) {
-					TraceUtil.Error("ResponseBase.CheckFunctionAndExceptionCode. Response function code (0x{1:X2}) does not match to request function code (0x{0:X2})!", requestFunctionCode, _functionCode);
+					TraceUtil.Error("ResponseBase.CheckFunctionAndExceptionCode. Response function code (0x{1:X2}) does not match to request function code (0x{0:X2})!", (byte)requestFunctionCode, (byte)_functionCode);
 					_exceptionCode = 0xA1;
 					return false;
 				}
@@ -45,7 +45,7 @@ namespace MisaLio.Server.DataSource.Modbus {
 		}
 
 		public override string ToString() {
-			return string.Format("FunctionCode: 0x{0:X2}, ExceptionCode: 0x{1:X2}", _functionCode, _exceptionCode);
+			return string.Format("FunctionCode: 0x{0:X2}, ExceptionCode: 0x{1:X2}", (byte)_functionCode, _exceptionCode);
 		}
 
 		// 1-byte field, the first byte of the response.
