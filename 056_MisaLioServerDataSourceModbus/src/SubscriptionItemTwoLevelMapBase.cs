@@ -99,7 +99,7 @@ namespace MisaLio.Server.DataSource.Modbus
       {
        Dictionary<T2,T> innerCollection;
        innerCollection=this[kvp.Key];
-       if (innerCollection.ContainsKey(kvp.Value))
+       if (innerCollection.ContainsKey(kvp.Value) && innerCollection[kvp.Value].Subscriptions.Count==0)
         innerCollection.Remove(kvp.Value);
        if (innerCollection.Keys.Count==0)
        {
