@@ -135,29 +135,31 @@ namespace MisaLio.Server.DataSource.Modbus
 
         void StopRefreshThread()
         {
+            Thread refreshThread;
             lock (this)
             {
-                if (_refreshThread != null)
+                refreshThread = _refreshThread;
+                _refreshThread = null;
+            }
+            if (refreshThread != null)
+            {
+                _shutDown.Set();
+                var timestamp = DateTime.UtcNow;
+                try
                 {
-                    _shutDown.Set();
-                    var timestamp = DateTime.UtcNow;
-                    try
+                    while (!refreshThread.Join(_closeWaitInterval))
                     {
-                        while (_refreshThread != null && !_refreshThread.Join(_closeWaitInterval))
+                        if (DateTime.UtcNow.Subtract(timestamp).TotalMilliseconds >= _closeWaitTimeout)
                         {
-                            if (DateTime.UtcNow.Subtract(timestamp).TotalMilliseconds >= _closeWaitTimeout)
-                            {
-                                TraceUtil.Warning("StopRefreshThread: aborting thread, has been waiting {0} ms", _closeWaitTimeout);
-                                _refreshThread.Abort();
-                                break;
-                            }
+                            TraceUtil.Warning("StopRefreshThread: aborting thread, has been waiting {0} ms", _closeWaitTimeout);
+                            refreshThread.Abort();
+                            break;
                         }
                     }
-                    catch (Exception e)
-                    {
-                        TraceUtil.Error("StopRefreshThread: unexpected error. {0}", e.ToString());
-                    }
-                    _refreshThread = null;
+                }
+                catch (Exception e)
+                {
+                    TraceUtil.Error("StopRefreshThread: unexpected error. {0}", e.ToString());
                 }
             }
         }
@@ -188,6 +190,10 @@ namespace MisaLio.Server.DataSource.Modbus
                     }
                     catch (Exception e)
                     {
+                        if (_socket != null)
+                        {
+                            _socket.Close();
+                        }
                         _socket = null;
                         TraceUtil.Error("CreateSocket: cannot open TCP connection on port {0}, address {1}. Check that no other application is listening on this port. {2}", _port, _ipAddress, e.Message);
                     }
@@ -213,6 +219,7 @@ namespace MisaLio.Server.DataSource.Modbus
                     finally
                     {
                         _socket = null;
+                        _recvPos = 0;
                     }
                 }
             }
@@ -279,6 +286,10 @@ namespace MisaLio.Server.DataSource.Modbus
                                 connection._recvPos -= procLen;
                                 availLen = remLen;
                             }
+                        }
+                        else
+                        {
+                            connection.DestroySocket();
                         }
                     }
                     else
@@ -350,6 +361,11 @@ namespace MisaLio.Server.DataSource.Modbus
                 }
                 else
                 {
+                    if (MbapHeaderLength + packetLen > bufferLength && packetLen <= MaxPacketLength)
+                    {
+                        // wait for more data
+                        return 0;
+                    }
                     TraceUtil.Warning("ProcessBuffer: received a response from unit id {0}, address {1}, but there is no data source for this slave. Ignored.", unitId, _ipAddress);
                     // slave not found, cleanup the buffer
                     return Math.Min(MbapHeaderLength + packetLen, bufferLength);
@@ -369,7 +385,15 @@ namespace MisaLio.Server.DataSource.Modbus
                 }
             }
             var txnId = (ushort)((_recvBuf[0] << 8) + _recvBuf[1]);
-            dataSource.ProcessResponse(_recvBuf, MbapHeaderLength, packetLen, txnId);
+            try
+            {
+                dataSource.ProcessResponse(_recvBuf, MbapHeaderLength, packetLen, txnId);
+            }
+            catch (Exception e)
+            {
+                // the packet is consumed either way, so a bad one is not processed again
+                TraceUtil.Error("ProcessBuffer: {0}, cannot process the response of unit {1}, {2}", ToString(), unitId, e.Message);
+            }
             return MbapHeaderLength + packetLen;
         }
 
