@@ -13,7 +13,7 @@ namespace MisaLio.Server.DataSource.Modbus
             ModbusLiveDataConfigurationElementBase.InitializeModbusBase();
             _ipPort = new ConfigurationProperty("ipPort", typeof(int), null, ConfigurationPropertyOptions.IsRequired);
             _ipAddress = new ConfigurationProperty("ipAddress", typeof(string), null, ConfigurationPropertyOptions.IsRequired);
-            _usePing = new ConfigurationProperty("usePing", typeof(bool), null, ConfigurationPropertyOptions.None);
+            _usePing = new ConfigurationProperty("usePing", typeof(bool), true, ConfigurationPropertyOptions.None);
             _properties.Add(_ipPort);
             _properties.Add(_ipAddress);
             _properties.Add(_usePing);
