@@ -162,6 +162,18 @@ namespace MisaLio.Server.DataSource.Opc
                 catch (Exception e)
                 {
                     TraceUtil.Error(ResourceLoader.LookupCachedString(31716), _config.Name, e.Message);
+                    try
+                    {
+                        _server.RemoveGroup(group.ServerHandle, 1);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    if (group.ConnectionPoint != null)
+                    {
+                        Marshal.ReleaseComObject(group.ConnectionPoint);
+                    }
+                    Marshal.ReleaseComObject(group.Group);
                     return;
                 }
 
@@ -607,9 +619,10 @@ namespace MisaLio.Server.DataSource.Opc
                     {
                         foreach (var value in _subscriptions.Values)
                         {
-                            if (value.ItemPath.Equals(itemPath, StringComparison.Ordinal))
+                            if (value.ItemPath.Equals(itemPath, _config.CaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase))
                             {
                                 found = value;
+                                break;
                             }
                         }
                     }
@@ -725,6 +738,22 @@ namespace MisaLio.Server.DataSource.Opc
                     catch (Exception e)
                     {
                         TraceUtil.Error(ResourceLoader.LookupCachedString(29066), itemPath, _config.Name, e.Message);
+                        try
+                        {
+                            _server.RemoveGroup(group.ServerHandle, 1);
+                        }
+                        catch (Exception e2)
+                        {
+                            TraceUtil.Warning("The OPC data source '{0}' threw an error while removing group with handle: {1} - {2}", _config.Name, group.ServerHandle, e2.Message);
+                        }
+                        if (group.ConnectionPoint != null)
+                        {
+                            Marshal.ReleaseComObject(group.ConnectionPoint);
+                        }
+                        if (group.Group != null)
+                        {
+                            Marshal.ReleaseComObject(group.Group);
+                        }
                         return false;
                     }
 
@@ -790,6 +819,7 @@ namespace MisaLio.Server.DataSource.Opc
                 if (!_isOpen)
                 {
                     TraceUtil.Verbose(ResourceLoader.LookupCachedString(28576), batchId, itemId);
+                    _subscriptions.Unsubscribe(batchId, itemId, itemPath, out _, out _);
                 }
                 else
                 {
@@ -918,16 +948,26 @@ namespace MisaLio.Server.DataSource.Opc
                 {
                     var dataSource = _config.UseCacheOnSyncRead ? OPCDATASOURCE.OPC_DS_CACHE : OPCDATASOURCE.OPC_DS_DEVICE;
                     int[] serverHandles = { hClient };
-                    _syncIo.Read(dataSource, 1, serverHandles, out var ppItemValuesNative, out var ppErrorsNative);
+                    try
+                    {
+                        _syncIo.Read(dataSource, 1, serverHandles, out var ppItemValuesNative, out var ppErrorsNative);
 
-                    ppItemValues = (OPCITEMSTATE)Marshal.PtrToStructure(ppItemValuesNative, typeof(OPCITEMSTATE));
+                        try
+                        {
+                            ppItemValues = (OPCITEMSTATE)Marshal.PtrToStructure(ppItemValuesNative, typeof(OPCITEMSTATE));
 
-                    ppErrorsIntPtr = (int)Marshal.PtrToStructure(ppErrorsNative, typeof(int));
-
-                    Marshal.FreeCoTaskMem(ppItemValuesNative);
-                    Marshal.FreeCoTaskMem(ppErrorsNative);
-
-                    RemoveIOpcItem(itemPath, hClient);
+                            ppErrorsIntPtr = (int)Marshal.PtrToStructure(ppErrorsNative, typeof(int));
+                        }
+                        finally
+                        {
+                            Marshal.FreeCoTaskMem(ppItemValuesNative);
+                            Marshal.FreeCoTaskMem(ppErrorsNative);
+                        }
+                    }
+                    finally
+                    {
+                        RemoveIOpcItem(itemPath, hClient);
+                    }
                 }
                 catch (Exception e)
                 {
@@ -947,7 +987,7 @@ namespace MisaLio.Server.DataSource.Opc
                     {
                         if (IsGoodQuality(ppItemValues.wQuality))
                         {
-                            TraceUtil.Verbose("For '{0}' successfully read item value of '{1}' with good quality.", itemPath, ppItemValues.vDataValue.ToString());
+                            TraceUtil.Verbose("For '{0}' successfully read item value of '{1}' with good quality.", itemPath, ppItemValues.vDataValue != null ? ppItemValues.vDataValue.ToString() : "null");
                         }
                         else
                         {
@@ -955,7 +995,7 @@ namespace MisaLio.Server.DataSource.Opc
                         }
 
                         TypedValue itemValue;
-                        if (ppItemValues.vDataValue.GetType() == typeof(decimal))
+                        if (ppItemValues.vDataValue != null && ppItemValues.vDataValue.GetType() == typeof(decimal))
                         {
                             try
                             {
@@ -979,7 +1019,7 @@ namespace MisaLio.Server.DataSource.Opc
                             };
                         }
 
-                        if (ppItemValues.vDataValue.GetType() == typeof(DBNull))
+                        if (ppItemValues.vDataValue == null || ppItemValues.vDataValue.GetType() == typeof(DBNull))
                         {
                             var itemTypeCanNotConvert2 = new SyncReadResponseItem
                             {
@@ -1173,7 +1213,8 @@ namespace MisaLio.Server.DataSource.Opc
         private bool IsGoodQuality(short quality)
         {
             // Good, or good with local override.
-            return quality == 0xC0 || quality == 0xD8;
+            var masked = quality & 0xFC;
+            return masked == 0xC0 || masked == 0xD8;
         }
 
         // IOPCDataCallback
