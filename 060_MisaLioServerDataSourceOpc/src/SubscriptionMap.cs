@@ -30,23 +30,34 @@ namespace MisaLio.Server.DataSource.Opc
                 ? item.ToUpper()
                 : item;
             itemHandle = normalized.GetHashCode();
+            int handle = itemHandle;
+            bool hasFree = false;
             int probes = 0;
-            while (ContainsKey(itemHandle))
+            while (probes <= c_maxTokenLength + 1)
             {
-                if (this[itemHandle].m_normalized.Equals(normalized, StringComparison.Ordinal))
+                if (!ContainsKey(handle))
                 {
-                    TraceUtil.Verbose("Match at hash table ({1},{0})", normalized, itemHandle);
-                    return this[itemHandle];
+                    if (!hasFree)
+                    {
+                        itemHandle = handle;
+                        hasFree = true;
+                    }
+                }
+                else if (this[handle].m_normalized.Equals(normalized, StringComparison.Ordinal))
+                {
+                    TraceUtil.Verbose("Match at hash table ({1},{0})", normalized, handle);
+                    itemHandle = handle;
+                    return this[handle];
                 }
 
-                if (probes++ > c_maxTokenLength)
-                {
-                    TraceUtil.Error("Hash table is full - cannot assign new entry ({0},{1})", normalized, probes);
-                    throw new ArgumentOutOfRangeException(
-                        string.Format("Hash table is full - cannot assign new entry ({0},{1})", normalized, probes));
-                }
-
-                itemHandle++;
+                probes++;
+                handle++;
+            }
+            if (!hasFree)
+            {
+                TraceUtil.Error("Hash table is full - cannot assign new entry ({0},{1})", normalized, probes);
+                throw new ArgumentOutOfRangeException(
+                    string.Format("Hash table is full - cannot assign new entry ({0},{1})", normalized, probes));
             }
             TraceUtil.Verbose("FindByItem Returns null, {0} not found", normalized);
             return null;
@@ -82,6 +93,7 @@ namespace MisaLio.Server.DataSource.Opc
                     TraceUtil.Verbose("Client={0} is subscribing new item", hClient);
                     newHandle = new DataTopic();
                     newHandle.Initialize(item, typeCode);
+                    newHandle.m_normalized = m_isCaseSensitive ? item : item.ToUpper();
                     Add(itemHandle, newHandle);
                 }
                 else
@@ -126,7 +138,7 @@ namespace MisaLio.Server.DataSource.Opc
                 {
                     TraceUtil.Verbose("Enter RemoveItemSubscription Client={0},subscriptionId={1},Key={2}", hClient, subscriptionId, i);
                     DataTopic item2 = this[i];
-                    if (!string.IsNullOrEmpty(item) && !item.Equals(item2.m_normalized, StringComparison.Ordinal))
+                    if (!string.IsNullOrEmpty(item) && !(m_isCaseSensitive ? item : item.ToUpper()).Equals(item2.m_normalized, StringComparison.Ordinal))
                     {
                         continue;
                     }
@@ -139,8 +151,8 @@ namespace MisaLio.Server.DataSource.Opc
                             orphanSubscription = item2;
                             find = true;
                             TraceUtil.Verbose("subscription bag is empty Client={0},subscriptionId={1},Key={2}", hClient, subscriptionId, i);
+                            index = i;
                         }
-                        index = i;
                     }
                 }
                 if (find)
