@@ -70,7 +70,7 @@ namespace MisaLio.Server.DataSource.Sql
             DateTime myRefreshTime = DateTime.UtcNow;
             while (!_shutDown.WaitOne(_watchDogThreadInterval, false))
             {
-                if (DateTime.UtcNow.Subtract(myRefreshTime) >= new TimeSpan(0, 0, _configurationElement.UpdateRate / 1000))
+                if (DateTime.UtcNow.Subtract(myRefreshTime) >= TimeSpan.FromMilliseconds(_configurationElement.UpdateRate))
                 {
                     RefreshSubscriptionItems();
                     myRefreshTime = DateTime.UtcNow;
@@ -300,6 +300,7 @@ namespace MisaLio.Server.DataSource.Sql
                             {
                                 var myCommand = _dbConnection.CreateCommand();
                                 myCommand.CommandText = querypair.Key;
+                                using (myCommand)
                                 using (var myReader = myCommand.ExecuteReader())
                                 {
                                     int r = 0;
@@ -444,7 +445,12 @@ namespace MisaLio.Server.DataSource.Sql
                                                     {
                                                         TraceUtil.Error("ReadSubscriptionItems: data source {0}, cannot update item {1}, error {2}.",
                                                             _configurationElement.Name, item.ItemReadPath, exc.Message);
-
+                                                        if (item.ItemStatusCode != ItemStatusCode.Bad)
+                                                        {
+                                                            item.ItemStatusCode = ItemStatusCode.Bad;
+                                                            item.DataSourceErrorDescription = "Cannot convert value for item " + item.ItemReadPath;
+                                                            myItemsChanged.Add(item);
+                                                        }
                                                     }
                                                 }
                                             }
@@ -726,6 +732,7 @@ namespace MisaLio.Server.DataSource.Sql
                         {
                             var myCommand = _dbConnection.CreateCommand();
                             myCommand.CommandText = itemPath;
+                            using (myCommand)
                             using (var myReader = myCommand.ExecuteReader())
                             {
                                 if (myReader.HasRows)
@@ -826,7 +833,8 @@ namespace MisaLio.Server.DataSource.Sql
                                 myCommand.CommandText = itemPath.Replace("($value)",
                                     value.TypeCode == TypeCode.String ? "'" + value.ToString().Replace("'", "''") + "'" : value.ToString());
                             }
-                            myCommand.ExecuteNonQuery();
+                            using (myCommand)
+                                myCommand.ExecuteNonQuery();
                         }
                         else
                         {
