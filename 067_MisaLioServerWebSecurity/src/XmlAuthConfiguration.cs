@@ -34,17 +34,21 @@ namespace MisaLio.Server.WebSecurity {
                 foreach (XmlAuthLiveDataSource source in config.LiveDataSources) {
                     if (string.IsNullOrEmpty(source.Name))
                         throw new ArgumentException("XmlAuthConfiguration: empty live data source names not allowed");
-                    ResolveRoles(source.ReadRoleItems, config.Roles);
-                    ResolveRoles(source.WriteRoleItems, config.Roles);
+                    ResolveRoles(ref source.ReadRoleItems, config.Roles);
+                    ResolveRoles(ref source.WriteRoleItems, config.Roles);
                 }
+                if (config.AlarmGroups == null)
+                    config.AlarmGroups = new XmlAuthAlarmGroup[0];
+                if (config.HistoricalDataPoints == null)
+                    config.HistoricalDataPoints = new XmlAuthHistoricalDataPoint[0];
                 foreach (XmlAuthAlarmGroup alarmGroup in config.AlarmGroups) {
                     alarmGroup.ResolveId();
-                    ResolveRoles(alarmGroup.ReadRoleItems, config.Roles);
-                    ResolveRoles(alarmGroup.AckRoleItems, config.Roles);
+                    ResolveRoles(ref alarmGroup.ReadRoleItems, config.Roles);
+                    ResolveRoles(ref alarmGroup.AckRoleItems, config.Roles);
                 }
                 foreach (XmlAuthHistoricalDataPoint historicalDataPoint in config.HistoricalDataPoints) {
                     historicalDataPoint.ResolveId();
-                    ResolveRoles(historicalDataPoint.ReadRoleItems, config.Roles);
+                    ResolveRoles(ref historicalDataPoint.ReadRoleItems, config.Roles);
                 }
             }
             return config;
@@ -63,7 +67,9 @@ namespace MisaLio.Server.WebSecurity {
         }
         ///<summary>Ensure that each role referred to by a role item is present in the role list</summary>
         ///<remarks>Modifies the passed RoleItems in-place to refer directly to their roles as an optimization.</remarks>
-        private static void ResolveRoles(XmlAuthRoleItem[] roleItems, XmlAuthRole[] roles) {
+        private static void ResolveRoles(ref XmlAuthRoleItem[] roleItems, XmlAuthRole[] roles) {
+            if (roleItems == null)
+                roleItems = new XmlAuthRoleItem[0];
             foreach (XmlAuthRoleItem roleItem in roleItems) {
                 foreach (XmlAuthRole role in roles) {
                     if (role.Name.Equals(roleItem.RoleName, StringComparison.Ordinal)) {
