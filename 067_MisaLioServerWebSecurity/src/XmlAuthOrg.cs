@@ -15,6 +15,8 @@ namespace MisaLio.Server.WebSecurity {
 		public void Verify() {
 			if (string.IsNullOrEmpty(Name))
 				throw new ArgumentException("Empty organization names not allowed");
+			if (this.Users == null)
+				this.Users = new XmlAuthUserItem[0];
 			foreach (XmlAuthUserItem user in this.Users) {
 				if (string.IsNullOrEmpty(user.UserName))
 					throw new ArgumentException("Empty user names not allowed");
