@@ -232,6 +232,7 @@ namespace MisaLio.Server.HistoryReaderRestWebService
                     {
                         numRemoved += AreaFilter.PruneArea(ai, auth);
                     }
+                    _result.AreaDefinitions.RemoveAll(a => a.DataPoints.Count == 0 && a.Areas.Count == 0);
                     if (numRemoved > 0)
                     {
                         TraceUtil.Info("Returning Topology with {0} devices removed for security reason.", numRemoved);
