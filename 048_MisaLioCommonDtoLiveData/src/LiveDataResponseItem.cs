@@ -169,12 +169,13 @@ namespace MisaLio.Common.Dto.LiveData
          
          foreach (var item in this)
          {
-            if(!dict.ContainsKey(item.DataSourceName))
+            string key = item.DataSourceName ?? string.Empty;
+            if(!dict.ContainsKey(key))
             {
-               dict.Add(item.DataSourceName, new List<LiveDataResponseItem>());
+               dict.Add(key, new List<LiveDataResponseItem>());
             }
 
-            dict[item.DataSourceName].Add(item);
+            dict[key].Add(item);
          }
 
          writer.Write(dict.Count);
