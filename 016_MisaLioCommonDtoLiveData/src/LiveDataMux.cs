@@ -52,7 +52,9 @@ namespace MisaLio.Common.Dto.LiveData
     [DataContract]
     public enum LiveDataResponseStatus : byte
     {
+        [EnumMember]
         DataReturned,
+        [EnumMember]
         BatchNotPresent,
     };
 }
