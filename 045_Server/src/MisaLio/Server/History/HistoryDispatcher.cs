@@ -190,7 +190,7 @@ namespace MisaLio.Server.History
                 historySamplingRate = 60;
 
                 // we want data integrity, so verify that we don't have any duplicate IDs
-                foreach (var liveDataItemDefinition in dataPointConfiguration.LiveDataItemDefinitions)
+                foreach (var liveDataItemDefinition in dataPointConfiguration.LiveDataItemDefinitions ?? new LiveDataItemDefinition[0])
                 {
                     if (variables.ContainsKey(liveDataItemDefinition.Id))
                     {
