@@ -71,7 +71,7 @@ namespace MisaLio.Server.DataSource.Modbus {
 				}
 				break;
 				default:
-					TraceUtil.Error("ModbusLiveDataRead.CreateResponse. Unsupported function code for this class. Response function code (0x{0:X2})", _functionCode);
+					TraceUtil.Error("ModbusLiveDataRead.CreateResponse. Unsupported function code for this class. Response function code (0x{0:X2})", (byte)_functionCode);
 					_exceptionCode = 0xA5;
 				break;
 			}
