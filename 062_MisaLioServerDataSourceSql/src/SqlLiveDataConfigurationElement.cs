@@ -139,15 +139,15 @@ namespace MisaLio.Server.DataSource.Sql
             _updateRate = new ConfigurationProperty("updateRate",
                 typeof(int), null, ConfigurationPropertyOptions.IsRequired);
             _resetTimeout = new ConfigurationProperty("resetTimeout",
-                typeof(int), null, ConfigurationPropertyOptions.None);
+                typeof(int), 10, ConfigurationPropertyOptions.None);
             _maxQueryLength = new ConfigurationProperty("maxQueryLength",
                 typeof(int), null, ConfigurationPropertyOptions.IsRequired);
             _queryDelimiter = new ConfigurationProperty("queryDelimiter",
                 typeof(string), null, ConfigurationPropertyOptions.IsRequired);
             _batchSelects = new ConfigurationProperty("batchSelects",
-                typeof(bool), null, ConfigurationPropertyOptions.None);
+                typeof(bool), true, ConfigurationPropertyOptions.None);
             _useZeroAndOneForBoolean = new ConfigurationProperty("useZeroAndOneForBoolean",
-                typeof(bool), null, ConfigurationPropertyOptions.None);
+                typeof(bool), true, ConfigurationPropertyOptions.None);
     
             // Add the properties in the static c'tors.
             _properties.Add(_sqlProviderInvariantName);
