@@ -11,7 +11,7 @@ namespace MisaLio.Server.DataSource.Bacnet
         private static ConfigurationProperty _type = new ConfigurationProperty("type", typeof(string), null, ConfigurationPropertyOptions.IsRequired);
         private static ConfigurationProperty _dataSources = new ConfigurationProperty("", typeof(BacnetIpLiveDataConfigurationElementCollection), null,
                     ConfigurationPropertyOptions.IsRequired | ConfigurationPropertyOptions.IsDefaultCollection);
-        private static ConfigurationProperty _whoIsInterval = new ConfigurationProperty("whoIsInterval", typeof(int), null, ConfigurationPropertyOptions.None);
+        private static ConfigurationProperty _whoIsInterval = new ConfigurationProperty("whoIsInterval", typeof(int), 1000, ConfigurationPropertyOptions.None);
         private static ConfigurationProperty _networkId = new ConfigurationProperty("networkId", typeof(int), null, ConfigurationPropertyOptions.None);
         private static ConfigurationProperty _serverDeviceId = new ConfigurationProperty("serverDeviceId", typeof(int), null, ConfigurationPropertyOptions.None);
         private static ConfigurationProperty _vendorId = new ConfigurationProperty("vendorId", typeof(int), null, ConfigurationPropertyOptions.None);
