@@ -49,6 +49,7 @@ namespace MisaLio.Tests
             Assert.Equal(list, copy);
             Assert.Throws<ArgumentException>(() => copy.Deserialize("a=b;a=c;"));
             Assert.Throws<ArgumentException>(() => copy.Deserialize("a=b\\x"));
+            Assert.Throws<ArgumentException>(() => copy.Deserialize("a=b;c"));
         }
 
         [Fact]

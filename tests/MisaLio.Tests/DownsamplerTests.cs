@@ -43,6 +43,22 @@ namespace MisaLio.Tests
         }
 
         [Fact]
+        public void IntervalRecoversAfterABadSample()
+        {
+            var id = Guid.NewGuid();
+            var start = new DateTime(2026, 1, 1, 0, 0, 0);
+            var raw = new List<DataObservation>();
+            // value 10 every 500 ms for 40 s; the samples at 21.0 s and 21.5 s are Bad
+            for (int i = 0; i <= 80; i++)
+                raw.Add(new DataObservation { DataPointId = id, SamplingRate = SamplingRate.Raw, Timestamp = start.AddMilliseconds(500 * i), Value = 10,
+                    Status = i == 42 || i == 43 ? ObservationStatusCode.Bad : ObservationStatusCode.Good });
+
+            var interval = new DownsamplerEngine().DownsampleObservations(raw, false).Single(o => o.SamplingRate == SamplingRate.TenSec && o.Timestamp == start.AddSeconds(20));
+            Assert.Equal(ObservationStatusCode.Good, interval.Status);
+            Assert.Equal(10, interval.Value, 6);
+        }
+
+        [Fact]
         public void RemovedPointGetsAFaultObservation()
         {
             var engine = new DownsamplerEngine();

@@ -45,6 +45,7 @@ namespace MisaLio.Tests
             Assert.True(Eval("1 > 0 && 2 > 1").BoolValue);
             Assert.True(Eval("1 > 2 || 3 >= 3").BoolValue);
             Assert.False(Eval("!(1 < 2)").BoolValue);
+            Assert.True(Eval("!!(1 < 2)").BoolValue);
             Assert.Equal(2.5, Eval("Double.If(True, 2.5, 1)").DoubleValue);
             Assert.Equal(3, Eval("Int32.Round(2.6)").Int32Value);
             Assert.Equal(255, Eval("Int32.Parse(\"0xff\")").Int32Value);
@@ -54,6 +55,7 @@ namespace MisaLio.Tests
         public void StringsConcatenate()
         {
             Assert.Equal("ab", Eval("\"a\" + \"b\"").StringValue);
+            Assert.Equal("a\"", Eval("\"a\\\"\"").StringValue);
         }
 
         [Fact]
@@ -65,6 +67,9 @@ namespace MisaLio.Tests
             Assert.Throws<ExpressionException>(() => ExpressionParser.Parse("(1 + 2"));
             Assert.Throws<ExpressionException>(() => ExpressionParser.Parse("x + 1", new Dictionary<string, TypeCode>()));
             Assert.Throws<ExpressionException>(() => Eval("1 / 0"));
+            Assert.Throws<ExpressionException>(() => ExpressionParser.Parse("1 2"));
+            Assert.Throws<ExpressionException>(() => ExpressionParser.Parse("1 # 2"));
+            Assert.Throws<ExpressionException>(() => Eval("2147483647 + 1"));
         }
     }
 }
