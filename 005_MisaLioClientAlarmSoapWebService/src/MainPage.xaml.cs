@@ -39,8 +39,8 @@ namespace MisaLio.Client.AlarmSoapWebServiceDemo
             _alarmEvents = new AlarmEventList();
             if (e.Error == null && e.Result == 0)
             {
-                _checkPointsBytes = e.checkPointsBytes;
                 _alarmEvents.Deserialize(e.responseEventBytes);
+                _checkPointsBytes = e.checkPointsBytes;
                 ErrorMessage.Text = string.Empty;
             }
             else
