@@ -162,18 +162,7 @@ namespace MisaLio.Server.DataSource.Opc
                 catch (Exception e)
                 {
                     TraceUtil.Error(ResourceLoader.LookupCachedString(31716), _config.Name, e.Message);
-                    try
-                    {
-                        _server.RemoveGroup(group.ServerHandle, 1);
-                    }
-                    catch (Exception)
-                    {
-                    }
-                    if (group.ConnectionPoint != null)
-                    {
-                        Marshal.ReleaseComObject(group.ConnectionPoint);
-                    }
-                    Marshal.ReleaseComObject(group.Group);
+                    ReleaseFailedGroup(group);
                     return;
                 }
 
@@ -234,6 +223,27 @@ namespace MisaLio.Server.DataSource.Opc
             nameInterface = ppUnk as IOPCGroupStateMgt;
 
             TraceUtil.Info("Successfully created subscription group '{0}' for data source '{1}', set requested update rate at {0} ms and received server handle at {1}.", _config.Name, serverHandle, sub);
+        }
+
+        // Removes and releases a group whose callback connection failed; it was never put in _groups.
+        private void ReleaseFailedGroup(OpcGroup group)
+        {
+            try
+            {
+                _server.RemoveGroup(group.ServerHandle, 1);
+            }
+            catch (Exception e)
+            {
+                TraceUtil.Warning("The OPC data source '{0}' threw an error while removing group with handle: {1} - {2}", _config.Name, group.ServerHandle, e.Message);
+            }
+            if (group.ConnectionPoint != null)
+            {
+                Marshal.ReleaseComObject(group.ConnectionPoint);
+            }
+            if (group.Group != null)
+            {
+                Marshal.ReleaseComObject(group.Group);
+            }
         }
 
         private void EstablishDcomCallBackConnection(IOPCGroupStateMgt groupStateMgt, out int connect, out IConnectionPoint connectionPoint)
@@ -738,22 +748,7 @@ namespace MisaLio.Server.DataSource.Opc
                     catch (Exception e)
                     {
                         TraceUtil.Error(ResourceLoader.LookupCachedString(29066), itemPath, _config.Name, e.Message);
-                        try
-                        {
-                            _server.RemoveGroup(group.ServerHandle, 1);
-                        }
-                        catch (Exception e2)
-                        {
-                            TraceUtil.Warning("The OPC data source '{0}' threw an error while removing group with handle: {1} - {2}", _config.Name, group.ServerHandle, e2.Message);
-                        }
-                        if (group.ConnectionPoint != null)
-                        {
-                            Marshal.ReleaseComObject(group.ConnectionPoint);
-                        }
-                        if (group.Group != null)
-                        {
-                            Marshal.ReleaseComObject(group.Group);
-                        }
+                        ReleaseFailedGroup(group);
                         return false;
                     }
 
