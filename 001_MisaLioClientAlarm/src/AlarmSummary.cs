@@ -743,12 +743,13 @@ namespace MisaLio.Client.Alarm
 
 			//Refresh source box, keeping the current sort (by default by time).
 			PagedCollectionView oldView = _dataGrid.ItemsSource as PagedCollectionView;
-			_dataGrid.ItemsSource = new PagedCollectionView(alarmList);			
+			PagedCollectionView newView = new PagedCollectionView(alarmList);
+			_dataGrid.ItemsSource = newView;
 			if (oldView != null && oldView.SortDescriptions.Count > 0)
 				foreach (SortDescription sortDescription in oldView.SortDescriptions)
-					((PagedCollectionView)_dataGrid.ItemsSource).SortDescriptions.Add(sortDescription);
+					newView.SortDescriptions.Add(sortDescription);
 			else
-				((PagedCollectionView)_dataGrid.ItemsSource).SortDescriptions.Add(
+				newView.SortDescriptions.Add(
 					new SortDescription { PropertyName = "ActiveTime", Direction = ListSortDirection.Descending });
 
 			// Set primary filter status text.
