@@ -76,11 +76,11 @@ namespace MisaLio.Client.Navigation
         /// </summary>
         public void Show()
         {
-            AlignMenuItems();
-
             Visibility = Visibility.Visible;
 
             UpdateLayout();
+
+            AlignMenuItems();
 
             foreach (MenuItem _filterMenuItem in _itemPanel.Children)
             {
