@@ -395,9 +395,9 @@ namespace MisaLio.Server.Alarm
             _maintenanceCommand = new System.Configuration.ConfigurationProperty("maintenanceCommand", typeof(string), null, System.Configuration.ConfigurationPropertyOptions.IsRequired);
             _getLastAlarmEventIdCommand = new System.Configuration.ConfigurationProperty("getLastAlarmEventIdCommand", typeof(string), null, System.Configuration.ConfigurationPropertyOptions.IsRequired);
 
-            _writeInterval = new System.Configuration.ConfigurationProperty("writeInterval", typeof(int), null, System.Configuration.ConfigurationPropertyOptions.None);
-            _maintenanceInterval = new System.Configuration.ConfigurationProperty("maintenanceInterval", typeof(int), null, System.Configuration.ConfigurationPropertyOptions.None);
-            _maxEventAge = new System.Configuration.ConfigurationProperty("maxEventAge", typeof(int), null, System.Configuration.ConfigurationPropertyOptions.None);
+            _writeInterval = new System.Configuration.ConfigurationProperty("writeInterval", typeof(int), 5, System.Configuration.ConfigurationPropertyOptions.None);
+            _maintenanceInterval = new System.Configuration.ConfigurationProperty("maintenanceInterval", typeof(int), 60, System.Configuration.ConfigurationPropertyOptions.None);
+            _maxEventAge = new System.Configuration.ConfigurationProperty("maxEventAge", typeof(int), 60 * 60, System.Configuration.ConfigurationPropertyOptions.None);
             _maxQueryLength = new System.Configuration.ConfigurationProperty("maxQueryLength", typeof(int), null, System.Configuration.ConfigurationPropertyOptions.IsRequired);
             _queryDelimiter = new System.Configuration.ConfigurationProperty("queryDelimiter", typeof(string), null, System.Configuration.ConfigurationPropertyOptions.IsRequired);
 

@@ -34,14 +34,14 @@ namespace MisaLio.Server.History
             _maintenanceCommand = new ConfigurationProperty ("maintenanceCommand", typeof (string), null, ConfigurationPropertyOptions.None);
             _getObservationRangeCommand = new ConfigurationProperty ("getObservationRangeCommand", typeof (string), null, ConfigurationPropertyOptions.None);
             _getObservationPrologCommand = new ConfigurationProperty ("getObservationPrologCommand", typeof (string), null, ConfigurationPropertyOptions.None);
-            _writeInterval = new ConfigurationProperty ("writeInterval", typeof (int), null, ConfigurationPropertyOptions.None);
-            _maintenanceInterval = new ConfigurationProperty ("maintenanceInterval", typeof (int), null, ConfigurationPropertyOptions.None);
-            _maxObservationAge = new ConfigurationProperty ("maxObservationAge", typeof (int), null, ConfigurationPropertyOptions.None);
+            _writeInterval = new ConfigurationProperty ("writeInterval", typeof (int), 5, ConfigurationPropertyOptions.None);
+            _maintenanceInterval = new ConfigurationProperty ("maintenanceInterval", typeof (int), 60, ConfigurationPropertyOptions.None);
+            _maxObservationAge = new ConfigurationProperty ("maxObservationAge", typeof (int), 3600, ConfigurationPropertyOptions.None);
             _maxQueryLength = new ConfigurationProperty ("maxQueryLength", typeof (int), null, ConfigurationPropertyOptions.IsRequired);
             _queryDelimiter = new ConfigurationProperty ("queryDelimiter", typeof (string), null, ConfigurationPropertyOptions.IsRequired);
             _writeTxnBeginCommand = new ConfigurationProperty ("writeTxnBeginCommand", typeof (string), null, ConfigurationPropertyOptions.None);
             _writeTxnCommitCommand = new ConfigurationProperty ("writeTxnCommitCommand", typeof (string), null, ConfigurationPropertyOptions.None);
-            _batchSelects = new ConfigurationProperty ("batchSelects", typeof (bool), null, ConfigurationPropertyOptions.None);
+            _batchSelects = new ConfigurationProperty ("batchSelects", typeof (bool), true, ConfigurationPropertyOptions.None);
             
             _properties = new ConfigurationPropertyCollection();
             _properties.Add(_name);
