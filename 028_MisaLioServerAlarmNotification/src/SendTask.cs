@@ -32,11 +32,11 @@ namespace MisaLio.Server.AlarmNotification
 			if (String.IsNullOrEmpty(settingsString))
 				return;
 
-			if (!int.TryParse(settingsString, out setting))
+			int parsed;
+			if (!int.TryParse(settingsString, out parsed))
 				return;
 
-			if (setting < 0)
-				setting = 0;
+			setting = parsed < 0 ? 0 : parsed;
 		}
 		public static void ReadBool(string key, ref bool setting)
 		{
@@ -46,7 +46,9 @@ namespace MisaLio.Server.AlarmNotification
 			if (String.IsNullOrEmpty(settingsString))
 				return;
 
-			bool.TryParse(settingsString, out setting);
+			bool parsed;
+			if (bool.TryParse(settingsString, out parsed))
+				setting = parsed;
 		}
 
 		public static void ReadString(String key, ref string setting)
