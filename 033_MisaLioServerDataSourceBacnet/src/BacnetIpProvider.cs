@@ -27,22 +27,22 @@ namespace MisaLio.Server.DataSource.Bacnet
 
         public void AddDataSource(BacnetIpLiveDataSource dataSource)
         {
+            BacnetIpConnection bc;
             lock (this)
             {
                 if (_refreshThread == null)
                     StartRefreshThread();
-            }
-            BacnetIpConnection bc;
-            lock (_connectionMap)
-            {
-                if (!_connectionMap.TryGetValue(dataSource.Port, out bc))
+                lock (_connectionMap)
                 {
-                    bc = new BacnetIpConnection();
-                    bc.Open(dataSource.Port);
-                    _connectionMap.Add(dataSource.Port, bc);
+                    if (!_connectionMap.TryGetValue(dataSource.Port, out bc))
+                    {
+                        bc = new BacnetIpConnection();
+                        bc.Open(dataSource.Port);
+                        _connectionMap.Add(dataSource.Port, bc);
+                    }
+                    bc.AddDataSource(dataSource);
                 }
             }
-            bc.AddDataSource(dataSource);
         }
 
         public void RemoveDataSource(BacnetIpLiveDataSource dataSource)

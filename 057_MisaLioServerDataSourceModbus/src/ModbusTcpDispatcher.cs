@@ -29,8 +29,8 @@ namespace MisaLio.Server.DataSource.Modbus
                     connection.Open(dataSource.Address, dataSource.Port);
                     _connectionMap.Add(key, connection);
                 }
+                connection.AddDataSource(dataSource);
             }
-            connection.AddDataSource(dataSource);
         }
 
         public void RemoveDataSource(ModbusTcpLiveDataSource dataSource)
