@@ -85,6 +85,12 @@ namespace MisaLio.Expression
                         {
                             tokens.Add(new Int32ConstantToken(new Int32TokenDefinition("0"), 0, position, 1));
                         }
+                        // after another operator, e.g. 2 * -3, the minus negates the next operand alone: 0 - operand, bound tighter than any binary operator
+                        else if (tokens[tokens.Count - 1].Definition.TokenClass == TokenClasses.Operator)
+                        {
+                            tokens.Add(new Int32ConstantToken(new Int32TokenDefinition("0"), 0, position, 1));
+                            tokenDefinition = new BinaryOperatorTokenDefinition(@"\-", Operators.Minus, Precedences.LogicalNot);
+                        }
                     }
                     oneToken = new OperatorToken(tokenDefinition as OperatorTokenDefinition, position, length);
                     break;

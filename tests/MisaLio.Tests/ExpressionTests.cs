@@ -42,6 +42,8 @@ namespace MisaLio.Tests
         {
             Assert.Equal(7, Eval("1 + 2 * 3").Int32Value);
             Assert.Equal(9, Eval("(1 + 2) * 3").Int32Value);
+            Assert.Equal(-6, Eval("2 * -3").Int32Value);
+            Assert.Equal(-0.5, Eval("1.0 / -2 + 0").DoubleValue);
             Assert.True(Eval("1 > 0 && 2 > 1").BoolValue);
             Assert.True(Eval("1 > 2 || 3 >= 3").BoolValue);
             Assert.False(Eval("!(1 < 2)").BoolValue);
