@@ -391,7 +391,7 @@ internal sealed class Deflater
 				storedCost += bitWriter.FreeBits - 3;
 			}
 			int dynamicDataCost = DeflateTables.eb(literalLengths, literalCounts) + DeflateTables.eb(distanceLengths, distanceCounts) + extraBitTotal;
-			int fixedCost = DeflateTables.ec(literalLengths, distanceLengths) + extraBitTotal;
+			int fixedCost = DeflateTables.ec(literalCounts, distanceCounts) + extraBitTotal;
 			// The dynamic size without its tree is a lower bound. When fixed or stored already
 			// ties or beats it, the tree estimate is skipped; otherwise the tree is priced and the
 			// costs are compared again.
