@@ -492,7 +492,7 @@ namespace MisaLio.Server.DataSource.Sql
                                 }
                             }
                         }
-                        break; // This is a severe error. Stop processing queries to avoid write spamming.
+                        continue; // The other queries still run, so one failing query does not leave their items stale.
                     }
                 }
 
