@@ -207,11 +207,12 @@ namespace MisaLio.Client.Trend
     /// <param name="w">Writer</param>
     public override void Serialize(BinaryWriter w)
     {
-      w.Write(_id);
+      // A pen not yet linked has no id; it is written empty and read back as null.
+      w.Write(_id ?? string.Empty);
       w.Write(_color);
       w.Write(_chartIndex);
       w.Write(_thickness);
-      w.Write(_description);
+      w.Write(_description ?? string.Empty);
       w.Write((byte)_scale);
       w.Write((byte)_style);
       w.Write(_visible);
@@ -224,6 +225,8 @@ namespace MisaLio.Client.Trend
     public override void Deserialize(BinaryReader r)
     {
       _id = r.ReadString();
+      if (_id.Length == 0)
+        _id = null;
       _color = r.ReadString();
       _chartIndex = r.ReadInt32();
       _thickness = r.ReadInt32();
@@ -342,8 +345,8 @@ namespace MisaLio.Client.Trend
     public override void Serialize(BinaryWriter w)
     {
       base.Serialize(w);
-      w.Write(_dataSource);
-      w.Write(_templateName);
+      w.Write(_dataSource ?? string.Empty);
+      w.Write(_templateName ?? string.Empty);
       w.Write(_templateParams);
       w.Write(_scaleFactor);
     }

@@ -566,17 +566,17 @@ namespace MisaLio.Client.Trend
       double yval = 1;
       if (yInterval > 0)
       {
-        formatString = "0,";
+        formatString = "0";
 
         yval = Math.Floor(scaleInfo.Minimum / yunit) * yunit + yunit;
       }
       else
       {
         formatString = "0.";
-        for (int i = 0; i < -yInterval; i++)
+        for (int i = 0; i < -yInterval + deltaDecimals; i++)
           formatString += "0";
 
-        yval = Math.Round(Math.Floor(scaleInfo.Minimum / yunit) * yunit + yunit, (int)-yInterval);
+        yval = Math.Round(Math.Floor(scaleInfo.Minimum / yunit) * yunit + yunit, (int)-yInterval + deltaDecimals);
       }
 
       UIElementCollection gridChildren = GridCanvas.Children;
