@@ -102,14 +102,18 @@ namespace MisaLio.Tests
                 Call(dispatcher, "InitializeDatabase");
                 // Ids below the server's own, so that a server running beside the test keeps its ids.
                 var events = new[] { AlarmEventType.Active, AlarmEventType.Ack, AlarmEventType.Inactive }.Select((type, i) => new AlarmEvent { AlarmId = alarmId, GroupId = TanksGroup, EventType = type,
-                    AlarmEventId = -(alarmId.GetHashCode() & 0xFFFFFF) * 4L - i, Timestamp = DateTime.UtcNow, Message = "it's high", AckedBy = type == AlarmEventType.Ack ? "tester" : string.Empty }).ToArray();
+                    AlarmEventId = -(alarmId.GetHashCode() & 0xFFFFFF) * 4L - i, Timestamp = DateTime.UtcNow, Message = "it's high at fe80::1", AckedBy = type == AlarmEventType.Ack ? "tester" : string.Empty }).ToArray();
                 var command = connection.CreateCommand();
                 command.Parameters.AddWithValue("id", alarmId);
                 try
                 {
                     Call(dispatcher, "WriteEvents", new object[] { events });
                     command.CommandText = "SELECT string_agg(event_type || ':' || acked_by || ':' || message, ',' ORDER BY alarm_event_id DESC) FROM alarm_events WHERE alarm_id = @id";
-                    Assert.Equal("1::it's high,2:tester:it's high,0::it's high", command.ExecuteScalar());
+                    Assert.Equal("1::it's high at fe80::1,2:tester:it's high at fe80::1,0::it's high at fe80::1", command.ExecuteScalar());
+                    // A batch that fails (its event is stored already) is dropped alone; the next one is written.
+                    var next = new AlarmEvent { AlarmId = alarmId, GroupId = TanksGroup, EventType = AlarmEventType.Active, AlarmEventId = events.Last().AlarmEventId - 1, Timestamp = DateTime.UtcNow, Message = "again" };
+                    Call(dispatcher, "WriteEvents", new object[] { new[] { events[0], next } });
+                    Assert.Equal("1::it's high at fe80::1,2:tester:it's high at fe80::1,0::it's high at fe80::1,1::again", command.ExecuteScalar());
                 }
                 finally
                 {

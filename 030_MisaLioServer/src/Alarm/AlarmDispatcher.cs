@@ -653,7 +653,8 @@ namespace MisaLio.Server.Alarm
             {
                 return s;
             }
-            return s.Replace("::", ":'::'");
+            // The text is already escaped for its quoted literal, where a double colon needs nothing more.
+            return s;
         }
 
         private static string EscapeSqlText(string s)
@@ -767,7 +768,12 @@ namespace MisaLio.Server.Alarm
                             ex.Message,
                             text2
                         });
-                        break;
+                        // Closing ends the batch's open transaction; the reopened connection writes the next batch.
+                        lock (this.dbConnection)
+                        {
+                            this.dbConnection.Close();
+                        }
+                        this.EnsureDbConnection();
                     }
                     stringBuilder = new StringBuilder();
                     if (flag) continue;
@@ -1101,7 +1107,6 @@ namespace MisaLio.Server.Alarm
                     {
                         ex.Message
                     });
-                    break;
                 }
             }
             TraceUtil.Info("YYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYY", new object[0]);
