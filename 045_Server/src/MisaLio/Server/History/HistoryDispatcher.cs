@@ -1020,7 +1020,14 @@ namespace MisaLio.Server.History
                         if (e.Message.Contains("Duplicate entry") || e.Message.Contains("Attempt to write a readonly database"))
                         {
                             TraceUtil.Error("HistoryDispatcher.WriteObservations: Exception writing to database: [{0}]", e.Message);
-                            CreateDbTables();
+                            try
+                            {
+                                CreateDbTables();
+                            }
+                            catch (Exception)
+                            {
+                                // CreateDbTables has traced its failure; the writer thread goes on with the next batch.
+                            }
                         }
                         else
                         {
