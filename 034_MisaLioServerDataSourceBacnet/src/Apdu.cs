@@ -392,15 +392,15 @@ namespace MisaLio.Server.DataSource.Bacnet
                             break;
                         case ApduServices.WhoIs:
                             {
-                                if (tag.TagValue == 11)
+                                if (tag.TagNumber == 0)
                                 {
-                                    var item = new DeviceInstanceLowTaggedItem();
+                                    var item = new DeviceInstanceLowTaggedItem(tag);
                                     counter += item.ReadData(dataBytes, offset + counter, totalLength);
                                     TaggedItems.Add(item);
                                 }
-                                else if (tag.TagValue == 27)
+                                else if (tag.TagNumber == 1)
                                 {
-                                    var item = new DeviceInstanceHighTaggedItem();
+                                    var item = new DeviceInstanceHighTaggedItem(tag);
                                     counter += item.ReadData(dataBytes, offset + counter, totalLength);
                                     TaggedItems.Add(item);
                                 }

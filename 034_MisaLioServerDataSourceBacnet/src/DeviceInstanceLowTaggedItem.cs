@@ -1,19 +1,20 @@
 namespace MisaLio.Server.DataSource.Bacnet
 {
     /// <summary>
-    /// The low limit of the device instance range of a Who-Is (context tag 0, three bytes).
+    /// The low limit of the device instance range of a Who-Is (context tag 0), written in three bytes and
+    /// read in the length that its tag gives.
     /// </summary>
     public class DeviceInstanceLowTaggedItem : TaggedItem
     {
         public uint DeviceId;
 
-        public DeviceInstanceLowTaggedItem()
-            : this(0)
+        public DeviceInstanceLowTaggedItem(uint deviceId)
+            : this(new Tag(0x0B), deviceId)
         {
         }
 
-        public DeviceInstanceLowTaggedItem(uint deviceId)
-            : this(new Tag(0x0B), deviceId)
+        public DeviceInstanceLowTaggedItem(Tag tag)
+            : this(tag, 0)
         {
         }
 
@@ -25,10 +26,13 @@ namespace MisaLio.Server.DataSource.Bacnet
 
         public override int ReadData(byte[] dataBytes, int offset, int totalLength)
         {
-            if (offset + 3 > totalLength)
+            int length = this._tag.LengthValueType;
+            if (offset + length > totalLength)
                 throw new BacnetPacketException("Offset(" + offset + ") is greater than the total length(" + totalLength + ")");
-            this.DeviceId = ((uint)dataBytes[offset] << 16) + ((uint)dataBytes[offset + 1] << 8) + dataBytes[offset + 2];
-            return 3;
+            this.DeviceId = 0;
+            for (int i = 0; i < length; i++)
+                this.DeviceId = (this.DeviceId << 8) + dataBytes[offset + i];
+            return length;
         }
 
         public override int WriteTagAndData(byte[] dataBytes, int offset, int totalLength)

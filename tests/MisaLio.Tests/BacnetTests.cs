@@ -53,6 +53,16 @@ namespace MisaLio.Tests
             Assert.Throws<BacnetConversionException>(() => BacnetPathParser.ParsePath("BACnet AnalogOutput:3.Description", out type, out instance, out property, out index));
         }
 
+        // A Who-Is's range limits come in as few bytes as their values need (here one and two).
+        [Fact]
+        public void WhoIsRangeLimitsOfAnyLength()
+        {
+            var apdu = new Apdu();
+            apdu.DeserializeTaggedItems(ApduServices.WhoIs, new byte[] { 0x09, 0x05, 0x1A, 0x01, 0x00 }, 0, 5);
+            Assert.Equal(5u, ((DeviceInstanceLowTaggedItem)apdu.TaggedItems[0]).DeviceId);
+            Assert.Equal(256u, ((DeviceInstanceHighTaggedItem)apdu.TaggedItems[1]).DeviceId);
+        }
+
         [Fact]
         public void WritesThenReadsBackFromTheDevice()
         {
