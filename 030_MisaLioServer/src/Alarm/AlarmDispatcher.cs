@@ -639,24 +639,6 @@ namespace MisaLio.Server.Alarm
             TraceUtil.Info("YYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYY", new object[0]);
         }
 
-        private string DoubleWriteCommandTicks(string s)
-        {
-            if (s == null)
-            {
-                return s;
-            }
-            if (s.Length == 0)
-            {
-                return s;
-            }
-            if (!s.Contains("::"))
-            {
-                return s;
-            }
-            // The text is already escaped for its quoted literal, where a double colon needs nothing more.
-            return s;
-        }
-
         private static string EscapeSqlText(string s)
         {
             return s == null ? null : s.Replace("'", "''");
@@ -711,8 +693,8 @@ namespace MisaLio.Server.Alarm
                         alarmEvent.AlarmEventId,
                         alarmEvent.AckedAlarmEventId,
                         alarmEvent.Priority,
-                        this.DoubleWriteCommandTicks(EscapeSqlText(alarmEvent.AckedBy)),
-                        this.DoubleWriteCommandTicks(EscapeSqlText(alarmEvent.Message))
+                        EscapeSqlText(alarmEvent.AckedBy),
+                        EscapeSqlText(alarmEvent.Message)
                     });
                 }
                 else
@@ -728,8 +710,8 @@ namespace MisaLio.Server.Alarm
                         alarmEvent.AlarmEventId,
                         alarmEvent.AckedAlarmEventId,
                         alarmEvent.Priority,
-                        this.DoubleWriteCommandTicks(EscapeSqlText(alarmEvent.AckedBy)),
-                        this.DoubleWriteCommandTicks(EscapeSqlText(alarmEvent.Message))
+                        EscapeSqlText(alarmEvent.AckedBy),
+                        EscapeSqlText(alarmEvent.Message)
                     });
                 }
                 if (stringBuilder.Length == 0 || stringBuilder.Length + text.Length <= this.dbTargetConfigurationElement.MaxQueryLength - this.dbTargetConfigurationElement.WriteTxnBeginCommand.Length - this.dbTargetConfigurationElement.WriteTxnCommitCommand.Length)
