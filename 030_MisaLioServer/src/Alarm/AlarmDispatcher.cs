@@ -938,7 +938,11 @@ namespace MisaLio.Server.Alarm
                                 newMinval = current2.Timestamp;
                             }
                             dateTime = current2.Timestamp;
-                            AlarmSubscription liveDataItem = this.liveDataItems[current2.Id];
+                            AlarmSubscription liveDataItem;
+                            if (!this.liveDataItems.TryGetValue(current2.Id, out liveDataItem))
+                            {
+                                continue;
+                            }
                             liveDataItem.statusCode = current2.ItemStatus;
                             if (liveDataItem.HasActiveStatus)
                             {
@@ -1069,7 +1073,7 @@ namespace MisaLio.Server.Alarm
                             }
                             else
                             {
-                                dbCommand.CommandText = string.Format(this.dbTargetConfigurationElement.MaintenanceCommand, cutoff);
+                                dbCommand.CommandText = string.Format(CultureInfo.InvariantCulture, this.dbTargetConfigurationElement.MaintenanceCommand, cutoff);
                             }
                             TraceUtil.Verbose("Maintenance command: {0}", new object[]
                             {

@@ -865,7 +865,7 @@ namespace MisaLio.Server.History
 
                             // create command
                             var command = connection.CreateCommand();
-                            var commandText = useAnsiQuotes ? string.Format(dt.MaintenanceCommand, oldestObservation.Ticks) : string.Format(dt.MaintenanceCommand, oldestObservation);
+                            var commandText = useAnsiQuotes ? string.Format(dt.MaintenanceCommand, oldestObservation.Ticks) : string.Format(CultureInfo.InvariantCulture, dt.MaintenanceCommand, oldestObservation);
 
                             command.CommandText = dt.WriteTxnBeginCommand + commandText + dt.QueryDelimiter + dt.WriteTxnCommitCommand;
                             TraceUtil.Verbose("HistoryDispatcher.MaintenanceProc: Maintenance thread is trying [{0}]", command.CommandText);
